@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using System.Collections;
 using DeviceSupport;
+using RALMEDEX_APO_ControllerLib = MelveVel;
 
 
 namespace FenvaZa
@@ -286,7 +287,7 @@ namespace FenvaZa
             {
                 try
                 {
-                    apoSystem = (RALMEDEX_APO_ControllerLib.SRSAPOSystem)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FCDE348C-3789-43E4-B80D-BED94FBB02B8"))));
+                    apoSystem = new RALMEDEX_APO_ControllerLib.SRSAPOSystem();
 
                 }
                 catch (System.Exception)
@@ -344,7 +345,7 @@ namespace FenvaZa
 
             try
             {
-                apoSystem = (RALMEDEX_APO_ControllerLib.SRSAPOSystem)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FCDE348C-3789-43E4-B80D-BED94FBB02B8"))));
+                apoSystem = new RALMEDEX_APO_ControllerLib.SRSAPOSystem();
 
             }
             catch (System.Exception)
@@ -914,7 +915,7 @@ namespace FenvaZa
             RALMEDEX_APO_ControllerLib.IHpeqInfo hpeq = null;
             try
             {
-                hpeq = (RALMEDEX_APO_ControllerLib.CoHpeq)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3D89B35B-9DB3-4EAA-9522-384F09AEC8D7")));
+                hpeq = new RALMEDEX_APO_ControllerLib.CoHpeq();
             }
             catch (System.Exception)
             {

@@ -11,7 +11,6 @@ namespace MelveVel
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[Guid("6E109C9F-E5D2-4F6C-BEC4-D4033C6DC442")]
-	[TypeIdentifier]
 	public interface ISRSEndpointInfo
 	{
 		string RegistryPath
@@ -23,7 +22,7 @@ namespace MelveVel
 		[return: MarshalAs(UnmanagedType.Interface)]
 		SRSAPOOpModeEnumerator GetOpModeEnumerator();
 
-		NORRELIXOperatingMode OpMode
+		SRSOperatingMode OpMode
 		{
 			[return: MarshalAs(UnmanagedType.Interface)]
 			get;
@@ -34,5 +33,11 @@ namespace MelveVel
 		}
 
 		void SetConfig([In] SRSAPOEndpointConfig config);
+
+		SRSAPOConfigEnumerator config_enum
+		{
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
 	}
 }

@@ -7,7 +7,6 @@ namespace MelveVel
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[Guid("49716D7B-0ED9-442B-8F8A-BF3826BD9B15")]
-	[TypeIdentifier]
 	public interface ISRSEndpointInfo4 : ISRSEndpointInfo3, ISRSEndpointInfo2, ISRSEndpointInfo
 	{
 		/// <summary>

@@ -7,7 +7,6 @@ namespace MelveVel
 	/// <summary>
 	/// Embedded interop type: GUID, name and numeric values must stay unchanged.
 	/// </summary>
-	[TypeIdentifier("B6866F41-EA84-4BF3-B1FB-14AC039523C6", "MelveVel.SRSAPOEndpointConfig")]
 	public enum SRSAPOEndpointConfig
 	{
 		kSRSAPO_EPCfg_None = 0,

@@ -37,8 +37,7 @@ namespace cynora
             try
             {
                 // Initialize the controller.
-                Type controllerType = Type.GetTypeFromCLSID(new Guid("FCDE348C-3789-43E4-B80D-BED94FBB02B8"));
-                apo_system = (SRSAPOSystem)Activator.CreateInstance(controllerType);
+                apo_system = new SRSAPOSystem();
                 apo_system.InitializeSystem("");
 
                 // Extract all the endpoints.
@@ -257,6 +256,12 @@ namespace cynora
 	    {
 	    }
 	    public void DeviceAdded(string device_id)
+	    {
+	    }
+	    public void DeviceStateChanged(string device_id, DeviceSupport.EndpointDeviceState newState)
+	    {
+	    }
+	    public void OnSpeakerConfigurationChanged(bool IsStereo, string device_id)
 	    {
 	    }
 	    /// <summary>

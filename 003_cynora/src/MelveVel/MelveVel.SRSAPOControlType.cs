@@ -1,0 +1,7 @@
+namespace MelveVel
+{
+	public enum SRSAPOControlType
+	{
+		kSRSAPO_Cont_Public = 0
+	}
+}
