@@ -101,7 +101,7 @@ namespace FenvaZa
             if (!IsDispatchSpeakerChangeExecuting)
             {
                 IsDispatchSpeakerChangeExecuting = true;
-                // -1 marks "no mapping". Only Internal, Headset and Speaker form factors are
+                // -1 marks "no mapping". Only Internal, Headphones and Speaker form factors are
                 // forwarded.
                 int speaker_change = -1;
                 switch (new_form_factor)
@@ -109,7 +109,7 @@ namespace FenvaZa
                     case FormFactor.Internal:
                         speaker_change = (int)RalmedexApoCtrl.OutType.otInternal;
                         break;
-                    case FormFactor.Headset:
+                    case FormFactor.Headphones:
                         speaker_change = (int)RalmedexApoCtrl.OutType.otHeadphone;
                         break;
                     case FormFactor.Speaker:
@@ -1192,7 +1192,7 @@ namespace FenvaZa
                         //Function to determine which panel to display based on the form factor and the mode in which the APO was played when it got unplugged
                         if (formfact != FormFactor.Determining)
                         {
-                            if (formfact == FormFactor.Headset)
+                            if (formfact == FormFactor.Headphones)
                             {
                                 if (strMode.Contains("UAPO3-External Stereo"))
                                 {
