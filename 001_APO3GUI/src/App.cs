@@ -147,9 +147,11 @@ namespace APO3GUI
             if (apoCurrentOperatingMode.Name.IndexOf("Internal") > 0 || apoCurrentOperatingMode.Name.IndexOf("Docking Station") > 0)
             {
                 int speakerType;
-                int colonLoc = apoEndpoint.RegistryPath.LastIndexOf(':');
-                int slashLoc = apoEndpoint.RegistryPath.LastIndexOf('/');
-                endpointName = apoEndpoint.RegistryPath.Substring(colonLoc + 1, slashLoc - colonLoc + 1);
+                // The effect between ':' and '/' of the current mode, e.g. "UAPO3-Surround", as
+                // Service1 cuts it, so the new speaker keeps the effect.
+                int colonLoc = apoCurrentOperatingMode.Name.LastIndexOf(':');
+                int slashLoc = apoCurrentOperatingMode.Name.LastIndexOf('/');
+                endpointName = apoCurrentOperatingMode.Name.Substring(colonLoc + 1, slashLoc - colonLoc - 1);
                 if (IsDockingStationConnected())
                 {
                     speaker = "Docking Station";
@@ -353,6 +355,12 @@ namespace APO3GUI
         /// </summary>
         /// <param name="device_id">unique ID of the endpoint</param>
         public void DeviceAdded(string device_id)
+        {
+        }
+        public void DeviceStateChanged(string device_id, EndpointDeviceState newState)
+        {
+        }
+        public void OnSpeakerConfigurationChanged(bool IsStereo, string device_id)
         {
         }
         /// <summary>
@@ -1559,6 +1567,8 @@ namespace APO3GUI
             // alive until CloseTheApp or Dispose.
             audioNotify = new DeviceSupport.AudioNotify(this, apoEndpoint.RegistryPath, true, false);
             FormFactor ff = audioNotify.GetEndpointFormFactor(apoEndpoint.RegistryPath);
+            // Last speaker modes, read before the speaker-type command below may restore one.
+            GetLastModeRegistryKey(ref LastOpModeInt, ref LastOpModeExt);
 
             // speaker type (external, internal, headphone)
             if (ff != FormFactor.Unknown)
@@ -1645,8 +1655,8 @@ namespace APO3GUI
                     guid_temp = ep.RegistryPath.Substring(slash_loc);
                 }
 
-                // IsDefaultEndpoint returns an int, and only 1 means default.
-                if (audio_notify_temp.IsDefaultEndpoint(guid_temp) == 1)
+                // IsDefaultEndpoint returns true only for the default.
+                if (audio_notify_temp.IsDefaultEndpoint(guid_temp) == true)
                 {
                     apoEndpoint = ep;
                     return true;
@@ -1970,6 +1980,35 @@ namespace APO3GUI
         };
 
         /// <summary>
+        /// Speaker types the panels send with apoPutSpeakerType (OutType numbering).
+        /// </summary>
+        public enum SpeakerType
+        {
+            Internal = 0,
+            Headphone = 1,
+            External = 2
+        };
+
+        /// <summary>
+        /// Values of iDeviceType; Omni is the docking station.
+        /// </summary>
+        public enum Device
+        {
+            Speaker = 0,
+            Headphone = 1,
+            External = 2,
+            Omni = 3
+        };
+
+        /// <summary>
+        /// iPanel values; NONE equals the basic panel's 0, so the tray restores a hidden Basic.
+        /// </summary>
+        public enum ADVPanel
+        {
+            NONE = 0
+        };
+
+        /// <summary>
         /// Each value indexes apoParams and PS2_COUNT sizes the array, so new ids must go before
         /// PS2_COUNT.
         /// </summary>
@@ -2063,8 +2102,8 @@ namespace APO3GUI
                                 // LastOpModeInt and LastOpModeExt hold ParamId values
                                 // (PS2_EFFECT_3D is 4, PS2_EFFECT_SURR is 1). A docking station
                                 // (3) matches neither test, so for it only the cleared Off flag
-                                // applies. The whole branch is skipped while resetAllJustPressed
-                                // is set.
+                                // applies. The whole branch is skipped once after Reset all, for
+                                // its own speaker-type command.
                                 if ((LastOpModeInt == (int)ParamId.PS2_EFFECT_3D && iDeviceType == (int)OutType.otInternal) ||
                                     (LastOpModeExt == (int)ParamId.PS2_EFFECT_3D && iDeviceType == (int)OutType.otExternal))
                                 {
@@ -2076,6 +2115,7 @@ namespace APO3GUI
                                     apoParams[(int)ParamId.PS2_EFFECT_SURR] = 1;
                                 }
                             }
+                            resetAllJustPressed = false;
 
                             // A value outside 0..3 sends no output type, although iDeviceType has
                             // already been changed above.

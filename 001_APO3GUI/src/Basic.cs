@@ -712,8 +712,8 @@ namespace APO3GUI
 
 			if (the_app.bPowerOn)
 			{
-                bVolMax = the_app.apoParams[(int)App.ApoCommand.apoPutTruVolume] == 1;
-                bBassBoost = the_app.apoParams[(int)App.ApoCommand.apoPutBassBoost] == 1;
+                bVolMax = the_app.apoParams[(int)App.ParamId.PS2_EFFECT_VOL] == 1;
+                bBassBoost = the_app.apoParams[(int)App.ParamId.PS2_EFFECT_BASS_BOOST] == 1;
 
 
                 try

@@ -131,8 +131,9 @@ namespace APO3GUI
                 }
                 else
                 {
-                    // With bIntelGui set, the equalizer is hidden and EqElements is not assigned
-                    // on this path.
+                    // With bIntelGui set, the equalizer is hidden, so there are no EQ elements to
+                    // enable or disable.
+                    EqElements = new FrameworkElement[0];
                     Grid_BG1.Visibility = Visibility.Collapsed;
                     Separator.Visibility = Visibility.Collapsed;
                     Advanced_Equalizer.Visibility = Visibility.Collapsed;
