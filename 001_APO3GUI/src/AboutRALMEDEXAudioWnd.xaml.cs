@@ -21,16 +21,16 @@ namespace APO3GUI
         {
             // The speaker view is picked by finding a localized speaker name in the panel label.
             // If neither name appears, no panel switch happens, but the dialog still hides.
-            if (the_app.StudioSoundPanel != null && the_app.iPanel == App.PanelId.RALMEDEX_APO3_GUI_PANEL_SPEAKERS)
+            if (the_app.StudioSoundPanel != null && (FenvaZa.Constants.PanelId)the_app.iPanel == FenvaZa.Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_SPEAKERS)
             {
                 if (the_app.StudioSoundPanel.LabelSpeakerType.Text.Contains(the_app.rm.GetString("ExternalSpeakers")))
-                    the_app.SwitchPanel(the_app.iPanel, FenvaZa.RalmedexApoCtrl.OutType.OUT_EXTSPK);
+                    the_app.SwitchPanel((FenvaZa.Constants.PanelId)the_app.iPanel, FenvaZa.RalmedexApoCtrl.OutType.otExternal);
                 else if (the_app.StudioSoundPanel.LabelSpeakerType.Text.Contains(the_app.rm.GetString("InternalSpeaker")))
-                    the_app.SwitchPanel(the_app.iPanel, FenvaZa.RalmedexApoCtrl.OutType.OUT_INTSPK);
+                    the_app.SwitchPanel((FenvaZa.Constants.PanelId)the_app.iPanel, FenvaZa.RalmedexApoCtrl.OutType.otInternal);
             }
             else
             {
-                the_app.SwitchPanel(the_app.iPanel, FenvaZa.RalmedexApoCtrl.OutType.OUT_RESTORE_MAIN);
+                the_app.SwitchPanel((FenvaZa.Constants.PanelId)the_app.iPanel, FenvaZa.RalmedexApoCtrl.OutType.otCount);
             }
             Hide();
         }

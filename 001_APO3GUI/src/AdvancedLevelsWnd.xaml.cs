@@ -49,9 +49,9 @@ namespace APO3GUI
             // use.
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_GET_TONECTRL_BASS, 0);
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_GET_TONECTRL_TREBLE, 0);
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_GET_TONECTRL_VOICE, 0);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoGetBass, 0);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoGetDefinition, 0);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoGetClarity, 0);
                 // Array order is bass, voice, treble (0, 1, 2), but apoParams holds bass at 4,
                 // treble at 5 and voice at 6, so indices 1 and 2 cross over.
                 Current_ToneCtrlBandGains[0] = (int)m_apoCtrl.apoParams[4];
@@ -64,9 +64,9 @@ namespace APO3GUI
         {
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_SET_TONECTRL_BASS, Current_ToneCtrlBandGains[0]);
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_SET_TONECTRL_VOICE, Current_ToneCtrlBandGains[1]);
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_SET_TONECTRL_TREBLE, Current_ToneCtrlBandGains[2]);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutBass, Current_ToneCtrlBandGains[0]);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutClarity, Current_ToneCtrlBandGains[1]);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutDefinition, Current_ToneCtrlBandGains[2]);
             }
         }
 
@@ -113,9 +113,9 @@ namespace APO3GUI
             parent_wnd = (StudioSoundWnd)Owner;
             if (parent_wnd != null)
             {
-                // A headphone endpoint returns the parent to the internal-speaker view, and every
-                // other endpoint type to the external-speaker view.
-                parent_wnd.SetupUI(parent_wnd.m_bIsHideTopButtons, m_DevEpType == FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_TYPE_HEADPHONE ? FenvaZa.RalmedexApoCtrl.OutType.OUT_INTSPK : FenvaZa.RalmedexApoCtrl.OutType.OUT_EXTSPK);
+                // The internal-speaker endpoint returns the parent to the internal-speaker view, and
+                // every other endpoint type to the external-speaker view.
+                parent_wnd.SetupUI(parent_wnd.m_bIsHideTopButtons, m_DevEpType == FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER ? FenvaZa.RalmedexApoCtrl.OutType.otInternal : FenvaZa.RalmedexApoCtrl.OutType.otExternal);
             }
             // Hide, not Close, because closing this window shuts down the application.
             Hide();
@@ -160,7 +160,7 @@ namespace APO3GUI
             // Firstly reset to default value
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_SET_RESTORE_DEFAULT_SETTINGS, 1);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutAdvLevelsDefault, 1);
             }
             // Init will get the default values
             GetToneCtrlValueFromApo();
@@ -179,7 +179,7 @@ namespace APO3GUI
             Current_ToneCtrlBandGains[0] = (int)slider.Value;
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_SET_TONECTRL_BASS, (int)slider.Value);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutBass, (int)slider.Value);
             }
         }
 
@@ -195,7 +195,7 @@ namespace APO3GUI
             Current_ToneCtrlBandGains[1] = (int)slider.Value;
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_SET_TONECTRL_VOICE, (int)slider.Value);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutClarity, (int)slider.Value);
             }
         }
 
@@ -205,7 +205,7 @@ namespace APO3GUI
             Current_ToneCtrlBandGains[2] = (int)slider.Value;
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.CTL_SET_TONECTRL_TREBLE, (int)slider.Value);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutDefinition, (int)slider.Value);
             }
         }
 
@@ -228,6 +228,8 @@ namespace APO3GUI
         #region private member variables
         private App the_app;
         private StudioSoundWnd parent_wnd;
+        private FenvaZa.RalmedexApoCtrl m_apoCtrl;
+        private FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType m_DevEpType;
         #endregion
 
     }   // class AdvancedLevelsWnd

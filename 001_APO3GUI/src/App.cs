@@ -590,7 +590,7 @@ namespace APO3GUI
         }
         
         // This function redraws the windows if the app has moved to another display.
-        static void PutWindowInValidLocation(Window w)
+        public void PutWindowInValidLocation(Window w)
         {
             // the window is off the screen.  To get it back into view,
             // set the top left corner to the minimum display position.

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using FenvaZa.RalmedexApoCtrl;
+using static FenvaZa.RalmedexApoCtrl;
 
 namespace APO3GUI
 {
@@ -12,6 +12,8 @@ namespace APO3GUI
     public partial class EqualizerWnd : Window
     {
         private App the_app;
+        private FenvaZa.RalmedexApoCtrl m_apoCtrl;
+        private RalmedexDeviceEndpointType m_DevEpType;
         private StudioSoundWnd parent_wnd;
         private const int GEQ_TOTAL_BANDS = 5;
 
@@ -77,11 +79,11 @@ namespace APO3GUI
         {
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_STATUS, (int)RalmedexTriStateControl.RALMEDEX_TRISTATE_VALUE_OFF);
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_INPUT_GEQ_STATUS, (int)RalmedexTriStateControl.RALMEDEX_TRISTATE_VALUE_OFF);
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_CENTER_GEQ_STATUS, (int)RalmedexTriStateControl.RALMEDEX_TRISTATE_VALUE_OFF);
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_SUBWOOFER_GEQ_STATUS, (int)RalmedexTriStateControl.RALMEDEX_TRISTATE_VALUE_OFF);
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_SURROUND_GEQ_STATUS, (int)RalmedexTriStateControl.RALMEDEX_TRISTATE_VALUE_OFF);
+                m_apoCtrl.ApoCommand(EApoCommand.apoGetGeq1, 0);
+                m_apoCtrl.ApoCommand(EApoCommand.apoGetGeq2, 0);
+                m_apoCtrl.ApoCommand(EApoCommand.apoGetGeq3, 0);
+                m_apoCtrl.ApoCommand(EApoCommand.apoGetGeq4, 0);
+                m_apoCtrl.ApoCommand(EApoCommand.apoGetGeq5, 0);
                 // apoParams 7 to 11 hold the bands in slider order, scaled by 10. Integer division
                 // truncates toward zero, so 125 gives 12 and -125 gives -12.
                 Current_GEQBandGains[0] = (int)m_apoCtrl.apoParams[7]/10;
@@ -97,11 +99,11 @@ namespace APO3GUI
             {
                 // The driver takes gains scaled by 10, so the slider range of -15 to 15 becomes
                 // -150 to 150.
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_100, Current_GEQBandGains[0] * 10);
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_300, Current_GEQBandGains[1] * 10);
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_1K, Current_GEQBandGains[2] * 10);
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_3K, Current_GEQBandGains[3] * 10);
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_10K, Current_GEQBandGains[4] * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq1, Current_GEQBandGains[0] * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq2, Current_GEQBandGains[1] * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq3, Current_GEQBandGains[2] * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq4, Current_GEQBandGains[3] * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq5, Current_GEQBandGains[4] * 10);
             }
         }
 
@@ -139,7 +141,7 @@ namespace APO3GUI
             if (parent_wnd != null)
             {
                 parent_wnd.SetupUI(parent_wnd.m_bIsHideTopButtons, 
-                                    m_DevEpType == RalmedexDeviceEndpointType.RALMEDEX_INTERNAL_SPK_ENDPOINT ? OutType.OUT_2_0_PEX : OutType.OUT_5_1);   
+                                    m_DevEpType == RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER ? OutType.otInternal : OutType.otExternal);   
             }
             // The window is hidden, not closed, because closing it runs onEqualizerWndClosed,
             // which closes the whole app.
@@ -186,7 +188,7 @@ namespace APO3GUI
             Text_Value_100Hz.Text = val.ToString("0");
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_100, (int)val * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq1, (int)val * 10);
             }
         }
         private void GEQ_300Hz_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -196,7 +198,7 @@ namespace APO3GUI
             Text_Value_300Hz.Text = val.ToString("0");
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_300, (int)val * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq2, (int)val * 10);
             }
         }
         private void GEQ_1KHz_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -206,7 +208,7 @@ namespace APO3GUI
             Text_Value_1KHz.Text = val.ToString("0");
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_1K, (int)val * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq3, (int)val * 10);
             }
         }
         private void GEQ_3KHz_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -216,7 +218,7 @@ namespace APO3GUI
             Text_Value_3KHz.Text = val.ToString("0");
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_3K, (int)val * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq4, (int)val * 10);
             }
         }
         private void GEQ_10KHz_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -226,7 +228,7 @@ namespace APO3GUI
             Text_Value_10KHz.Text = val.ToString("0");
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(ApoCommand.COMMAND_GEQ_BAND_10K, (int)val * 10);
+                m_apoCtrl.ApoCommand(EApoCommand.apoPutGeq5, (int)val * 10);
             }
         }
 

@@ -65,6 +65,7 @@ namespace APO3GUI
         }
 
         App the_app;
+        private RalmedexApoCtrl m_apoCtrl;
         HeadphoneXWnd parent_wnd;
         private SolidColorBrush orangeColor = new SolidColorBrush(Color.FromRgb(241, 101, 33));
         private SolidColorBrush yellowColor = new SolidColorBrush(Color.FromRgb(253, 184, 19));
@@ -101,7 +102,7 @@ namespace APO3GUI
             parent_wnd = (HeadphoneXWnd)Owner;
 
             OEMHeadphoneList = new ArrayList();
-            m_apoCtrl = (RalmedexApoCtrl)(the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEXEndpointTypePlayback));
+            m_apoCtrl = (RalmedexApoCtrl)(the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES));
             if (m_apoCtrl != null)
             {
                 // The engine's headphone data is refreshed first so the GetHeadphoneIdbyName
@@ -240,7 +241,7 @@ namespace APO3GUI
 
         public void UpdateCurrentHpSelectionApo()
         {
-            m_apoCtrl = (RalmedexApoCtrl)(the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEXEndpointTypePlayback));
+            m_apoCtrl = (RalmedexApoCtrl)(the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES));
             // A list of at most one entry means the constructor ran without an engine, so only the
             // speaker entry could be added. The flag is cleared before Refresh so the rebuild
             // happens once.
@@ -274,13 +275,13 @@ namespace APO3GUI
                 int headphoneEQId = -1;
                 // The command's reply is read back from apoParams at index 16 straight after the
                 // call.
-                m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.ApoCommandGetCurrentHeadphone, 0);
+                m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoGetHpEq, 0);
                 headphoneEQId = (int)(m_apoCtrl.apoParams[16L]);
 
                 // Device type 2 is the external-speaker setting and 1 the headphone setting. In
                 // speaker mode the entry is found by its label, because its EQ id of -1 never
                 // matches the headphoneEQId >= 0 branch below.
-                if (m_apoCtrl.iDeviceType == 2)
+                if (m_apoCtrl.IDeviceType == 2)
                 {
                     for (int i = 0; i < OEMHeadphoneList.Count; i++)
                     {
@@ -398,20 +399,20 @@ namespace APO3GUI
                 {
                     // The speaker mode is switched only when it differs, so re-selecting the same
                     // kind does not dispatch a change.
-                    if (m_apoCtrl.iDeviceType != 2)
+                    if (m_apoCtrl.IDeviceType != 2)
                     {
                         m_apoCtrl.DispatchSpeakerChange(2);  // switch to external speaker setting
                     }
                 }
                 else
                 {
-                    if (m_apoCtrl.iDeviceType != 1)
+                    if (m_apoCtrl.IDeviceType != 1)
                     {
                         m_apoCtrl.DispatchSpeakerChange(1);  // switch to headphone setting
                     }
                     // The EQ id is sent after the switch to headphone mode, and on every headphone
                     // selection even when the mode was already 1.
-                    m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.ApoCommandSetCurrentHeadphone, SelectedHeadphoneInfo.headphoneEqId);
+                    m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutHpEq, SelectedHeadphoneInfo.headphoneEqId);
                 }
                 parent_wnd = (HeadphoneXWnd)Owner;
                 if (parent_wnd != null)
@@ -423,7 +424,7 @@ namespace APO3GUI
 
         public void SetupUI()
         {
-            m_apoCtrl = (RalmedexApoCtrl)(the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEXEndpointTypePlayback));
+            m_apoCtrl = (RalmedexApoCtrl)(the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES));
             // The starting selection is captured for Cancel only once. Later SetupUI calls from
             // the page arrows must not overwrite it.
             if (bFirstRun)
@@ -564,11 +565,11 @@ namespace APO3GUI
                     // Overwrite mode and headphone then change to mode speaker cannot change to selected headphone.
                     // It will show headphone name dispite load internal speaker. So force show External.
                     if ((CurrentSelectedHeadphone != PreviousSelectedHeadphone) &&
-                            (m_apoCtrl.iDeviceType == 1))
+                            (m_apoCtrl.IDeviceType == 1))
                     {
                         PreviousSelectedHeadphone = (ApoSelectedHeadphone != CurrentSelectedHeadphone) ? ApoSelectedHeadphone : CurrentSelectedHeadphone;
                     }
-                    else if (m_apoCtrl.iDeviceType == 2)
+                    else if (m_apoCtrl.IDeviceType == 2)
                     {
                         PreviousSelectedHeadphone = ApoSelectedHeadphone;
                     }

@@ -13,6 +13,7 @@ namespace APO3GUI
     public partial class HeadphoneXWnd : Window
     {
         private App the_app;
+        private FenvaZa.RalmedexApoCtrl m_apoCtrl;
         /// <summary>
         /// This is null until the first content mode click; see ContentMode_MouseUp.
         /// </summary>
@@ -67,7 +68,7 @@ namespace APO3GUI
             the_app = (App)Application.Current;
             // The control may be null here. SetupUI and GetCurrentSelectedModeFromApo fetch it
             // again, and every use in this file first checks for null or comes after such a fetch.
-            m_apoCtrl = the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_MAIN);
+            m_apoCtrl = the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
 
             BitmapImageBackgroundAutomatic = new BitmapImage(new Uri(@"ui_images/ralmedex_talisker_bg_main_678x426.jpg", UriKind.Relative));
             BitmapImageBackgroundMusic = new BitmapImage(new Uri(@"ui_images/ralmedex_talisker_bg_music_678x426.jpg", UriKind.Relative));
@@ -124,11 +125,11 @@ namespace APO3GUI
             SetupButtonDisplay();
 
             // use this APO CTRL to check for the main device latest status.
-            m_apoCtrl = the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_MAIN);
+            m_apoCtrl = the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             // The headphone label is only retitled when the top buttons are shown.
             if (m_apoCtrl != null && TopButtonHeadphones.Visibility == Visibility.Visible)
             {
-                if (m_apoCtrl.iDeviceType == (int)DeviceSupport.DeviceOutType.TYPE_SPEAKER)
+                if (m_apoCtrl.IDeviceType == (int)DeviceSupport.DeviceOutType.TYPE_SPEAKER)
                 {
                     LabelHeadphones.Text = the_app.rm.GetString("ExternalSpeakers");
                 }
@@ -176,7 +177,7 @@ namespace APO3GUI
                         // An active device shows the message only when its channel configuration
                         // is more than two channels. Collapsed is used here, Hidden in the branch
                         // above; both count as not visible to the click handlers.
-                        LabelUserMessage.Visibility = m_apoCtrl.DeviceEpChCfg == FenvaZa.RalmedexApoCtrl.EndpointChannelConfiguration.RALMEDEX_EP_CH_2_OR_LESS 
+                        LabelUserMessage.Visibility = m_apoCtrl.DeviceEpChCfg == FenvaZa.RalmedexApoCtrl.EndpointChannelConfiguration.kSTEREO 
                             ? Visibility.Collapsed : Visibility.Visible;
                         if(LabelUserMessage.Visibility == Visibility.Visible)
                         {
@@ -290,7 +291,7 @@ namespace APO3GUI
         public ContentModeWnd.SupportedContentMode GetCurrentSelectedModeFromApo()
         {
             // use this APO CTRL to check for the main device latest status.
-            m_apoCtrl = the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_MAIN);
+            m_apoCtrl = the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             // Entertainment is the fallback. This method only returns ENTERTAINMENT,
             // COMMUNICATIONS, GAMES or SPORTS. With no control, a previous Sports or Games choice
             // is kept and any other choice becomes Entertainment.
@@ -311,25 +312,25 @@ namespace APO3GUI
             if (m_apoCtrl != null)
             {
                 //updates the apo parameter array with current Content Mode settings
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.RALMEDEX_APO_UI_COMMAND_GET, 0);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoGetParams, 0);
 
                 // apoParams is read only after the GET above has refreshed it. Any value not
                 // matched below, including Music, leaves the Entertainment fallback.
-                long lContentModeApo = m_apoCtrl.apoParams[App.APO_INDEX_CONTENT_MODE];
+                long lContentModeApo = m_apoCtrl.apoParams[(int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_OPERATION_MODE];
 
                 switch (lContentModeApo)
                 {
-                    case (long)FenvaZa.RalmedexApoCtrlInterOp.ContentModeOption.RalmedexContentMode_Automatic:
+                    case (long)FenvaZa.RalmedexApoCtrl.OperatingMode._eCount:
                         // Automatic is shown as Entertainment.
                         retCM = ContentModeWnd.SupportedContentMode.CONTENT_MODE_ENTERTAINMENT;// always show ENTERTAINMENT for any AUTO content mode selections
                         break;
-                    case (long)FenvaZa.RalmedexApoCtrlInterOp.ContentModeOption.RalmedexContentMode_Comm:
+                    case (long)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeCommunication:
                         retCM = ContentModeWnd.SupportedContentMode.CONTENT_MODE_COMMUNICATIONS;
                         break;
-                    case (long)FenvaZa.RalmedexApoCtrlInterOp.ContentModeOption.RalmedexContentMode_Games:
+                    case (long)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeGames:
                         retCM = ContentModeWnd.SupportedContentMode.CONTENT_MODE_GAMES;
                         break;
-                    case (long)FenvaZa.RalmedexApoCtrlInterOp.ContentModeOption.RalmedexContentMode_Sports:
+                    case (long)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeSports:
                         retCM = ContentModeWnd.SupportedContentMode.CONTENT_MODE_SPORTS;
                         break;
                     default:
@@ -395,7 +396,7 @@ namespace APO3GUI
                 // previous value is kept, which at first is the panel's SelectedStereoMode from
                 // the constructor. A parameter value outside the three cases leaves the image and
                 // label unchanged.
-                CurrentSelectedStereoMode = (StereoPreferenceWnd.SupportedStereoMode)m_apoCtrl.apoParams[App.APO_INDEX_SF_STEREO_MODES];
+                CurrentSelectedStereoMode = (StereoPreferenceWnd.SupportedStereoMode)m_apoCtrl.apoParams[(int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_STEREO_MODE_ID];
             }
 
             LabelStereoPref.Text = the_app.rm.GetString("StereoPref");
@@ -423,7 +424,7 @@ namespace APO3GUI
         private void x_MouseUp(object sender, MouseButtonEventArgs e)
         {
             // do not close if tray icon is selected, minimize to tray
-            if (App.ShowTrayIcon)
+            if (App.ShowTaskbarIcon)
             {
                 // Tray mode keeps this window alive but hidden and out of the taskbar and ALT+TAB.
                 // Closed is not raised, so the app keeps running.
@@ -457,31 +458,31 @@ namespace APO3GUI
             {
                 // Only this first GetApoCtrl result is null-checked; the calls inside fetch the
                 // same endpoint again.
-                if (the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_SPEAKER) != null) 
+                if (the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS) != null) 
                 {
                     // Set the Speaker output route
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_SPEAKER)
-                            .DispatchSpeakerChange((int)FenvaZa.RalmedexApoCtrlInterOp.OutputDevice.RalmedexOutputDevice_Speaker);
+                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
+                            .DispatchSpeakerChange((int)FenvaZa.RalmedexApoCtrl.OutType.otExternal);
                     // The route is dispatched first, then a SET is sent for the
                     // APO_INDEX_OUTPUT_DEVICE parameter. Keep this order.
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_SPEAKER)
-                        .apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.RALMEDEX_APO_UI_COMMAND_SET, (int)App.APO_INDEX_OUTPUT_DEVICE);
+                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
+                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_OUT_TYPE);
                 }
             }
             else // Going to Headphones 
             {
-                if (the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_HEADPHONE) != null) 
+                if (the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES) != null) 
                 {
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_HEADPHONE)
-                            .DispatchSpeakerChange((int)FenvaZa.RalmedexApoCtrlInterOp.OutputDevice.RalmedexOutputDevice_Headphone);
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_HEADPHONE)
-                            .apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.RALMEDEX_APO_UI_COMMAND_SET, (int)App.APO_INDEX_OUTPUT_DEVICE);
+                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
+                            .DispatchSpeakerChange((int)FenvaZa.RalmedexApoCtrl.OutType.otHeadphone);
+                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
+                            .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_OUT_TYPE);
                 }
             }
             // The target panel is stored before SetUI, so that rebuild sees it. Both run even when
             // no endpoint control was found.
-            the_app.m_targetPanel = App.PanelId.RALMEDEX_APO3_GUI_PANEL_SPEAKERS;
-            the_app.SetUI();
+            the_app.m_targetPanel = FenvaZa.Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_SPEAKERS;
+            the_app.SetPanelUI();
 
             e.Handled = true;
         }
@@ -660,29 +661,29 @@ namespace APO3GUI
                 {   // Update the Speaker DD EPresult only
                     // With the top buttons shown, EP_RESULT goes to whichever of the speaker or
                     // headphone endpoints the label selects, and then to the main endpoint.
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_SPEAKER)
-                        .apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.RALMEDEX_APO_UI_COMMAND_SET, (int)App.APO_INDEX_EP_RESULT);
+                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
+                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)App.APO_INDEX_EP_RESULT);
 
                 }
                 else //Currently in Headphone output 
                 {   // Update the Headphone DD EPresult only
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_HEADPHONE)
-                        .apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.RALMEDEX_APO_UI_COMMAND_SET, (int)App.APO_INDEX_EP_RESULT);
+                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
+                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)App.APO_INDEX_EP_RESULT);
                 }
 
                 // Update the Main DD EPresult
-                the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_DEVICE_ENDPOINT_MAIN).
-                        apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.RALMEDEX_APO_UI_COMMAND_SET, (int)App.APO_INDEX_EP_RESULT);
+                the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES).
+                        ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)App.APO_INDEX_EP_RESULT);
             }
             else if (m_apoCtrl != null) // only update on the particular DD device.
             {
                 // With the top buttons hidden, only the main control is updated. If it is null,
                 // nothing is sent, but the panel still switches to off below.
-                m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.RALMEDEX_APO_UI_COMMAND_SET, (int)App.APO_INDEX_EP_RESULT);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)App.APO_INDEX_EP_RESULT);
             }
             // This runs on both branches, so the window always switches to the off panel after the
             // guard above.
-            the_app.SwitchPanel(App.PanelId.RALMEDEX_APO3_GUI_PANEL_OFF, FenvaZa.RalmedexApoCtrl.OutType.TYPE_OFF);
+            the_app.SwitchPanel(FenvaZa.Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_OFF, FenvaZa.RalmedexApoCtrl.OutType.otCount);
         }
 
         private void AboutRALMEDEXAudio_MouseUp(object sender, MouseButtonEventArgs e)

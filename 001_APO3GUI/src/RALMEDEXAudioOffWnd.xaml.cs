@@ -3,7 +3,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
-using FenvaZa.RalmedexApoCtrl;
+using static FenvaZa.RalmedexApoCtrl;
 
 namespace APO3GUI
 {
@@ -13,6 +13,9 @@ namespace APO3GUI
     public partial class RALMEDEXAudioOffWnd : Window
     {
         private App the_app;
+        private FenvaZa.RalmedexApoCtrl m_apoCtrlSpeaker;
+        private FenvaZa.RalmedexApoCtrl m_apoCtrlHeadphone;
+        private FenvaZa.RalmedexApoCtrl m_apoCtrlIntSpk;
         private AboutRALMEDEXAudioWnd AboutRALMEDEXAudioPanel;        
         private SolidColorBrush darkGrayColor;
         private SolidColorBrush lightGrayColor;
@@ -23,9 +26,9 @@ namespace APO3GUI
             lightGrayColor = new SolidColorBrush(Color.FromRgb(224, 224, 224));
             // Initialize logic
             the_app = (Application.Current as App);
-            m_apoCtrlSpeaker = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_SPEAKER_ENDPOINT);
-            m_apoCtrlHeadphone = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_HEADPHONE_ENDPOINT);
-            m_apoCtrlIntSpk = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_INTERNAL_SPK_ENDPOINT);
+            m_apoCtrlSpeaker = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
+            m_apoCtrlHeadphone = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
+            m_apoCtrlIntSpk = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
 
             AboutRALMEDEXAudioPanel = new AboutRALMEDEXAudioWnd();
             InitializeComponent();
@@ -44,9 +47,9 @@ namespace APO3GUI
             SetupButtonDisplay();
             // These are re-read on every SetupUI, so Power_MouseUp uses what GetApoCtrl returns
             // now rather than at construction.
-            m_apoCtrlSpeaker = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_SPEAKER_ENDPOINT);
-            m_apoCtrlHeadphone = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_HEADPHONE_ENDPOINT);
-            m_apoCtrlIntSpk = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_INTERNAL_SPK_ENDPOINT);
+            m_apoCtrlSpeaker = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
+            m_apoCtrlHeadphone = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
+            m_apoCtrlIntSpk = the_app.GetApoCtrl(RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
         }
         private void SetupButtonDisplay()
         {
@@ -106,28 +109,28 @@ namespace APO3GUI
             // order, that reports being the default endpoint. If none does, every non-null control
             // gets the command.
             if (m_apoCtrlSpeaker != null && m_apoCtrlSpeaker.IsDefaultEndpoint())
-                m_apoCtrlSpeaker.apoCommand(ApoCommand.COMMAND_TRUE_SURROUND_GLOBAL_STATUS,
+                m_apoCtrlSpeaker.ApoCommand(EApoCommand.apoPutEnable,
                     1);
             else if (m_apoCtrlHeadphone != null && m_apoCtrlHeadphone.IsDefaultEndpoint())
-                m_apoCtrlHeadphone.apoCommand(ApoCommand.COMMAND_TRUE_SURROUND_GLOBAL_STATUS,
+                m_apoCtrlHeadphone.ApoCommand(EApoCommand.apoPutEnable,
                     1);
             else if (m_apoCtrlIntSpk != null && m_apoCtrlIntSpk.IsDefaultEndpoint())
-                m_apoCtrlIntSpk.apoCommand(ApoCommand.COMMAND_TRUE_SURROUND_GLOBAL_STATUS,
+                m_apoCtrlIntSpk.ApoCommand(EApoCommand.apoPutEnable,
                     1);
             else
             {
                 if (m_apoCtrlIntSpk != null)
-                    m_apoCtrlIntSpk.apoCommand(ApoCommand.COMMAND_TRUE_SURROUND_GLOBAL_STATUS,
+                    m_apoCtrlIntSpk.ApoCommand(EApoCommand.apoPutEnable,
                         1);
                 if (m_apoCtrlHeadphone != null)
-                    m_apoCtrlHeadphone.apoCommand(ApoCommand.COMMAND_TRUE_SURROUND_GLOBAL_STATUS,
+                    m_apoCtrlHeadphone.ApoCommand(EApoCommand.apoPutEnable,
                         1); 
                 if (m_apoCtrlSpeaker != null)
-                    m_apoCtrlSpeaker.apoCommand(ApoCommand.COMMAND_TRUE_SURROUND_GLOBAL_STATUS,
+                    m_apoCtrlSpeaker.ApoCommand(EApoCommand.apoPutEnable,
                         1);                 
             }
             // This runs even when all three controls are null and no command was sent.
-            the_app.SetUI();
+            the_app.SetPanelUI();
         }
 
         private void RALMEDEXAudioOffWndMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -144,7 +147,7 @@ namespace APO3GUI
         {
             // With a tray icon the window is only hidden and dropped from the taskbar, so the app
             // keeps running.
-            if (App.ShowTrayIcon)
+            if (App.ShowTaskbarIcon)
             {
                 ShowInTaskbar = false;
                 the_app.SetTaskBarAppEnableStatus(false);

@@ -12,6 +12,9 @@ namespace APO3GUI
     public partial class RestoreDefaultDlgWnd : Window
     {
         private App the_app;
+        private RalmedexApoCtrl m_apoCtrlSpeaker;
+        private RalmedexApoCtrl m_apoCtrlHeadphone;
+        private RalmedexApoCtrl m_apoCtrlIntSpk;
 
         /// <summary>
         /// Controllers for all three outputs are fetched here and again in SetupUI. Any of them may
@@ -21,9 +24,9 @@ namespace APO3GUI
         {
             the_app = (App)App.Current;
 
-            m_apoCtrlSpeaker = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDevEndpointSpeaker);
-            m_apoCtrlHeadphone = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDevEndpointHeadphone);
-            m_apoCtrlIntSpk = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDevEndpointInternalSpeaker);
+            m_apoCtrlSpeaker = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
+            m_apoCtrlHeadphone = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
+            m_apoCtrlIntSpk = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
 
             InitializeComponent();
         }
@@ -34,9 +37,9 @@ namespace APO3GUI
         /// </summary>
         public void SetupUI()
         {
-            m_apoCtrlSpeaker = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDevEndpointSpeaker);
-            m_apoCtrlHeadphone = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDevEndpointHeadphone);
-            m_apoCtrlIntSpk = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDevEndpointInternalSpeaker);
+            m_apoCtrlSpeaker = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
+            m_apoCtrlHeadphone = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
+            m_apoCtrlIntSpk = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
 
             SetupButtonDisplay();
         }
@@ -46,7 +49,7 @@ namespace APO3GUI
         /// </summary>
         private void BacktoParentWnd()
         {
-            the_app.SetUI();
+            the_app.SetPanelUI();
             this.Hide();
         }
 
@@ -73,7 +76,7 @@ namespace APO3GUI
 
             if (m_apoCtrlSpeaker != null)
             {
-                m_apoCtrlSpeaker.apoCommand(RalmedexApoCtrl.ApoCommand.ApoRestoreDefaults, 1);
+                m_apoCtrlSpeaker.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutDefault, 1);
                 firstchecked = true;
             }
 
@@ -85,7 +88,7 @@ namespace APO3GUI
                 if ((!firstchecked) ||
                     (firstchecked && (m_apoCtrlHeadphone.apoEndpoint.RegistryPath != m_apoCtrlSpeaker.apoEndpoint.RegistryPath)))
                 {
-                    m_apoCtrlHeadphone.apoCommand(RalmedexApoCtrl.ApoCommand.ApoRestoreDefaults, 1);
+                    m_apoCtrlHeadphone.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutDefault, 1);
                 }
                 firstchecked = true;
             }
@@ -99,23 +102,23 @@ namespace APO3GUI
                 // sent.
                 if (!firstchecked)
                 {
-                    m_apoCtrlIntSpk.apoCommand(RalmedexApoCtrl.ApoCommand.ApoRestoreDefaults, 1);
+                    m_apoCtrlIntSpk.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutDefault, 1);
                 }
                 else if ((m_apoCtrlHeadphone != null) && (m_apoCtrlSpeaker == null) &&
                           (m_apoCtrlHeadphone.apoEndpoint.RegistryPath != m_apoCtrlIntSpk.apoEndpoint.RegistryPath))
                 {
-                    m_apoCtrlIntSpk.apoCommand(RalmedexApoCtrl.ApoCommand.ApoRestoreDefaults, 1);
+                    m_apoCtrlIntSpk.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutDefault, 1);
                 }
                 else if ((m_apoCtrlHeadphone == null) && (m_apoCtrlSpeaker != null) &&
                          (m_apoCtrlSpeaker.apoEndpoint.RegistryPath != m_apoCtrlIntSpk.apoEndpoint.RegistryPath))
                 {
-                    m_apoCtrlIntSpk.apoCommand(RalmedexApoCtrl.ApoCommand.ApoRestoreDefaults, 1);
+                    m_apoCtrlIntSpk.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutDefault, 1);
                 }
                 else if ((m_apoCtrlHeadphone != null) && (m_apoCtrlSpeaker != null) &&
                          (m_apoCtrlHeadphone.apoEndpoint.RegistryPath != m_apoCtrlIntSpk.apoEndpoint.RegistryPath) &&
                          (m_apoCtrlIntSpk.apoEndpoint.RegistryPath != m_apoCtrlSpeaker.apoEndpoint.RegistryPath))
                 {
-                    m_apoCtrlIntSpk.apoCommand(RalmedexApoCtrl.ApoCommand.ApoRestoreDefaults, 1);
+                    m_apoCtrlIntSpk.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutDefault, 1);
                 }            
             }            
             BacktoParentWnd();

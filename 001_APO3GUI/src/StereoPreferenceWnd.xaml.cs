@@ -14,6 +14,7 @@ namespace APO3GUI
     public partial class StereoPreferenceWnd : Window
     {
         App the_app;
+        private RalmedexApoCtrl m_apoCtrl;
         private HeadphoneXWnd parent_wnd;
         private SolidColorBrush orangeColor = new SolidColorBrush(Color.FromRgb(241, 101, 33));
         private SolidColorBrush yellowColor = new SolidColorBrush(Color.FromRgb(253, 184, 19));
@@ -48,7 +49,7 @@ namespace APO3GUI
         public StereoPreferenceWnd()
         {
             the_app = (App)App.Current;
-            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDevEndpointHeadphone);
+            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
 
             // Owner cannot be assigned before the constructor returns, so this is null here. The
             // methods that need the parent read Owner again.
@@ -75,7 +76,7 @@ namespace APO3GUI
         /// </summary>
         public void SetupUI()
         {
-            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDevEndpointHeadphone);
+            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             SetupButtonDisplay();
             PreviousSelectedStereoMode = SelectedStereoMode;
             SwitchToSelectedStereoMode(false);
@@ -86,17 +87,17 @@ namespace APO3GUI
         /// </summary>
         public void UpdateCurrentStereoModefromApo(bool set = false)
         {
-            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDevEndpointHeadphone);
+            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             if (m_apoCtrl != null)
             {
-                m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.ApoGetParams, 0);
+                m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoGetParams, 0);
                 // The parameter is cast straight to the enum with no range check. A value outside
                 // 0 to 2 matches no case in SwitchToSelectedStereoMode, so every option is drawn
                 // unselected.
-                SelectedStereoMode = (StereoPreferenceWnd.SupportedStereoMode)(int)m_apoCtrl.apoParams[Constant.STEREOS_MODE_KEY];
+                SelectedStereoMode = (StereoPreferenceWnd.SupportedStereoMode)(int)m_apoCtrl.apoParams[(int)RalmedexApoCtrl.ParamId.RALMEDEX_APO_STEREO_MODE_ID];
                 if(set)
                 {
-                    m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.ApoStereoMode, (int)SelectedStereoMode);
+                    m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutStereoMode, (int)SelectedStereoMode);
                 }
             }
         }
@@ -145,7 +146,7 @@ namespace APO3GUI
                     LabelStereoModeWide.Foreground = orangeColor;
                     if(updateApo && m_apoCtrl !=null)
                     {
-                        m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.ApoStereoMode, (int)StereoPreferenceWnd.SupportedStereoMode.STEREO_MODE_WIDE);
+                        m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutStereoMode, (int)StereoPreferenceWnd.SupportedStereoMode.STEREO_MODE_WIDE);
                     }
                     break;
                 case StereoPreferenceWnd.SupportedStereoMode.STEREO_MODE_FRONT:
@@ -153,7 +154,7 @@ namespace APO3GUI
                     LabelStereoModeFront.Foreground = orangeColor;
                     if(updateApo && m_apoCtrl !=null)
                     {
-                        m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.ApoStereoMode, (int)StereoPreferenceWnd.SupportedStereoMode.STEREO_MODE_FRONT);
+                        m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutStereoMode, (int)StereoPreferenceWnd.SupportedStereoMode.STEREO_MODE_FRONT);
                     }
                  
                     break;
@@ -162,7 +163,7 @@ namespace APO3GUI
                     LabelStereoModeTraditional.Foreground = orangeColor;
                     if(updateApo && m_apoCtrl !=null)
                     {
-                        m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.ApoStereoMode, (int)StereoPreferenceWnd.SupportedStereoMode.STEREO_MODE_TRADITIONAL);
+                        m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutStereoMode, (int)StereoPreferenceWnd.SupportedStereoMode.STEREO_MODE_TRADITIONAL);
                     }
                     break;
             }

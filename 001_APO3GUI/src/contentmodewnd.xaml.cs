@@ -13,6 +13,7 @@ namespace APO3GUI
     public partial class ContentModeWnd : Window
     {
         private App the_app;
+        private FenvaZa.RalmedexApoCtrl m_apoCtrl;
         private HeadphoneXWnd parent_wnd;
         private SolidColorBrush orangeColor = new SolidColorBrush(Color.FromRgb((byte)241, (byte)101, (byte)33));
         private SolidColorBrush yellowColor = new SolidColorBrush(Color.FromRgb((byte)253, (byte)184, (byte)19));
@@ -39,7 +40,7 @@ namespace APO3GUI
         public ContentModeWnd()
         {
             this.the_app = (App)Application.Current;
-            this.m_apoCtrl = this.the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDeviceEndpointType_Render);
+            this.m_apoCtrl = this.the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
 
             // A newly constructed window has no Owner yet, so this is null at this point. Later
             // methods read Owner again before they use it.
@@ -58,7 +59,7 @@ namespace APO3GUI
         /// </summary>
         public void SetupUI()
         {
-            this.m_apoCtrl = this.the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDeviceEndpointType_Render);
+            this.m_apoCtrl = this.the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             if (this.m_apoCtrl != null)
             {
                 // If no controller is available, the last selection in this session is kept
@@ -76,11 +77,11 @@ namespace APO3GUI
         public SupportedContentMode GetCurrentSelectedModeFromApo()
         {
             SupportedContentMode detectedMode = SupportedContentMode.CONTENT_MODE_ENTERTAINMENT;
-            this.m_apoCtrl = this.the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RalmedexDeviceEndpointType_Render);
+            this.m_apoCtrl = this.the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             if (this.m_apoCtrl != null)
             {
                 //update some properties
-                this.m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.APO_CMND_GET_SETTINGS, 0);
+                this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoGetParams, 0);
                 // The settings are fetched first so that apoParams holds the driver's current
                 // values. Entry 15 carries the content-profile code.
                 long content_mode = (long)this.m_apoCtrl.apoParams[15L];
@@ -115,16 +116,16 @@ namespace APO3GUI
                 switch (TargetContentMode)
                 {
                     case SupportedContentMode.CONTENT_MODE_COMMUNICATIONS:
-                        this.m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.APO_CMND_CHANGE_CONTENT_PROFILE, 6);
+                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, 6);
                         break;
                     case SupportedContentMode.CONTENT_MODE_GAMES:
-                        this.m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.APO_CMND_CHANGE_CONTENT_PROFILE, 4);
+                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, 4);
                         break;
                     case SupportedContentMode.CONTENT_MODE_ENTERTAINMENT:
-                        this.m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.APO_CMND_CHANGE_CONTENT_PROFILE, 3);
+                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, 3);
                         break;
                     case SupportedContentMode.CONTENT_MODE_SPORTS:
-                        this.m_apoCtrl.apoCommand(FenvaZa.RalmedexApoCtrl.ApoCommand.APO_CMND_CHANGE_CONTENT_PROFILE, 5);
+                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, 5);
                         break;
                 }
                 //Update main window content mode button

@@ -13,6 +13,7 @@ namespace APO3GUI
     public partial class StudioSoundWnd : Window
     {
         private App the_app = (App)Application.Current;
+        private RalmedexApoCtrl m_apoCtrl;
         /// <summary>
         /// Orange marks an enabled effect canvas. The same RGB 241, 101, 33 is used inline for the
         /// top button highlight.
@@ -56,7 +57,7 @@ namespace APO3GUI
         public StudioSoundWnd()
         {
             // This is the default endpoint until SetupUI chooses one from the device type.
-            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
 
             BitmapImageBackgroundMain = new BitmapImage(new Uri(@"ui_images/ralmedex_talisker_bg_main_678x426.jpg",
                                              UriKind.Relative));
@@ -73,8 +74,8 @@ namespace APO3GUI
             BitmapImageHeadphone = new BitmapImage(new Uri(@"ui_images/ralmedex_standard_overear_small.png",
                                              UriKind.Relative));
 
-            EqualizerPanel = new EqualizerWnd(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
-            AdvancedLevelsPanel = new AdvancedLevelsWnd(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+            EqualizerPanel = new EqualizerWnd(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+            AdvancedLevelsPanel = new AdvancedLevelsWnd(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
             AboutRALMEDEXAudioPanel = new AboutRALMEDEXAudioWnd();
             RestoreDefaultDlgPanel = new RestoreDefaultDlgWnd();
 
@@ -89,15 +90,15 @@ namespace APO3GUI
         //     For example when currently OK player not exists, there isn't any Apo Object yet, 
         //     then we can specify one for GUI display.
         //
-        public void SetupUI(Boolean bIsHideTopButtons, RalmedexApoCtrl.OutType deviceType = RalmedexApoCtrl.OutType.UNKNOWN)
+        public void SetupUI(Boolean bIsHideTopButtons, RalmedexApoCtrl.OutType deviceType = RalmedexApoCtrl.OutType.otCount)
         {
             // EXTERNAL_SPEAKERS maps to the loopback endpoint, and every other type, UNKNOWN
             // included, maps to the client stream endpoint. The equalizer and levels panels use
             // the same pairing.
-            if (deviceType == RalmedexApoCtrl.OutType.EXTERNAL_SPEAKERS)
-                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN);
+            if (deviceType == RalmedexApoCtrl.OutType.otExternal)
+                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             else
-                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
 
             m_bIsHideTopButtons = bIsHideTopButtons;
             // The highlight from an earlier call is cleared here. It is reapplied below only for
@@ -117,7 +118,7 @@ namespace APO3GUI
             }
 
             // This must run before the label checks below. It resets LabelHeadphones to
-            // "Headphones", sets LabelSpeakerType from m_apoCtrl.iDeviceType, and hides the
+            // "Headphones", sets LabelSpeakerType from m_apoCtrl.IDeviceType, and hides the
             // selection arrow and hand cursors. The steps below then override those values as
             // needed.
             SetupButtonDisplay();
@@ -128,8 +129,8 @@ namespace APO3GUI
                 // EXTERNAL_SPEAKERS, the button reads "ExternalSpeakers". Headphones_MouseUp and
                 // Speakers_MouseUp test for that text to decide whether a switch is possible, so
                 // changing these strings changes their behaviour.
-                RalmedexApoCtrl apoHeaphone = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN);
-                if (apoHeaphone != null && apoHeaphone.iDeviceType == (int)RalmedexApoCtrl.OutType.EXTERNAL_SPEAKERS)
+                RalmedexApoCtrl apoHeaphone = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
+                if (apoHeaphone != null && apoHeaphone.IDeviceType == (int)RalmedexApoCtrl.OutType.otExternal)
                 {
                     LabelHeadphones.Text = the_app.rm.GetString("ExternalSpeakers");
                 }
@@ -138,9 +139,9 @@ namespace APO3GUI
                     LabelHeadphones.Text = the_app.rm.GetString("Headphones");
                 }
 
-                if (deviceType == RalmedexApoCtrl.OutType.EXTERNAL_SPEAKERS)
+                if (deviceType == RalmedexApoCtrl.OutType.otExternal)
                 {
-                    m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN);
+                    m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
 
                     TopButtonHeadphones.Background = new SolidColorBrush(Color.FromArgb(255, 241, 101, 33));    // Highlight
                     TopButtonSpeakers.Background = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
@@ -200,7 +201,7 @@ namespace APO3GUI
                     // On an active endpoint the message shows only when the channel configuration
                     // is not SPEAKER_EPCHCFG_MIN. Collapsed is not Visible, so it unlocks the
                     // handlers the same way Hidden does.
-                    LabelUserMessage.Visibility = (m_apoCtrl.DeviceEpChCfg == RalmedexApoCtrl.EndpointChannelConfiguration.SPEAKER_EPCHCFG_MIN)
+                    LabelUserMessage.Visibility = (m_apoCtrl.DeviceEpChCfg == RalmedexApoCtrl.EndpointChannelConfiguration.kSTEREO)
                         ? Visibility.Collapsed
                         : Visibility.Visible;
 
@@ -214,17 +215,17 @@ namespace APO3GUI
             {
                 // With no APO control the message is always shown and both top buttons are hidden.
                 // The panel stays locked until SetupUI runs again with an endpoint present.
-                if (deviceType == RalmedexApoCtrl.OutType.INTERNAL_SPEAKERS)
+                if (deviceType == RalmedexApoCtrl.OutType.otInternal)
                 {
                     LabelUserMessage.Text = the_app.rm.GetString("InternalSpeakerInActive");
                     LabelSpeakerType.Text = the_app.rm.GetString("InternalSpeaker");
                 }
-                else if (deviceType == RalmedexApoCtrl.OutType.EXTERNAL_SPEAKERS)
+                else if (deviceType == RalmedexApoCtrl.OutType.otExternal)
                 {
                     LabelUserMessage.Text = the_app.rm.GetString("ExternalSpeakerInActive");
                     LabelSpeakerType.Text = the_app.rm.GetString("ExternalSpeakers");
                 }
-                else if (deviceType == RalmedexApoCtrl.OutType.UNKNOWN)
+                else if (deviceType == RalmedexApoCtrl.OutType.otCount)
                 {
                     // With no control, SetupButtonDisplay does not touch LabelSpeakerType, so this
                     // reads the text left from the previous setup.
@@ -251,7 +252,7 @@ namespace APO3GUI
                 // Headphone selection is enabled only when this panel was set up for external
                 // speakers and the endpoint's form factor is Headphones. The speaker label and
                 // image are then wired to Headphones_MouseUp and show an arrow and a hand cursor.
-                if (deviceType == RalmedexApoCtrl.OutType.EXTERNAL_SPEAKERS &&
+                if (deviceType == RalmedexApoCtrl.OutType.otExternal &&
                     m_apoCtrl.audioNotify.GetEndpointFormFactorFromApoEpRegPath(m_apoCtrl.apoEndpoint.RegistryPath) ==
                     DeviceSupport.FormFactor.Headphones)
                 {
@@ -294,15 +295,15 @@ namespace APO3GUI
             LabelEqualizer.Text = the_app.rm.GetString("Equalizer");
             if (m_apoCtrl != null)
             {
-                switch (m_apoCtrl.iDeviceType)
+                switch (m_apoCtrl.IDeviceType)
                 {
-                    case (int)RalmedexApoCtrl.OutType.INTERNAL_SPEAKERS:
+                    case (int)RalmedexApoCtrl.OutType.otInternal:
                         LabelSpeakerType.Text = the_app.rm.GetString("InternalSpeaker");
                         break;
-                    case (int)RalmedexApoCtrl.OutType.HEADPHONES:
+                    case (int)RalmedexApoCtrl.OutType.otHeadphone:
                         LabelSpeakerType.Text = the_app.rm.GetString("Headphones");
                         break;
-                    case (int) RalmedexApoCtrl.OutType.EXTERNAL_SPEAKERS:
+                    case (int) RalmedexApoCtrl.OutType.otExternal:
                         LabelSpeakerType.Text = the_app.rm.GetString("ExternalSpeakers");
                         break;
                     default:
@@ -320,24 +321,24 @@ namespace APO3GUI
             speakerImage.Cursor = System.Windows.Input.Cursors.Arrow;
         }
 
-        public void SetupSpeakerImageButton(RalmedexApoCtrl.OutType deviceType = RalmedexApoCtrl.OutType.UNKNOWN)
+        public void SetupSpeakerImageButton(RalmedexApoCtrl.OutType deviceType = RalmedexApoCtrl.OutType.otCount)
         {
             // The type reported by the control takes precedence over the argument. Any unknown
             // type shows the internal speaker image.
             int deviceTypeCombine;
             if (m_apoCtrl != null)
-                deviceTypeCombine = m_apoCtrl.iDeviceType;
+                deviceTypeCombine = m_apoCtrl.IDeviceType;
             else
                 deviceTypeCombine = (int)deviceType;
             switch (deviceTypeCombine)
             {
-                case (int)RalmedexApoCtrl.OutType.INTERNAL_SPEAKERS:
+                case (int)RalmedexApoCtrl.OutType.otInternal:
                     SpeakerImage.Source = BitmapImageInternalSpeaker;
                     break;
-                case (int)RalmedexApoCtrl.OutType.HEADPHONES:
+                case (int)RalmedexApoCtrl.OutType.otHeadphone:
                     SpeakerImage.Source = BitmapImageHeadphone;
                     break;
-                case (int)RalmedexApoCtrl.OutType.EXTERNAL_SPEAKERS:
+                case (int)RalmedexApoCtrl.OutType.otExternal:
                     SpeakerImage.Source = BitmapImageExternalSpeaker;
                     break;
                 default:
@@ -354,11 +355,11 @@ namespace APO3GUI
             // m_apoCtrl stays as it was.
             if (LabelSpeakerType.Text.Contains(the_app.rm.GetString("InternalSpeaker")))
             {
-                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
             }
             else if (LabelSpeakerType.Text.Contains(the_app.rm.GetString("ExternalSpeakers")))
             {
-                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN);
+                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             }
 
             if (m_apoCtrl == null)
@@ -368,22 +369,22 @@ namespace APO3GUI
 
             // This must come before SpeakerString, bPowerOn and apoParams are read, since they are
             // the pulled values.
-            m_apoCtrl.apoPullValues();
+            m_apoCtrl.ApoPullValues();
             speakerId = m_apoCtrl.SpeakerString;
 
-            m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.PEAKMETER_GET_READINGS_COMMAND, 1);
+            m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutGeqEnable, 1);
 
             // With power off, all four flags keep their earlier values.
-            if (m_apoCtrl.bPowerOn)
+            if (m_apoCtrl.BPowerOn)
             {
-                bBassBoostEnabled = (m_apoCtrl.apoParams[(int)RalmedexApoCtrl.Param.PARAM_TREBLE_NODE_ENABLE] == 1) ? true : false;
-                bVolumeLevelingEnabled = (m_apoCtrl.apoParams[(int)RalmedexApoCtrl.Param.PARAM_DIALOGCLARITY_NODE_ENABLE] == 1) ? true : false;
+                bBassBoostEnabled = (m_apoCtrl.apoParams[(int)RalmedexApoCtrl.ParamId.RALMEDEX_APO_EFFECT_BASS_BOOST] == 1) ? true : false;
+                bVolumeLevelingEnabled = (m_apoCtrl.apoParams[(int)RalmedexApoCtrl.ParamId.RALMEDEX_APO_EFFECT_VOL] == 1) ? true : false;
 
-                // Any exception while reading the registry is swallowed, and the 3D and surround
+                // Any exception while reading the stored mode is swallowed, and the 3D and surround
                 // flags keep their earlier values.
                 try
                 {
-                    using (Microsoft.Win32.RegistryKey key = RalmedexApoCtrl.GetAppRegKey(false))
+                    ApplicationStorage.Settings key = new ApplicationStorage().GetSettings();
                     {
                         if (key != null)
                         {
@@ -458,7 +459,7 @@ namespace APO3GUI
         private void x_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // tray icon is visible, hide the app 
-            if (App.ShowTrayIcon == true)
+            if (App.ShowTaskbarIcon == true)
             {
                 // With a tray icon, the window is hidden and removed from the taskbar while the
                 // app keeps running.
@@ -498,39 +499,39 @@ namespace APO3GUI
                 if (m_apoCtrl != null)
                 {
                     // change to AUDDEV_HEADPHONE_MODE on headphones Endpoint
-                    m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.HEADPHONES);
+                    m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.otHeadphone);
 
                     // Processing mode 1 turns processing back on for the endpoint after the mode
                     // change.
-                    m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.POSTPROC_SET_PROCESSING_MODE_COMMAND, 1);
+                    m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 1);
 
-                    the_app.m_targetPanel = App.PanelId.RALMEDEX_APO3_GUI_PANEL_HEADPHONES;
-                    the_app.SetUI();
+                    the_app.m_targetPanel = FenvaZa.Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_HEADPHONES;
+                    the_app.SetPanelUI();
                 }
             }
             else if (LabelHeadphones.Text.Contains(the_app.rm.GetString("ExternalSpeakers")))
             {
                 // There is a second Headphone button, which means currentlly in External Speakers mode
 
-                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN);
+                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
                 // m_apoCtrl was just replaced with the loopback control. If that is null, no
                 // switch happens and m_apoCtrl stays null for the other handlers.
                 if (m_apoCtrl != null)
                 {
                     // change to external speakers mode on headphones Endpoint
-                    m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.EXTERNAL_SPEAKERS);
+                    m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.otExternal);
 
-                    m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.POSTPROC_SET_PROCESSING_MODE_COMMAND, 1);
+                    m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 1);
 
                     // NFH strategy determines that pe3h1 needs to be switched to pe3hx state
                     if (m_apoCtrl.IsTechInstalledOnEndPoint(m_apoCtrl.apoEndpoint, "SS3D", "UAPO3-External Stereo"))
                     {
                         // Panel.Stud Sound
-                        the_app.m_targetPanel = App.PanelId.RALMEDEX_APO3_GUI_PANEL_SPEAKERS;
+                        the_app.m_targetPanel = FenvaZa.Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_SPEAKERS;
                         // This window is rebuilt in place rather than through the_app.SetUI. If
                         // neither SS3D nor HPX is installed, only the endpoint mode changes and
                         // the panel is not redrawn.
-                        this.SetupUI(m_bIsHideTopButtons, RalmedexApoCtrl.OutType.EXTERNAL_SPEAKERS);
+                        this.SetupUI(m_bIsHideTopButtons, RalmedexApoCtrl.OutType.otExternal);
                     }
                     // NFH strategy determines that pe3hx needs to be switched to pe3h1 state
                     else
@@ -538,8 +539,8 @@ namespace APO3GUI
                         // Panel.HPX
                         if (m_apoCtrl.IsTechInstalledOnEndPoint(m_apoCtrl.apoEndpoint, "HPX", "UAPO3-External Stereo"))
                         {
-                            the_app.m_targetPanel = App.PanelId.RALMEDEX_APO3_GUI_PANEL_HEADPHONES;
-                            the_app.SetUI();
+                            the_app.m_targetPanel = FenvaZa.Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_HEADPHONES;
+                            the_app.SetPanelUI();
                         }
                     }
                 }
@@ -557,21 +558,21 @@ namespace APO3GUI
             {
                 // There is a second Headphone button, which means currentlly in External Speakers mode
 
-                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
                 if (m_apoCtrl != null)
                 {
                     // change to AUDDEV_SPEAKERS_MODE on speakers Endpoint
-                    m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.INTERNAL_SPEAKERS);
+                    m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.otInternal);
 
                     // Turn on processing on primary endpoint event though processing mode is set to off ....
-                    m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.POSTPROC_SET_PROCESSING_MODE_COMMAND, 1);
+                    m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 1);
                 }
 
                 // Panel.Stud Sound
-                the_app.m_targetPanel = App.PanelId.RALMEDEX_APO3_GUI_PANEL_SPEAKERS;
+                the_app.m_targetPanel = FenvaZa.Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_SPEAKERS;
                 // SetupUI resets TopButtonHeadphones to black, so the highlight must be applied
                 // after it.
-                this.SetupUI(m_bIsHideTopButtons, RalmedexApoCtrl.OutType.INTERNAL_SPEAKERS);
+                this.SetupUI(m_bIsHideTopButtons, RalmedexApoCtrl.OutType.otInternal);
 
 
                 TopButtonHeadphones.Background = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
@@ -612,8 +613,8 @@ namespace APO3GUI
             {
                 // A cached panel is reused only if its endpoint matches the current speaker type;
                 // otherwise a new one is built for the right endpoint.
-                if ((bIsExternalSpeakers == true && EqualizerPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN) ||
-                    (bIsExternalSpeakers == false && EqualizerPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN))
+                if ((bIsExternalSpeakers == true && EqualizerPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES) ||
+                    (bIsExternalSpeakers == false && EqualizerPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER))
                 {
                     EqualizerPanel = null;
                 }
@@ -622,8 +623,8 @@ namespace APO3GUI
                 if (EqualizerPanel == null)
                 {
                     EqualizerPanel = new EqualizerWnd((bIsExternalSpeakers == true)
-                        ? RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN
-                        : RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+                        ? RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES
+                        : RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
                 }
             }
 
@@ -638,8 +639,8 @@ namespace APO3GUI
             EqualizerPanel.Owner = this;
 
             EqualizerPanel.SetupUI((bIsExternalSpeakers == true) ? 
-                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN :
-                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES :
+                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
 
             // ShowDialog blocks until the child closes. The background stays blurred afterwards
             // until RestoreBackground is called.
@@ -662,8 +663,8 @@ namespace APO3GUI
             // Make sure the Advanced Levels Panel is up to date
             if (AdvancedLevelsPanel != null)
             {
-                if ((bIsExternalSpeakers == true && AdvancedLevelsPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN) ||
-                    (bIsExternalSpeakers == false && AdvancedLevelsPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN))
+                if ((bIsExternalSpeakers == true && AdvancedLevelsPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES) ||
+                    (bIsExternalSpeakers == false && AdvancedLevelsPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER))
                 {
                     AdvancedLevelsPanel = null;
                 }
@@ -672,8 +673,8 @@ namespace APO3GUI
                 if (AdvancedLevelsPanel == null)
                 {
                     AdvancedLevelsPanel = new AdvancedLevelsWnd((bIsExternalSpeakers == true)
-                        ? RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN
-                        : RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+                        ? RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES
+                        : RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
                 }
             }
 
@@ -686,8 +687,8 @@ namespace APO3GUI
             AdvancedLevelsPanel.Owner = this;
 
             AdvancedLevelsPanel.SetupUI((bIsExternalSpeakers == true) ?
-                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN :
-                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES :
+                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
             
             AdvancedLevelsPanel.ShowDialog();
         }
@@ -799,23 +800,23 @@ namespace APO3GUI
                 // Main app power off - both apoCtrl
                 if (m_apoCtrl != null)
                 {
-                    m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.POSTPROC_SET_PROCESSING_MODE_COMMAND, 0);
+                    m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 0);
                 }
 
-                RalmedexApoCtrl apoSysfx = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_SYSTEM_EFFECTS);
+                RalmedexApoCtrl apoSysfx = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
                 if (apoSysfx != null)
                 {
-                    apoSysfx.apoCommand(RalmedexApoCtrl.ApoCommand.POSTPROC_SET_PROCESSING_MODE_COMMAND, 0);
+                    apoSysfx.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 0);
                 }
-                RalmedexApoCtrl apoHp = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_LOOPBACK_STREAM_IN);
+                RalmedexApoCtrl apoHp = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
                 if (apoHp != null)
                 {
-                    apoHp.apoCommand(RalmedexApoCtrl.ApoCommand.POSTPROC_SET_PROCESSING_MODE_COMMAND, 0);
+                    apoHp.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 0);
                 }
-                RalmedexApoCtrl apoSp = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_ENDPOINT_CLIENT_STREAM_IN);
+                RalmedexApoCtrl apoSp = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
                 if (apoSp != null)
                 {
-                    apoSp.apoCommand(RalmedexApoCtrl.ApoCommand.POSTPROC_SET_PROCESSING_MODE_COMMAND, 0);
+                    apoSp.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 0);
                 }
             }
             else
@@ -823,11 +824,11 @@ namespace APO3GUI
                 // Tray Icon Panel power off
                 if (m_apoCtrl != null)
                 {
-                    m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.POSTPROC_SET_PROCESSING_MODE_COMMAND, 0);
+                    m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 0);
                 }
             }
 
-            the_app.SwitchPanel(App.PanelId.RALMEDEX_APO3_GUI_PANEL_OFF, RalmedexApoCtrl.OutType.UNKNOWN);
+            the_app.SwitchPanel(FenvaZa.Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_OFF, RalmedexApoCtrl.OutType.otCount);
         }
 
         // Bass Boost Button
@@ -840,7 +841,7 @@ namespace APO3GUI
 
             Boolean bTempRet = false;
             // With power off, or with no endpoint, the click changes nothing.
-            if (m_apoCtrl == null || m_apoCtrl.bPowerOn == false)
+            if (m_apoCtrl == null || m_apoCtrl.BPowerOn == false)
             {
                 return;
             }
@@ -851,11 +852,11 @@ namespace APO3GUI
 
             if (bBassBoostEnabled == true)
             {
-                bTempRet = m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.BASS_BOOST_COMMAND, 1);
+                bTempRet = m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutBassBoost, 1);
             }
             else
             {
-                bTempRet = m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.BASS_BOOST_COMMAND, 0);
+                bTempRet = m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutBassBoost, 0);
             }
 
             if (bTempRet == false)
@@ -878,7 +879,7 @@ namespace APO3GUI
 
             // FX_MODE_COMMAND values used here: 0 is baseline, 1 is surround, 2 is 3D.
             int state = 0; // Baseline None
-            if (m_apoCtrl == null || m_apoCtrl.bPowerOn == false)
+            if (m_apoCtrl == null || m_apoCtrl.BPowerOn == false)
             {
                 return;
             }
@@ -892,14 +893,14 @@ namespace APO3GUI
                 b3DFxEnabled = false;
             }
 
-            if (!m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.FX_MODE_COMMAND, state))
+            if (!m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutOperationMode, state))
             {
                 return;
             }
             // The whole panel is redrawn because enabling surround clears 3D, so two canvases may
             // change. If bApoInitialized is false, SetupUI re-reads the flags from the APO and the
             // registry, and that reading is what gets drawn.
-            SetupUI(m_bIsHideTopButtons, (RalmedexApoCtrl.OutType)m_apoCtrl.iDeviceType);
+            SetupUI(m_bIsHideTopButtons, (RalmedexApoCtrl.OutType)m_apoCtrl.IDeviceType);
 
             this.InvalidateVisual();
         }
@@ -913,7 +914,7 @@ namespace APO3GUI
             }
 
             Boolean bTempRet = false;
-            if (m_apoCtrl == null || m_apoCtrl.bPowerOn == false)
+            if (m_apoCtrl == null || m_apoCtrl.BPowerOn == false)
             {
                 return;
             }
@@ -922,11 +923,11 @@ namespace APO3GUI
 
             if (bVolumeLevelingEnabled == true)
             {
-                bTempRet = m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.DIALOG_CLARITY_COMMAND, 1);
+                bTempRet = m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutTruVolume, 1);
             }
             else
             {
-                bTempRet = m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.DIALOG_CLARITY_COMMAND, 0);
+                bTempRet = m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutTruVolume, 0);
             }
             
             if (bTempRet == false)
@@ -947,7 +948,7 @@ namespace APO3GUI
             }
 
             int state = 0; // Baseline
-            if (m_apoCtrl == null || m_apoCtrl.bPowerOn == false)
+            if (m_apoCtrl == null || m_apoCtrl.BPowerOn == false)
             {
                 return;
             }
@@ -960,9 +961,9 @@ namespace APO3GUI
                 bSurroundSoundEnabled = false;
             }
 
-            m_apoCtrl.apoCommand(RalmedexApoCtrl.ApoCommand.FX_MODE_COMMAND, state);
+            m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutOperationMode, state);
 
-            SetupUI(m_bIsHideTopButtons, (RalmedexApoCtrl.OutType)m_apoCtrl.iDeviceType);
+            SetupUI(m_bIsHideTopButtons, (RalmedexApoCtrl.OutType)m_apoCtrl.IDeviceType);
         }
     }
 }

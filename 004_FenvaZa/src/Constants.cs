@@ -1,4 +1,4 @@
-using RalmedexApoCtrl;
+using static FenvaZa.RalmedexApoCtrl;
 
 namespace FenvaZa
 {

@@ -1239,6 +1239,29 @@ namespace FenvaZa
             return SetOpMode(GetOpModeNumfromStr(opMode));
         }
 
+        /// <summary>
+        /// Makes the op mode of this kind for the current speaker type (e.g. _eSurround on external
+        /// speakers: "ApoOpMode:UAPO3-Surround/UAPO3-External Stereo") the endpoint's current mode
+        /// and stores it for that speaker type. Returns false when the endpoint has no such mode.
+        /// </summary>
+        public bool SetOpMode(OperatingMode op_mode)
+        {
+            string opModeName = "ApoOpMode:" + GetOpModeStrfromNum(op_mode) + "/" + SpeakerUAPOString;
+            RALMEDEX_APO_ControllerLib.SRSAPOOpModeEnumerator opme = apoEndpoint.GetOpModeEnumerator();
+            for (RALMEDEX_APO_ControllerLib.SRSOperatingMode opm = opme.Next(); opm != null; opm = opme.Next())
+            {
+                if (opm.Name == opModeName)
+                {
+                    apoEndpoint.OpMode = opm;
+                    apoCurrentOperatingMode = opm;
+                    apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)op_mode;
+                    SetApoRegistryKey(opModeName);
+                    return true;
+                }
+            }
+            return false;
+        }
+
 
         /// <summary>
         /// Refreshes apoParams[eParam] from the current operating mode. The return value means the
@@ -1476,6 +1499,161 @@ namespace FenvaZa
                 return false;
             }
             return ret;
+        }
+
+        /// <summary>
+        /// Caches nVal in apoParams[eParam] and, when bUpdate is true, writes it where Get reads it
+        /// from. SS3D controls also go to the SS3D modes of the same speaker type, the *_ALL_MODES
+        /// ids to its content modes and the GEQ enable to every mode. The output type selects the
+        /// op mode that apoPutSpeakerType took from storage for the new speaker type.
+        /// </summary>
+        public bool Set(ParamId eParam, long nVal, bool bUpdate)
+        {
+            bool ret = false;
+            string uts = "";
+
+            apoParams[(int)eParam] = nVal;
+            if (!bUpdate)
+                return true;
+
+            try
+            {
+                switch (eParam)
+                {
+                    case ParamId.RALMEDEX_APO_POWER:
+                        // The headphone class (HPX) turns off by its HPX Off mode and speakers by
+                        // their Off mode, as SavePreviousOperationModes sorts them; power on goes
+                        // back to the mode saved before. SS3D-only headphones keep their power in
+                        // SS3DHeadphonePowerStatus and APOEnable instead, as Get reads it.
+                        bool headphoneClass = IDeviceType == 1 || (IDeviceType != 0 && !BIsStudioSoundInstalled);
+                        if (BIsStudioSoundInstalled && !BIsHeadphoneXInstalled && IDeviceType == 1)
+                        {
+                            SetSS3DHeadphonePowerStatus(nVal == 0 ? 0 : 1);
+                            ToggleApoOnOff(nVal != 0);
+                            ret = true;
+                        }
+                        else if (nVal == 0)
+                        {
+                            SavePreviousOperationModes();
+                            ret = SetOpMode(headphoneClass ? OperatingMode._eHPXOff : OperatingMode._eOff);
+                        }
+                        else
+                        {
+                            RALMEDEX_APO_ControllerLib.SRSOperatingMode prevMode = headphoneClass ? apoPrevHeadphoneOperatingMode : apoPrevSpeakerOperatingMode;
+                            OperatingMode currMode = GetOpModeNumfromStr(GetOpMode());
+                            ret = true;
+                            if (currMode == OperatingMode._eOff || currMode == OperatingMode._eHPXOff)
+                                ret = (prevMode != null && SetOpMode(GetOpModeNumfromStr(prevMode.Name))) || SetToDefaultOperationMode();
+                            ToggleApoOnOff(true);
+                        }
+                        break;
+
+                    case ParamId.RALMEDEX_APO_OUT_TYPE:
+                        // apoPutSpeakerType has set IDeviceType and the stored op mode already.
+                        ret = SetOpMode((OperatingMode)apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE]);
+                        break;
+
+                    case ParamId.RALMEDEX_APO_OPERATION_MODE:
+                        ret = SetOpMode((OperatingMode)nVal);
+                        break;
+
+                    case ParamId.RALMEDEX_APO_DEFAULT:
+                        SetDefaults();
+                        ret = true;
+                        break;
+
+                    case ParamId.RALMEDEX_APO_ADVLEVEL_DEFUALT:
+                        SetAdvLevelDefaults();
+                        ret = true;
+                        break;
+
+                    case ParamId.RALMEDEX_APO_GEQ_ENABLE:
+                        string geqEnable = BWin81 && !BIntelGui ? "MFX:SS3D-GEQ Enable" : "SS3D-GEQ Enable";
+                        ret = SetUTSControl(geqEnable, nVal);
+                        SetGlobalDSPEnable(geqEnable, nVal);
+                        break;
+
+                    case ParamId.RALMEDEX_APO_HPEQ_ID:
+                        ret = SetUTSControl("HPX-Headphone EQ Id", nVal);
+                        break;
+
+                    case ParamId.RALMEDEX_APO_HPEQ_ID_ALL_MODES:
+                        ret = SetUTSControl("HPX-Headphone EQ Id", nVal) | SetUTSControlForAllOpModes("HPX-Headphone EQ Id", nVal);
+                        break;
+
+                    case ParamId.RALMEDEX_APO_HPX_ONOFF_ALL_MODES:
+                        ret = SetUTSControl("HPX-Process Enable", nVal) | SetUTSControlForAllOpModes("HPX-Process Enable", nVal);
+                        break;
+
+                    case ParamId.RALMEDEX_APO_DOWNMIX:
+                        ret = SetUTSControl("HPX-Downmix", nVal);
+                        break;
+
+                    case ParamId.RALMEDEX_APO_STEREO_MODE_ID:
+                        ret = SetUTSControl("HPX-Stereo Mode", nVal);
+                        break;
+
+                    case ParamId.RALMEDEX_APO_EFFECT_VOL:
+                        uts = BWin81 && !BIntelGui ? "MFX:SS3D-TVolHD Enable" : "SS3D-TVolHD Enable";
+                        break;
+                    case ParamId.RALMEDEX_APO_EFFECT_BASS_BOOST:
+                        uts = "SS3D-TBHD Boost Enable";
+                        break;
+                    case ParamId.RALMEDEX_APO_BASS:
+                        uts = "SS3D-TBHD Level";
+                        break;
+                    case ParamId.RALMEDEX_APO_DEFINITION:
+                        uts = "SS3D-Definition Level";
+                        break;
+                    case ParamId.RALMEDEX_APO_CLARITY:
+                        uts = "SS3D-DC Level";
+                        break;
+                    case ParamId.RALMEDEX_APO_GEQ_0:
+                        uts = "SS3D-GEQ 100Hz Gain";
+                        break;
+                    case ParamId.RALMEDEX_APO_GEQ_1:
+                        uts = "SS3D-GEQ 300Hz Gain";
+                        break;
+                    case ParamId.RALMEDEX_APO_GEQ_2:
+                        uts = "SS3D-GEQ 1kHz Gain";
+                        break;
+                    case ParamId.RALMEDEX_APO_GEQ_3:
+                        uts = "SS3D-GEQ 3kHz Gain";
+                        break;
+                    case ParamId.RALMEDEX_APO_GEQ_4:
+                        uts = "SS3D-GEQ 10kHz Gain";
+                        break;
+                }
+
+                // The SS3D controls above go to the current mode and the SS3D modes of its speaker type
+                if (uts != "")
+                {
+                    ret = SetUTSControl(uts, nVal);
+                    SetUTSControlForSameSpeakerType(uts, nVal);
+                }
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// Restores the factory settings of the current speaker type: its default op mode from the
+        /// config properties and, for speakers, the Bass, Treble and Voice recorded on the first save
+        /// (SetApoRegistryKey). Effects and GEQ are left as the device holds them.
+        /// </summary>
+        public void SetDefaults()
+        {
+            SetToDefaultOperationMode();
+            if (IDeviceType == 0 || IDeviceType == 2) // internal or external speakers
+            {
+                Set(ParamId.RALMEDEX_APO_BASS, GetAdvanceLevelsFactoryValuebyControlName("Bass"), true);
+                Set(ParamId.RALMEDEX_APO_DEFINITION, GetAdvanceLevelsFactoryValuebyControlName("Treble"), true);
+                Set(ParamId.RALMEDEX_APO_CLARITY, GetAdvanceLevelsFactoryValuebyControlName("Voice"), true);
+            }
+            ApoCommand(EApoCommand.apoGetEnable, 0);
         }
 
         /// <summary>
@@ -2172,7 +2350,7 @@ namespace FenvaZa
         }
 
         //This function is for HPX since it can install SS3D at rest
-       public bool IsTechInstalledOnEndPoint(RALMEDEX_APO_ControllerLib.SRSCOMEndpointInfo Endpoint, string sTechName, string speakerType)
+       public bool IsTechInstalledOnEndPoint(RALMEDEX_APO_ControllerLib.ISRSEndpointInfo Endpoint, string sTechName, string speakerType)
         {
             bool mrsYes = true;
             bool mrsIsInstalled = false;

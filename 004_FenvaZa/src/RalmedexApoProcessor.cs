@@ -590,8 +590,8 @@ namespace FenvaZa
                     {
                         // True maps to stereo and false to surround. The UI is refreshed only when
                         // the stored configuration actually changes.
-                        RalmedexApoCtrl.EndpointChannelConfiguration endpointCH = IsStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.ecStereo :
-                                                                       RalmedexApoCtrl.EndpointChannelConfiguration.ecSurround;
+                        RalmedexApoCtrl.EndpointChannelConfiguration endpointCH = IsStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.kSTEREO :
+                                                                       RalmedexApoCtrl.EndpointChannelConfiguration.kMulitCh;
                         if (apoCtrl_Speaker.DeviceEpChCfg != endpointCH)
                         {
                             apoCtrl_Speaker.DeviceEpChCfg = endpointCH;
@@ -605,8 +605,8 @@ namespace FenvaZa
                     audio_guid = apoCtrl_Headphone.audioNotify.GetMMDevieIDFromApoEndpoint(apoCtrl_Headphone.apoEndpoint.RegistryPath);
                     if (device_id.Equals(audio_guid))
                     {
-                        RalmedexApoCtrl.EndpointChannelConfiguration endpointCH = IsStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.ecStereo :
-                                                                       RalmedexApoCtrl.EndpointChannelConfiguration.ecSurround;
+                        RalmedexApoCtrl.EndpointChannelConfiguration endpointCH = IsStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.kSTEREO :
+                                                                       RalmedexApoCtrl.EndpointChannelConfiguration.kMulitCh;
                         if (apoCtrl_Headphone.DeviceEpChCfg != endpointCH)
                         {
                             apoCtrl_Headphone.DeviceEpChCfg = endpointCH;
@@ -620,8 +620,8 @@ namespace FenvaZa
                     audio_guid = apoCtrl_Speaker_Internal.audioNotify.GetMMDevieIDFromApoEndpoint(apoCtrl_Speaker_Internal.apoEndpoint.RegistryPath);
                     if (device_id.Equals(audio_guid))
                     {
-                        RalmedexApoCtrl.EndpointChannelConfiguration endpointCH = IsStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.ecStereo :
-                                                                       RalmedexApoCtrl.EndpointChannelConfiguration.ecSurround;
+                        RalmedexApoCtrl.EndpointChannelConfiguration endpointCH = IsStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.kSTEREO :
+                                                                       RalmedexApoCtrl.EndpointChannelConfiguration.kMulitCh;
                         if (apoCtrl_Speaker_Internal.DeviceEpChCfg != endpointCH)
                         {
                             apoCtrl_Speaker_Internal.DeviceEpChCfg = endpointCH;
@@ -888,7 +888,7 @@ namespace FenvaZa
                         // here, because the change handlers only react to differences from these
                         // values.
                         bool isStereo = m_apoCtrlIntSpk.audioNotify.IsStereoSpeakerConfiguration(m_apoCtrlIntSpk.apoEndpoint.RegistryPath);
-                        m_apoCtrlIntSpk.DeviceEpChCfg = isStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.ecStereo : RalmedexApoCtrl.EndpointChannelConfiguration.ecSurround;
+                        m_apoCtrlIntSpk.DeviceEpChCfg = isStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.kSTEREO : RalmedexApoCtrl.EndpointChannelConfiguration.kMulitCh;
                         m_apoCtrlIntSpk.DeviceState = m_apoCtrlIntSpk.audioNotify.GetDeviceStatus(m_apoCtrlIntSpk.apoEndpoint.RegistryPath);
                     }
                 }
@@ -911,7 +911,7 @@ namespace FenvaZa
                     if (m_apoCtrlSpeaker != null)
                     {
                         bool isStereo = m_apoCtrlSpeaker.audioNotify.IsStereoSpeakerConfiguration(m_apoCtrlSpeaker.apoEndpoint.RegistryPath);
-                        m_apoCtrlSpeaker.DeviceEpChCfg = isStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.ecStereo : RalmedexApoCtrl.EndpointChannelConfiguration.ecSurround;
+                        m_apoCtrlSpeaker.DeviceEpChCfg = isStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.kSTEREO : RalmedexApoCtrl.EndpointChannelConfiguration.kMulitCh;
                         m_apoCtrlSpeaker.DeviceState = m_apoCtrlSpeaker.audioNotify.GetDeviceStatus(m_apoCtrlSpeaker.apoEndpoint.RegistryPath);
                     }
                 }
@@ -936,7 +936,7 @@ namespace FenvaZa
                     if (m_apoCtrlHeadphone != null)
                     {
                         bool isStereo = m_apoCtrlHeadphone.audioNotify.IsStereoSpeakerConfiguration(m_apoCtrlHeadphone.apoEndpoint.RegistryPath);
-                        m_apoCtrlHeadphone.DeviceEpChCfg = isStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.ecStereo : RalmedexApoCtrl.EndpointChannelConfiguration.ecSurround;
+                        m_apoCtrlHeadphone.DeviceEpChCfg = isStereo ? RalmedexApoCtrl.EndpointChannelConfiguration.kSTEREO : RalmedexApoCtrl.EndpointChannelConfiguration.kMulitCh;
                         m_apoCtrlHeadphone.DeviceState = m_apoCtrlHeadphone.audioNotify.GetDeviceStatus(m_apoCtrlHeadphone.apoEndpoint.RegistryPath);
                     }
                 }
@@ -948,7 +948,7 @@ namespace FenvaZa
         /// from another slot, preferring the default endpoint. Callers must not assume distinct
         /// instances per role.
         /// </summary>
-        private RalmedexApoCtrl GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType nType)
+        public RalmedexApoCtrl GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType nType)
         {
             switch (nType)
             {
@@ -1553,7 +1553,7 @@ namespace FenvaZa
         /// Sends the output type to every controller whose endpoint matches reg_path, and unlike
         /// DispatchSpeakerChange it does not stop after the first match.
         /// </summary>
-        private void DispatchSpeakerChangeFromHeadphoneSelectionPanel(int speaker_change, string reg_path)
+        public void DispatchSpeakerChangeFromHeadphoneSelectionPanel(int speaker_change, string reg_path)
         {
             if (speaker_change != previous_speaker_change_value)
             {
@@ -1952,7 +1952,7 @@ namespace FenvaZa
             SetUI();
         }
 
-        private void CleanUpApoGUIRegLocation()
+        public void CleanUpApoGUIRegLocation()
         {
             try
             {

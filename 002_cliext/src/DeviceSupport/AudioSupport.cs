@@ -18,6 +18,11 @@ namespace DeviceSupport
         internal const string SpeakersValue = "{1da5d803-d492-4edd-8c23-e0c0ffee7f0e},3";
         private const string InstanceIdValue = "{b3f8fa53-0004-438e-9003-51a46e139bfc},2";
 
+        // Mono keeps one handler per key for all the handles open on it in a process, and closing
+        // one handle drops it for the others, which then read nothing. The notifier threads and their
+        // callers read the same keys, so every open-read-close of a key here holds this lock.
+        private static readonly object Sync = new object();
+
         /// <summary>
         /// Holds nothing open: every query opens and closes its own keys.
         /// </summary>
@@ -58,6 +63,7 @@ namespace DeviceSupport
         public bool IsVendorID(string apoRegPath, string vendor)
         {
             string instanceId = null;
+            lock (Sync)
             using (RegistryKey key = OpenRender(apoRegPath, "Properties"))
             {
                 if (key != null)
@@ -126,6 +132,7 @@ namespace DeviceSupport
         {
             if (string.IsNullOrEmpty(apoRegPath))
                 return "";
+            lock (Sync)
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(apoRegPath, false))
             {
                 string mode = key == null ? null : key.GetValue("OpMode") as string;
@@ -168,6 +175,7 @@ namespace DeviceSupport
         /// </summary>
         internal static string RenderGuid(string id)
         {
+            lock (Sync)
             using (RegistryKey key = OpenRender(id, null))
             {
                 return key == null ? null : EndpointGuid(id);
@@ -193,6 +201,7 @@ namespace DeviceSupport
         /// </summary>
         internal static int? ReadInt(string id, string subKey, string valueName)
         {
+            lock (Sync)
             using (RegistryKey key = OpenRender(id, subKey))
             {
                 object value = key == null ? null : key.GetValue(valueName);
@@ -205,6 +214,7 @@ namespace DeviceSupport
         /// </summary>
         internal static string[] RenderGuids()
         {
+            lock (Sync)
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(RenderRoot, false))
             {
                 if (key == null)
@@ -226,6 +236,7 @@ namespace DeviceSupport
             foreach (string guid in RenderGuids())
             {
                 byte[] role;
+                lock (Sync)
                 using (RegistryKey key = OpenRender(guid, null))
                 {
                     role = key == null ? null : key.GetValue("Role:0") as byte[];
@@ -251,6 +262,7 @@ namespace DeviceSupport
 
         private static string[] ApoEndpointNames()
         {
+            lock (Sync)
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ApoRoot, false))
             {
                 string[] names = key == null ? new string[0] : key.GetSubKeyNames();

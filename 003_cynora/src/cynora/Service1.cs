@@ -117,6 +117,24 @@ namespace cynora
         }
 
         /// <summary>
+        /// Puts every collected endpoint into DSP configuration. An endpoint that refuses is
+        /// skipped, and the others are still set.
+        /// </summary>
+        void EnableAllDSPEndpoints()
+        {
+            foreach (EndpointInfo ei in audio_notify_list)
+            {
+                try
+                {
+                    ei.endpoint_info.SetConfig(SRSAPOEndpointConfig.kSRSAPO_EPCfg_DSP);
+                }
+                catch (System.Exception)
+                {
+                }
+            }
+        }
+
+        /// <summary>
         /// Defaults to true when the endpoint does not expose ISRSEndpointInfo4. For VEN_111D
         /// devices the registry value "HP" overrides the endpoint flag, and only the string "1"
         /// counts as connected. A missing key or value keeps the endpoint flag.
@@ -208,6 +226,8 @@ namespace cynora
                             opmode_path = "ApoOpMode:UAPO3-Surround/UAPO3-" + run_mode;
                         }
                     }
+                    else
+                        opmode_path = "ApoOpMode:UAPO3-Surround/UAPO3-" + run_mode;
                     // Call the set opmode.
                     SRSAPOOpModeEnumerator opmode_enumerator = ei.endpoint_info.GetOpModeEnumerator();
                     SRSOperatingMode opmode;
@@ -270,7 +290,7 @@ namespace cynora
 	    /// </summary>
 	    public Microsoft.Win32.RegistryKey GetAppRegKey(bool writable)
 	    {
-            string path = String.Format("Software\\SRS Labs\\APO\\APO GUI");
+            string path = String.Format("Software\\PrilaLio\\APO\\APO GUI");
             if (writable) return Registry.LocalMachine.CreateSubKey(path);
             else return Registry.LocalMachine.OpenSubKey(path, false);
 	    }
@@ -328,7 +348,7 @@ namespace cynora
                     if (ei.audio_notify.RegistryPath == reg_path)
                     {
                         string run_mode = "";
-                        string default_op = "";
+                        string default_op = null;
                         switch (new_form_factor)
                         {
                             case DeviceSupport.FormFactor.INTERNAL_SPEAKER:
