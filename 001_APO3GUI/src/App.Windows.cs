@@ -28,49 +28,49 @@ namespace APO3GUI
         public const int APO_INDEX_EP_RESULT = 0;
 
         /// <summary>
-        /// The panel a window asks for before SetPanelUI, as RalmedexApoProcessor keeps its own
-        /// m_targetPanel for AllowHeadPhoneSelection and ExternalSpeaker. The processor's field is
-        /// private, so OnSetupUI uses this one where the processor's answer is NONE.
+        /// The panel the windows ask for before SetPanelUI: the processor's own m_targetPanel.
         /// </summary>
-        public Constants.PanelId m_targetPanel { get; set; }
+        public Constants.PanelId m_targetPanel
+        {
+            get { return Processor.m_targetPanel; }
+            set { Processor.m_targetPanel = value; }
+        }
 
         private delegate void DispatchSwitchPanelDelegate(Constants.PanelId panel, RalmedexApoCtrl.OutType outType);
 
         /// <summary>
-        /// Started the first time a window needs it, so its endpoints are read and its panel
-        /// decisions come to OnSetupUI.
+        /// Started the first time a window needs it: App_StartUp reads the endpoints and hands the
+        /// processor OnSetupUI, where its panel decisions come from then on.
         /// </summary>
         private RalmedexApoProcessor Processor
         {
             get
             {
                 if (apoProcessor == null)
-                    SetPanelUI();
+                {
+                    apoProcessor = RalmedexApoProcessor.GetRalmedexApoProcessorInstance();
+                    apoProcessor.App_StartUp(OnSetupUI);
+                }
                 return apoProcessor;
             }
         }
 
         /// <summary>
-        /// SetUI as the other version's windows mean it (App's SetUI is the docking switch). The
-        /// processor's SetUI is private; App_StartUp is its public way in: the endpoints are read
-        /// again and the panel decided is sent to OnSetupUI.
+        /// SetUI as the other version's windows mean it (App's SetUI is the docking switch): the
+        /// processor decides the panel and sends it to OnSetupUI.
         /// </summary>
         public void SetPanelUI()
         {
-            apoProcessor = RalmedexApoProcessor.GetRalmedexApoProcessorInstance();
-            apoProcessor.App_StartUp(OnSetupUI);
+            Processor.SetUI();
         }
 
         /// <summary>
         /// The processor calls this on the caller's thread, device changes on a worker thread, so
-        /// the panel is switched through the dispatcher. SPK_CHANGE and errors show nothing.
+        /// the panel is switched through the dispatcher. NONE, SPK_CHANGE and errors show nothing.
         /// </summary>
         private void OnSetupUI(Constants.C_SetupUI SObj)
         {
-            Constants.PanelId panel = SObj.Param_PanelId;
-            if (panel == Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_NONE && !SObj.IsErrorOccured)
-                panel = m_targetPanel;
-            Dispatcher.BeginInvoke(new DispatchSwitchPanelDelegate(this.SwitchPanel), new object[] { panel, SObj.Param_OutType });
+            Dispatcher.BeginInvoke(new DispatchSwitchPanelDelegate(this.SwitchPanel), new object[] { SObj.Param_PanelId, SObj.Param_OutType });
         }
 
         public RalmedexApoCtrl GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType nType)

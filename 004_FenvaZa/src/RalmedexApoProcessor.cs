@@ -33,7 +33,7 @@ namespace FenvaZa
         private RalmedexApoCtrl.OutType deviceFormFactor = RalmedexApoCtrl.OutType.otCount;
         private DeviceSupport.AudioNotify audio_notify_temp;
         private static RalmedexApoProcessor RalmedexApoProcessorInstance;
-        private Constants.PanelId m_targetPanel;
+        public Constants.PanelId m_targetPanel;
         private Constants.PanelId IPanel { get; set; }
         private Constants.PanelId IPrevPanel { get; set; }
         private SpeakerTypeNotifier ST_Notify;
@@ -1110,7 +1110,7 @@ namespace FenvaZa
         /// branches are tested in order: no controllers, exactly one controller, the default
         /// endpoint among several, and otherwise m_targetPanel.
         /// </summary>
-        private void SetUI()
+        public void SetUI()
         {
             Constants.C_SetupUI SObj = new Constants.C_SetupUI();
 
