@@ -54,7 +54,7 @@ namespace System.Management
 		}
 
 		// Throws ManagementException for a query other than a RegistryValueChangeEvent on a value of
-		// HKEY_LOCAL_MACHINE or HKEY_USERS (the hives WMI watches). WQL literals escape '\' as "\\".
+		// HKEY_LOCAL_MACHINE, the hive the service watches. WQL literals escape '\' as "\\".
 		public void Start()
 		{
 			string hive = null, keyPath = null, valueName = null;
@@ -71,12 +71,8 @@ namespace System.Management
 					}
 				}
 			}
-			RegistryKey root = null;
-			if (string.Equals(hive, "HKEY_LOCAL_MACHINE", StringComparison.OrdinalIgnoreCase))
-				root = Registry.LocalMachine;
-			else if (string.Equals(hive, "HKEY_USERS", StringComparison.OrdinalIgnoreCase))
-				root = Registry.Users;
-			if (root == null || keyPath == null || valueName == null)
+			RegistryKey root = Registry.LocalMachine;
+			if (!string.Equals(hive, "HKEY_LOCAL_MACHINE", StringComparison.OrdinalIgnoreCase) || keyPath == null || valueName == null)
 				throw new ManagementException("Unparsable query: " + query.query);
 
 			lock (sync)

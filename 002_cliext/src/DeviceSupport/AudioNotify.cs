@@ -16,7 +16,6 @@ namespace DeviceSupport
 
         private readonly AudioSupport support = new AudioSupport();
         private readonly NotificationCallback callback;
-        private readonly bool deviceEvents;
         private readonly object sync = new object();
         private volatile bool stopped;
         private Thread thread;
@@ -43,7 +42,6 @@ namespace DeviceSupport
         {
             callback = cb;
             RegistryPath = endpoint;
-            deviceEvents = f1;
             if (cb == null || endpoint == null || !f1)
                 return;
 
@@ -181,36 +179,33 @@ namespace DeviceSupport
         private void Poll()
         {
             List<Action> events = new List<Action>();
-            if (deviceEvents)
+            Dictionary<string, int[]> now = ReadDevices();
+            foreach (KeyValuePair<string, int[]> device in now)
             {
-                Dictionary<string, int[]> now = ReadDevices();
-                foreach (KeyValuePair<string, int[]> device in now)
+                string id = AudioSupport.RenderIdPrefix + device.Key;
+                int[] values = device.Value;
+                int[] before;
+                if (!devices.TryGetValue(device.Key, out before))
                 {
-                    string id = AudioSupport.RenderIdPrefix + device.Key;
-                    int[] values = device.Value;
-                    int[] before;
-                    if (!devices.TryGetValue(device.Key, out before))
-                    {
-                        events.Add(() => callback.DeviceAdded(id));
-                        continue;
-                    }
-                    if (values[0] != before[0])
-                        events.Add(() => callback.DeviceStateChanged(id, (EndpointDeviceState)values[0]));
-                    if (values[1] != before[1])
-                        events.Add(() => callback.OnSpeakerConfigurationChanged(IsStereo(values[1]), id));
+                    events.Add(() => callback.DeviceAdded(id));
+                    continue;
                 }
-                devices = now;
-
-                string nowDefault = AudioSupport.DefaultRenderGuid();
-                if (nowDefault != null && nowDefault != defaultGuid)
-                    events.Add(() => callback.DefaultDeviceChanged(AudioSupport.RenderIdPrefix + nowDefault));
-                defaultGuid = nowDefault;
-
-                FormFactor nowFormFactor = support.GetEndpointFormFactorFromApoEpRegPath(RegistryPath);
-                if (nowFormFactor != formFactor)
-                    events.Add(() => callback.SpeakerTypeChangedInRegistry(RegistryPath, nowFormFactor));
-                formFactor = nowFormFactor;
+                if (values[0] != before[0])
+                    events.Add(() => callback.DeviceStateChanged(id, (EndpointDeviceState)values[0]));
+                if (values[1] != before[1])
+                    events.Add(() => callback.OnSpeakerConfigurationChanged(IsStereo(values[1]), id));
             }
+            devices = now;
+
+            string nowDefault = AudioSupport.DefaultRenderGuid();
+            if (nowDefault != null && nowDefault != defaultGuid)
+                events.Add(() => callback.DefaultDeviceChanged(AudioSupport.RenderIdPrefix + nowDefault));
+            defaultGuid = nowDefault;
+
+            FormFactor nowFormFactor = support.GetEndpointFormFactorFromApoEpRegPath(RegistryPath);
+            if (nowFormFactor != formFactor)
+                events.Add(() => callback.SpeakerTypeChangedInRegistry(RegistryPath, nowFormFactor));
+            formFactor = nowFormFactor;
 
             foreach (Action raise in events)
             {
