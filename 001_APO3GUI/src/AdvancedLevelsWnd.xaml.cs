@@ -113,9 +113,9 @@ namespace APO3GUI
             parent_wnd = (StudioSoundWnd)Owner;
             if (parent_wnd != null)
             {
-                // The internal-speaker endpoint returns the parent to the internal-speaker view, and
-                // every other endpoint type to the external-speaker view.
-                parent_wnd.SetupUI(parent_wnd.m_bIsHideTopButtons, m_DevEpType == FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER ? FenvaZa.RalmedexApoCtrl.OutType.otInternal : FenvaZa.RalmedexApoCtrl.OutType.otExternal);
+                // The SPEAKERS role returns the parent to the internal-speaker view, and every
+                // other endpoint type to the external-speaker view.
+                parent_wnd.SetupUI(parent_wnd.m_bIsHideTopButtons, m_DevEpType == FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS ? FenvaZa.RalmedexApoCtrl.OutType.otInternal : FenvaZa.RalmedexApoCtrl.OutType.otExternal);
             }
             // Hide, not Close, because closing this window shuts down the application.
             Hide();

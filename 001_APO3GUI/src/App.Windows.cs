@@ -23,11 +23,6 @@ namespace APO3GUI
         }
 
         /// <summary>
-        /// The value the power button sends with apoPutEnable: 0 turns the endpoint off.
-        /// </summary>
-        public const int APO_INDEX_EP_RESULT = 0;
-
-        /// <summary>
         /// The panel the windows ask for before SetPanelUI: the processor's own m_targetPanel.
         /// </summary>
         public Constants.PanelId m_targetPanel

@@ -141,7 +141,7 @@ namespace APO3GUI
             if (parent_wnd != null)
             {
                 parent_wnd.SetupUI(parent_wnd.m_bIsHideTopButtons, 
-                                    m_DevEpType == RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER ? OutType.otInternal : OutType.otExternal);   
+                                    m_DevEpType == RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS ? OutType.otInternal : OutType.otExternal);   
             }
             // The window is hidden, not closed, because closing it runs onEqualizerWndClosed,
             // which closes the whole app.

@@ -463,10 +463,10 @@ namespace APO3GUI
                     // Set the Speaker output route
                     the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
                             .DispatchSpeakerChange((int)FenvaZa.RalmedexApoCtrl.OutType.otExternal);
-                    // The route is dispatched first, then a SET is sent for the
-                    // APO_INDEX_OUTPUT_DEVICE parameter. Keep this order.
+                    // The route is dispatched first, then processing is turned on (1) for the
+                    // endpoint. Keep this order.
                     the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
-                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_OUT_TYPE);
+                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, 1);
                 }
             }
             else // Going to Headphones 
@@ -476,7 +476,7 @@ namespace APO3GUI
                     the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
                             .DispatchSpeakerChange((int)FenvaZa.RalmedexApoCtrl.OutType.otHeadphone);
                     the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
-                            .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_OUT_TYPE);
+                            .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, 1);
                 }
             }
             // The target panel is stored before SetUI, so that rebuild sees it. Both run even when
@@ -659,27 +659,27 @@ namespace APO3GUI
                 // Set all output mode of all the DD devices to Default
                 if (LabelSpeakers.Text.Contains(the_app.rm.GetString("Speakers")))
                 {   // Update the Speaker DD EPresult only
-                    // With the top buttons shown, EP_RESULT goes to whichever of the speaker or
+                    // With the top buttons shown, APO_POWER_OFF goes to whichever of the speaker or
                     // headphone endpoints the label selects, and then to the main endpoint.
                     the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
-                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)App.APO_INDEX_EP_RESULT);
+                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
 
                 }
                 else //Currently in Headphone output 
                 {   // Update the Headphone DD EPresult only
                     the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
-                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)App.APO_INDEX_EP_RESULT);
+                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
                 }
 
                 // Update the Main DD EPresult
                 the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES).
-                        ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)App.APO_INDEX_EP_RESULT);
+                        ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
             }
             else if (m_apoCtrl != null) // only update on the particular DD device.
             {
                 // With the top buttons hidden, only the main control is updated. If it is null,
                 // nothing is sent, but the panel still switches to off below.
-                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)App.APO_INDEX_EP_RESULT);
+                m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
             }
             // This runs on both branches, so the window always switches to the off panel after the
             // guard above.

@@ -57,7 +57,7 @@ namespace APO3GUI
         public StudioSoundWnd()
         {
             // This is the default endpoint until SetupUI chooses one from the device type.
-            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
 
             BitmapImageBackgroundMain = new BitmapImage(new Uri(@"ui_images/ralmedex_talisker_bg_main_678x426.jpg",
                                              UriKind.Relative));
@@ -74,8 +74,8 @@ namespace APO3GUI
             BitmapImageHeadphone = new BitmapImage(new Uri(@"ui_images/ralmedex_standard_overear_small.png",
                                              UriKind.Relative));
 
-            EqualizerPanel = new EqualizerWnd(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
-            AdvancedLevelsPanel = new AdvancedLevelsWnd(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+            EqualizerPanel = new EqualizerWnd(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
+            AdvancedLevelsPanel = new AdvancedLevelsWnd(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
             AboutRALMEDEXAudioPanel = new AboutRALMEDEXAudioWnd();
             RestoreDefaultDlgPanel = new RestoreDefaultDlgWnd();
 
@@ -92,13 +92,14 @@ namespace APO3GUI
         //
         public void SetupUI(Boolean bIsHideTopButtons, RalmedexApoCtrl.OutType deviceType = RalmedexApoCtrl.OutType.otCount)
         {
-            // EXTERNAL_SPEAKERS maps to the loopback endpoint, and every other type, UNKNOWN
-            // included, maps to the client stream endpoint. The equalizer and levels panels use
-            // the same pairing.
+            // otExternal takes the HEADPHONES role, and every other type, otCount included, the
+            // SPEAKERS role. With the one controller of the default endpoint, both roles return it,
+            // so the panel controls the endpoint the processor decided on. The equalizer and
+            // levels panels use the same pairing.
             if (deviceType == RalmedexApoCtrl.OutType.otExternal)
                 m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             else
-                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
 
             m_bIsHideTopButtons = bIsHideTopButtons;
             // The highlight from an earlier call is cleared here. It is reapplied below only for
@@ -355,7 +356,7 @@ namespace APO3GUI
             // m_apoCtrl stays as it was.
             if (LabelSpeakerType.Text.Contains(the_app.rm.GetString("InternalSpeaker")))
             {
-                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
             }
             else if (LabelSpeakerType.Text.Contains(the_app.rm.GetString("ExternalSpeakers")))
             {
@@ -558,7 +559,7 @@ namespace APO3GUI
             {
                 // There is a second Headphone button, which means currentlly in External Speakers mode
 
-                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+                m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
                 if (m_apoCtrl != null)
                 {
                     // change to AUDDEV_SPEAKERS_MODE on speakers Endpoint
@@ -614,7 +615,7 @@ namespace APO3GUI
                 // A cached panel is reused only if its endpoint matches the current speaker type;
                 // otherwise a new one is built for the right endpoint.
                 if ((bIsExternalSpeakers == true && EqualizerPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES) ||
-                    (bIsExternalSpeakers == false && EqualizerPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER))
+                    (bIsExternalSpeakers == false && EqualizerPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS))
                 {
                     EqualizerPanel = null;
                 }
@@ -624,7 +625,7 @@ namespace APO3GUI
                 {
                     EqualizerPanel = new EqualizerWnd((bIsExternalSpeakers == true)
                         ? RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES
-                        : RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+                        : RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
                 }
             }
 
@@ -640,7 +641,7 @@ namespace APO3GUI
 
             EqualizerPanel.SetupUI((bIsExternalSpeakers == true) ? 
                                     RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES :
-                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
 
             // ShowDialog blocks until the child closes. The background stays blurred afterwards
             // until RestoreBackground is called.
@@ -664,7 +665,7 @@ namespace APO3GUI
             if (AdvancedLevelsPanel != null)
             {
                 if ((bIsExternalSpeakers == true && AdvancedLevelsPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES) ||
-                    (bIsExternalSpeakers == false && AdvancedLevelsPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER))
+                    (bIsExternalSpeakers == false && AdvancedLevelsPanel.getDeviceEpType() != RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS))
                 {
                     AdvancedLevelsPanel = null;
                 }
@@ -674,7 +675,7 @@ namespace APO3GUI
                 {
                     AdvancedLevelsPanel = new AdvancedLevelsWnd((bIsExternalSpeakers == true)
                         ? RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES
-                        : RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+                        : RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
                 }
             }
 
@@ -688,7 +689,7 @@ namespace APO3GUI
 
             AdvancedLevelsPanel.SetupUI((bIsExternalSpeakers == true) ?
                                     RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES :
-                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+                                    RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
             
             AdvancedLevelsPanel.ShowDialog();
         }
@@ -803,7 +804,7 @@ namespace APO3GUI
                     m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 0);
                 }
 
-                RalmedexApoCtrl apoSysfx = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
+                RalmedexApoCtrl apoSysfx = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
                 if (apoSysfx != null)
                 {
                     apoSysfx.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 0);
@@ -813,7 +814,7 @@ namespace APO3GUI
                 {
                     apoHp.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 0);
                 }
-                RalmedexApoCtrl apoSp = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_INTERNALSPEAKER);
+                RalmedexApoCtrl apoSp = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS);
                 if (apoSp != null)
                 {
                     apoSp.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 0);
