@@ -1156,7 +1156,8 @@ namespace APO3GUI
             string ExternalOpModeRegKeyName = "ExternalLastMode." + apoEndpoint.RegistryPath;
             try
             {
-                using (RegistryKey hChildKey = GetAppRegKey(true))
+                // Opened read-only so that a standard user can read it; created only when missing.
+                using (RegistryKey hChildKey = GetAppRegKey(false) ?? GetAppRegKey(true))
                 {
                     if (hChildKey != null)
                     {
@@ -1236,7 +1237,8 @@ namespace APO3GUI
             string psKey = SpeakerString;
             try
             {
-                using (RegistryKey hChildKey = GetAppRegKey(true))
+                // Opened read-only so that a standard user can read it; created only when missing.
+                using (RegistryKey hChildKey = GetAppRegKey(false) ?? GetAppRegKey(true))
                 {
                     if (hChildKey != null)
                     {
@@ -2370,9 +2372,9 @@ namespace APO3GUI
                 // custom entry matched the current mode name.
                 if (String.Compare(mi.Header.ToString(), "Standard Headphones") != 0)
                 {
-                    // A custom entry is checked when its key occurs anywhere in the current mode
-                    // name.
-                    if (opModeName.IndexOf(mi.opModeValue) != -1)
+                    // A custom entry is checked when its key ends the current mode name, so
+                    // "Headphone 1" does not match "Headphone 12".
+                    if (opModeName.EndsWith(mi.opModeValue))
                     {
                         mi.IsChecked = true;
                         bHpChecked = true;

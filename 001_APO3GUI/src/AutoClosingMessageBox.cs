@@ -23,7 +23,7 @@ namespace APO3GUI
         /// <summary>
         /// The timer starts before Show, which blocks this thread until the box closes. The timeout
         /// therefore counts from just before the box appears, and the callback runs on a pool
-        /// thread.
+        /// thread. The timer is disposed once the box has closed.
         /// </summary>
         AutoClosingMessageBox(string text, string caption, int timeout)
         {
@@ -31,6 +31,7 @@ namespace APO3GUI
             _timeoutTimer = new System.Threading.Timer(OnTimerElapsed,
                 null, timeout, System.Threading.Timeout.Infinite);
             MessageBox.Show(text, caption);
+            _timeoutTimer.Dispose();
         }
 
         public static void Show(string text, string caption, int timeout)
@@ -41,7 +42,8 @@ namespace APO3GUI
 
         private void OnTimerElapsed(object state)
         {
-            // The box is found by its caption. If the user has already closed it, nothing is sent.
+            // The box is found by its caption. If the user has already closed it, the timer is
+            // disposed and this does not run.
             IntPtr mbWnd = FindWindow(null, _caption);
             if (mbWnd != IntPtr.Zero)
                 SendMessage(mbWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);

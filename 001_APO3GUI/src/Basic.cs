@@ -585,10 +585,14 @@ namespace APO3GUI
 						InternalLabel_MouseUp(null, null);
 						break;
 					case (int)App.Device.Headphone:
-						HeadphoneLabel_MouseUp(null, null);
+						// Closed directly: the label's handler would offer the profile menu instead.
+						ShutdownSpeakerSelection((int)App.SpeakerType.Headphone);
 						break;
 					case (int)App.Device.External:
 						ExternalLabel_MouseUp(null, null);
+						break;
+					default:
+						ShutdownSpeakerSelection(the_app.iDeviceType);
 						break;
 				}
 			}
@@ -658,7 +662,9 @@ namespace APO3GUI
 
 			// A missing FirstLaunchCompleted value marks the very first run. It is written as 0 so
 			// this block never runs again. Registry errors are swallowed so the UI still updates.
-			using (RegistryKey key = App.GetAppRegKey(true)) {
+			// The key is read read-only, so a standard user can read it, and opened for writing
+			// only to store the value.
+			using (RegistryKey key = App.GetAppRegKey(false) ?? App.GetAppRegKey(true)) {
 				if (key != null) {
 					try {
 						regVal = key.GetValue("FirstLaunchCompleted");
@@ -670,7 +676,7 @@ namespace APO3GUI
                                 the_app.apoCommand(App.ApoCommand.apoPutSpeakerType, (int)App.SpeakerType.Headphone);
                                 DefaultOutput = "Headphones";
                             }
-							key.SetValue("FirstLaunchCompleted", 0);
+							using (RegistryKey writableKey = App.GetAppRegKey(true)) { writableKey.SetValue("FirstLaunchCompleted", 0); }
 						}
                     }
 					catch (Exception) { }
@@ -718,7 +724,8 @@ namespace APO3GUI
 
                 try
                 {
-                    using (RegistryKey key = App.GetAppRegKey(true))
+                    // Opened read-only so that a standard user can read it; created only when missing.
+                    using (RegistryKey key = App.GetAppRegKey(false) ?? App.GetAppRegKey(true))
                     {
                         if (key != null)
                         {

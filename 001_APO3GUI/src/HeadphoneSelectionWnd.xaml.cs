@@ -382,9 +382,20 @@ namespace APO3GUI
                         SelectedHeadphoneInfo = (HeadphoneInfo)OEMHeadphoneList[CurrentSelected_OEM_HeaphonePageIndex * cNumOfHeadphonesPerPage + 5];
                     }
                     break;
-                // Earbuds, over-ear, external speaker and internal speaker are not paged slots.
-                // For these, SelectedHeadphoneInfo is left unchanged and no label is highlighted,
-                // so with updateApo the engine receives the entry that was selected before.
+                // Earbuds, over-ear and the external speaker are not paged slots: their list entry
+                // is found by its label, and none is selected when the list holds no such entry.
+                case HeadphoneModel.HEADPHONE_EARBUDS:
+                    LabelHeadphoneEarBuds.Foreground = orangeColor;
+                    SelectedHeadphoneInfo = OEMHeadphoneList.Cast<HeadphoneInfo>().FirstOrDefault(hp => hp.LabelHeadphone == the_app.rm.GetString("Earbuds"));
+                    break;
+                case HeadphoneModel.HEADPHONE_OVEREAR:
+                    LabelHeadphoneOverear.Foreground = orangeColor;
+                    SelectedHeadphoneInfo = OEMHeadphoneList.Cast<HeadphoneInfo>().FirstOrDefault(hp => hp.LabelHeadphone == the_app.rm.GetString("OverearHeadphones"));
+                    break;
+                case HeadphoneModel.HEADPHONE_EXTERNAL_SPEAKER:
+                    LabelHeadphoneExtSpeaker.Foreground = orangeColor;
+                    SelectedHeadphoneInfo = OEMHeadphoneList.Cast<HeadphoneInfo>().FirstOrDefault(hp => hp.LabelHeadphone == the_app.rm.GetString("ExternalSpeakers"));
+                    break;
                 default:
                     break;
             }
@@ -438,9 +449,12 @@ namespace APO3GUI
             UpdateOEMHeadphones();
             // false: this only redraws the highlight and sends nothing to the engine.
             SwitchToSelectedHeadphone(false);
-            // Reset every time SetupUI runs, including page turns. Cancel uses it as the engine's
-            // selection.
-            ApoSelectedHeadphone = CurrentSelectedHeadphone;
+            // Recorded each time the window is about to be shown, but not on page turns, which
+            // run while it is visible. Cancel uses it as the engine's selection.
+            if (!IsVisible)
+            {
+                ApoSelectedHeadphone = CurrentSelectedHeadphone;
+            }
         }
 
         private void SetupButtonDisplay()

@@ -660,19 +660,20 @@ namespace APO3GUI
                 if (LabelSpeakers.Text.Contains(the_app.rm.GetString("Speakers")))
                 {   // Update the Speaker DD EPresult only
                     // With the top buttons shown, APO_POWER_OFF goes to whichever of the speaker or
-                    // headphone endpoints the label selects, and then to the main endpoint.
+                    // headphone endpoints the label selects, and then to the main endpoint. An
+                    // endpoint without a control is skipped.
                     the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
-                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
+                        ?.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
 
                 }
                 else //Currently in Headphone output 
                 {   // Update the Headphone DD EPresult only
                     the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
-                        .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
+                        ?.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
                 }
 
                 // Update the Main DD EPresult
-                the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES).
+                the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)?.
                         ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
             }
             else if (m_apoCtrl != null) // only update on the particular DD device.

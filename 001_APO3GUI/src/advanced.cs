@@ -368,10 +368,9 @@ namespace APO3GUI
                     geqSlider.SetValue(Canvas.LeftProperty, tleft);
                     geqSlider.SetValue(Canvas.TopProperty, ttop);
                     geqSlider.Orientation = Orientation.Vertical;
-                    // While GEQ is enabled each band is limited to 0..50 and starts at 50;
-                    // otherwise the range is 0..100 and it starts at 100. Later Value assignments
-                    // are coerced into this range by WPF.
-                    geqSlider.Maximum = the_app.GeqEnable ? 50 : 100;
+                    // Each band ranges 0..100 with gain 0 at 50, so boosts stay reachable. It
+                    // starts at 50 while GEQ is enabled, otherwise at 100.
+                    geqSlider.Maximum = 100;
                     geqSlider.IsMoveToPointEnabled = true;
                     geqSlider.Value = the_app.GeqEnable ? 50 : 100;
 
@@ -430,7 +429,7 @@ namespace APO3GUI
                     geqSlider.SetValue(Canvas.LeftProperty, tleft);
                     geqSlider.SetValue(Canvas.TopProperty, ttop);
                     geqSlider.Orientation = Orientation.Vertical;
-                    geqSlider.Maximum = the_app.GeqEnable ? 50 : 100;
+                    geqSlider.Maximum = 100;
                     geqSlider.IsMoveToPointEnabled = true;
                     geqSlider.Value = the_app.GeqEnable ? 50 : 100;
 

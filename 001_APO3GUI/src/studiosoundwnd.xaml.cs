@@ -887,6 +887,7 @@ namespace APO3GUI
 
             // Turning surround on clears 3D because the two share one mode value. Turning it off
             // sends 0, which ends both.
+            bool b3DBefore = b3DFxEnabled;
             bSurroundSoundEnabled = !bSurroundSoundEnabled;
             if (bSurroundSoundEnabled == true)
             {
@@ -896,6 +897,9 @@ namespace APO3GUI
 
             if (!m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutOperationMode, state))
             {
+                // Revert our settings if the APO call fails
+                bSurroundSoundEnabled = !bSurroundSoundEnabled;
+                b3DFxEnabled = b3DBefore;
                 return;
             }
             // The whole panel is redrawn because enabling surround clears 3D, so two canvases may
@@ -955,6 +959,7 @@ namespace APO3GUI
             }
 
             // Turning 3D on clears surround; turning it off sends baseline 0.
+            bool bSurroundBefore = bSurroundSoundEnabled;
             b3DFxEnabled = !b3DFxEnabled;
             if (b3DFxEnabled == true) // Setup Variables for New State
             {
@@ -962,7 +967,13 @@ namespace APO3GUI
                 bSurroundSoundEnabled = false;
             }
 
-            m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutOperationMode, state);
+            if (!m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutOperationMode, state))
+            {
+                // Revert our settings if the APO call fails
+                b3DFxEnabled = !b3DFxEnabled;
+                bSurroundSoundEnabled = bSurroundBefore;
+                return;
+            }
 
             SetupUI(m_bIsHideTopButtons, (RalmedexApoCtrl.OutType)m_apoCtrl.IDeviceType);
         }
