@@ -394,18 +394,19 @@ namespace cynora
 	    }
 
         /// <summary>
+        /// The watcher is stopped first, so no docking event walks the list while it is torn down.
         /// Notifiers are disposed before the list is cleared, since the list holds the only
         /// references shown here.
         /// </summary>
         protected override void OnStop()
         {
+            if (null != watcher)
+                watcher.Stop();
             foreach (EndpointInfo ei in audio_notify_list)
             {
                 ei.audio_notify.Dispose();
             }
             audio_notify_list.Clear();
-            if (null != watcher)
-                watcher.Stop();
         }
     }
 }
