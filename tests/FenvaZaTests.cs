@@ -108,6 +108,7 @@ public class FenvaZaTests : IDisposable
         Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\RALMEDEX\APO\Endpoints");
         ctrl = new RalmedexApoCtrl();
         Assert.False(ctrl.ApoInit(RALMEDEX_APO_ENDPOINT_SPEAKERS));
+        ctrl.Dispose();
     }
 
     [Fact]
@@ -178,7 +179,7 @@ public class FenvaZaTests : IDisposable
             HeadphoneIsDefault();
             // Headphone-X without SS3D on the headphone modes: IsTechInstalledOnEndPoint goes by
             // this product name.
-            Machine.Set(Config(Machine.Headphone), "Product Name", "RALMEDEX Studio Sound (Win 8.1)");
+            Machine.Set(Config(Machine.Headphone), "Product Name", "RALMEDEX Headphone-X (Win 8.1)");
         }
         StartProcessor();
 
@@ -193,6 +194,9 @@ public class FenvaZaTests : IDisposable
         StartProcessor();
         Assert.True(LastNotice(RALMEDEX_APO3_GUI_PANEL_SPEAKERS, OutType.otHeadphone));
 
+        // A form factor that maps to no output type blocks no later change.
+        Machine.SetFormFactor(Machine.Headphone, 10);
+        System.Threading.Thread.Sleep(1000);
         // External speakers plugged into the headphone jack.
         Machine.SetFormFactor(Machine.Headphone, 1);
 

@@ -61,9 +61,11 @@ namespace FenvaZa
                 }
 
                 XmlSerializer serializer = new XmlSerializer(typeof(Settings));
-                StreamReader reader =new StreamReader(SettingsPath);
-                _Settings = (Settings)serializer.Deserialize(reader);
-                reader.Close();
+                // Closed even when the file does not parse, so a later save can write it.
+                using (StreamReader reader = new StreamReader(SettingsPath))
+                {
+                    _Settings = (Settings)serializer.Deserialize(reader);
+                }
             
             }
             catch(Exception)
@@ -74,15 +76,18 @@ namespace FenvaZa
         }
 
         /// <summary>
-        /// Throws if the folder does not exist yet, since only GetSettings creates it.
+        /// Throws if the folder does not exist yet, since only GetSettings creates it. The file is
+        /// written only once the settings have serialized whole, so a failure leaves it as it was.
         /// </summary>
         public void SaveSettings(Settings _Settings)
         {
         
             XmlSerializer Serializer = new XmlSerializer(typeof(Settings));
-            TextWriter writer = new StreamWriter(SettingsPath);
+            MemoryStream buffer = new MemoryStream();
+            TextWriter writer = new StreamWriter(buffer);
             Serializer.Serialize(writer,_Settings);
             writer.Close();
+            File.WriteAllBytes(SettingsPath, buffer.ToArray());
         }
 
         [Serializable]
@@ -100,9 +105,9 @@ namespace FenvaZa
 
             public void SetValue(string _Key, object _Value)
             {
-                // Keys match case-sensitively here while GetValue ignores case, so keys differing
-                // only in case can both be stored.
-                IEnumerable<EachEntry> FilteredEntry = AllEntries.Where(x => x.Key.Equals(_Key));
+                // Keys match ignoring case, as in GetValue, so a key differing only in case
+                // updates the stored entry.
+                IEnumerable<EachEntry> FilteredEntry = AllEntries.Where(x => x.Key.ToLower().Equals(_Key.ToLower()));
 
                 if ((FilteredEntry != null) && (FilteredEntry.Count() > 0))
                 {

@@ -11,12 +11,13 @@ namespace FenvaZa
     public partial class RalmedexApoCtrl : IDisposable
     {
         /// <summary>
-        /// Dispose throws if audioNotify was never created or was already cleared by DeInit.
+        /// audioNotify is null when it was never created or was already cleared by DeInit.
         /// </summary>
         public void Dispose()
         {
             audioSupport.Dispose();
-            audioNotify.Dispose();
+            if (audioNotify != null)
+                audioNotify.Dispose();
         }
 
         private AudioSupport audioSupport = new AudioSupport();
@@ -2362,15 +2363,15 @@ namespace FenvaZa
 
                 RALMEDEX_APO_ControllerLib.SRSCOMEndpointInfo info = Endpoint as RALMEDEX_APO_ControllerLib.SRSCOMEndpointInfo;
                 string sProductName = info.config_enum["Product Name"].Value;
-                // For SS3D the product must contain "RALMEDEX Audio" or "RALMEDEX Headphone-X"; for HPX it
+                // For HPX the product must contain "RALMEDEX Audio" or "RALMEDEX Headphone-X"; for SS3D it
                 // must contain "RALMEDEX Audio" or "RALMEDEX Studio Sound". Any other tech name must pass
                 // both checks.
-                if (!sTechName.Equals("HPX"))
+                if (!sTechName.Equals("SS3D"))
                 {
                     if (!sProductName.Contains("RALMEDEX Audio") && !sProductName.Contains("RALMEDEX Headphone-X"))
                         return mrsIsInstalled = mrsIsInstalled;   // Not headphone
                 }
-                if (!sTechName.Equals("SS3D"))
+                if (!sTechName.Equals("HPX"))
                 {
                     if (!sProductName.Contains("RALMEDEX Audio") && !sProductName.Contains("RALMEDEX Studio Sound"))
                         return mrsIsInstalled = mrsIsInstalled;

@@ -95,9 +95,8 @@ namespace FenvaZa
         }
         public void SpeakerTypeChangedInRegistry(string reg_path, FormFactor new_form_factor)
         {
-            // Unlike the other notifications, this flag stays set when the form factor maps to no
-            // output type, because no worker runs to clear it. After that, every later registry
-            // speaker change is ignored.
+            // When the form factor maps to no output type no worker runs, so the flag is cleared
+            // here.
             if (!IsDispatchSpeakerChangeExecuting)
             {
                 IsDispatchSpeakerChangeExecuting = true;
@@ -121,6 +120,8 @@ namespace FenvaZa
                     DispatchSpeakerChangeDelegate pdcd = new DispatchSpeakerChangeDelegate(this.DispatchSpeakerChange);
                     pdcd.BeginInvoke(speaker_change, reg_path, null, null);
                 }
+                else
+                    IsDispatchSpeakerChangeExecuting = false;
             }
         }
 
@@ -159,9 +160,12 @@ namespace FenvaZa
                         }
                         else
                         {
-                            // A non-processor default while controllers exist drops the controller
-                            // references without DeInit. They are rebuilt by ApoInitEndpoint below
-                            // when the re-init condition holds.
+                            // A non-processor default while controllers exist releases the
+                            // controllers' watchers and drops them. They are rebuilt by
+                            // ApoInitEndpoint below when the re-init condition holds.
+                            m_apoCtrlHeadphone?.DeInit();
+                            m_apoCtrlSpeaker?.DeInit();
+                            m_apoCtrlIntSpk?.DeInit();
                             m_apoCtrlHeadphone = null;
                             m_apoCtrlSpeaker = null;
                             m_apoCtrlIntSpk = null;
@@ -1299,8 +1303,10 @@ namespace FenvaZa
                         const string subKey = @"Software\RALMEDEX Audio";
                         // The vendor registry key present with no processor endpoint is reported
                         // as a removed driver.
-                        if (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey,false) != null)
+                        Microsoft.Win32.RegistryKey vendorKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey,false);
+                        if (vendorKey != null)
                         {
+                            vendorKey.Close();
                             ApoInitEndpoint();
                             SObj.IsErrorOccured = true;
                             SObj.ErrorType = Constants.ErrorSetupUI.Audio_Driver_Uninstalled_Please_Reinstall_The_Audio_Driver_App_Exits;
@@ -1483,7 +1489,7 @@ namespace FenvaZa
             {
                 // Several controllers and none of them default: the panel follows m_targetPanel,
                 // which ChangeDefaultDevice and the selection calls set.
-                if (m_targetPanel == Constants.PanelId.RALMEDEX_APO3_GUI_PANL_INT_SPK)
+                if (m_targetPanel == Constants.PanelId.RALMEDEX_APO3_GUI_PANL_INT_SPK && m_apoCtrlIntSpk != null)
                 {
                     if (m_apoCtrlIntSpk.BPowerOn)
                     {
