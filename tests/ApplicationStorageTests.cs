@@ -38,8 +38,7 @@ public class ApplicationStorageTests
         Assert.Equal("ApoOpMode:UAPO3-Surround/UAPO3-Internal Stereo", storage.GetSettings().GetValue("Internal", null));
 
         // A file that does not parse reads as null and is closed, so it can be saved over.
-        string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RALMEDEXAudio", "RALMEDEXSettings.xml");
-        File.WriteAllText(file, "<Settings>");
+        File.WriteAllText(FenvaZaTests.SettingsFile, "<Settings>");
         Assert.Null(storage.GetSettings());
         storage.SaveSettings(new ApplicationStorage.Settings());
         Assert.NotNull(storage.GetSettings());

@@ -45,11 +45,12 @@ public class FenvaZaTests : IDisposable
     }
 
     // ApplicationStorage keeps stored op modes and factory levels in one file for the machine.
+    public static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RALMEDEXAudio", "RALMEDEXSettings.xml");
+
     static void ClearSettings()
     {
-        string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RALMEDEXAudio", "RALMEDEXSettings.xml");
-        if (File.Exists(file))
-            File.Delete(file);
+        if (File.Exists(SettingsFile))
+            File.Delete(SettingsFile);
     }
 
     // A newer Role:0 than the speaker's makes the headphone endpoint the default device.
