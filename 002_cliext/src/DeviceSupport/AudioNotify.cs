@@ -33,16 +33,16 @@ namespace DeviceSupport
 
         /// <summary>
         /// endpoint: an APO RegistryPath, a "{guid}", "" (no endpoint of its own) or null (queries only).
-        /// f1: report events: device events (default device, added, state, speaker configuration) of all
-        /// render devices, and form factor changes of the endpoint (SpeakerTypeChangedInRegistry), which
-        /// the GUI's watcher (f2 false) handles too. f2: a long-lived per-endpoint watcher (the service,
-        /// the controllers) rather than a temporary one; it asks for no other events.
+        /// reportEvents: report device events (default device, added, state, speaker configuration) of
+        /// all render devices, and form factor changes of the endpoint (SpeakerTypeChangedInRegistry),
+        /// which the GUI's watcher (longLived false) handles too. longLived: a long-lived per-endpoint
+        /// watcher (the service, the controllers) rather than a temporary one; it asks for no other events.
         /// </summary>
-        public AudioNotify(NotificationCallback cb, string endpoint, bool f1, bool f2)
+        public AudioNotify(NotificationCallback cb, string endpoint, bool reportEvents, bool longLived)
         {
             callback = cb;
             RegistryPath = endpoint;
-            if (cb == null || endpoint == null || !f1)
+            if (cb == null || endpoint == null || !reportEvents)
                 return;
 
             devices = ReadDevices();
