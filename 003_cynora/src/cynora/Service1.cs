@@ -104,8 +104,8 @@ namespace cynora
                 // keeps single braces.
                 string query = string.Format(@"SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE' AND KeyPath = '{0}' AND ValueName='{{3BA0CD54-830F-4551-A6EB-F3EAB68E3700}},13'", 
                     sDockingStationKey.Replace("\\", "\\\\"));
-                WqlEventQuery hkcuQuery = new WqlEventQuery(query);
-                watcher = new ManagementEventWatcher(hkcuQuery);
+                WqlEventQuery dockingQuery = new WqlEventQuery(query);
+                watcher = new ManagementEventWatcher(dockingQuery);
                 watcher.EventArrived += new EventArrivedEventHandler(watcher_EventArrived);
                 watcher.Start();
             }
@@ -290,7 +290,7 @@ namespace cynora
 	    /// </summary>
 	    public Microsoft.Win32.RegistryKey GetAppRegKey(bool writable)
 	    {
-            string path = String.Format("Software\\PrilaLio\\APO\\APO GUI");
+            string path = "Software\\PrilaLio\\APO\\APO GUI";
             if (writable) return Registry.LocalMachine.CreateSubKey(path);
             else return Registry.LocalMachine.OpenSubKey(path, false);
 	    }
