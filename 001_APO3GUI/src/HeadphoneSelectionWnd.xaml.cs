@@ -102,7 +102,7 @@ namespace APO3GUI
             parent_wnd = (HeadphoneXWnd)Owner;
 
             OEMHeadphoneList = new ArrayList();
-            m_apoCtrl = (RalmedexApoCtrl)(the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES));
+            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             if (m_apoCtrl != null)
             {
                 // The engine's headphone data is refreshed first so the GetHeadphoneIdbyName
@@ -241,7 +241,7 @@ namespace APO3GUI
 
         public void UpdateCurrentHpSelectionApo()
         {
-            m_apoCtrl = (RalmedexApoCtrl)(the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES));
+            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             // A list of at most one entry means the constructor ran without an engine, so only the
             // speaker entry could be added. The flag is cleared before Refresh so the rebuild
             // happens once.
@@ -435,7 +435,7 @@ namespace APO3GUI
 
         public void SetupUI()
         {
-            m_apoCtrl = (RalmedexApoCtrl)(the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES));
+            m_apoCtrl = the_app.GetApoCtrl(RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             // The starting selection is captured for Cancel only once. Later SetupUI calls from
             // the page arrows must not overwrite it.
             if (bFirstRun)

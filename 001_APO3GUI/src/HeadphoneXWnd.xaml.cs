@@ -68,7 +68,7 @@ namespace APO3GUI
             the_app = (App)Application.Current;
             // The control may be null here. SetupUI and GetCurrentSelectedModeFromApo fetch it
             // again, and every use in this file first checks for null or comes after such a fetch.
-            m_apoCtrl = the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
+            m_apoCtrl = the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
 
             BitmapImageBackgroundAutomatic = new BitmapImage(new Uri(@"ui_images/ralmedex_talisker_bg_main_678x426.jpg", UriKind.Relative));
             BitmapImageBackgroundMusic = new BitmapImage(new Uri(@"ui_images/ralmedex_talisker_bg_music_678x426.jpg", UriKind.Relative));
@@ -125,7 +125,7 @@ namespace APO3GUI
             SetupButtonDisplay();
 
             // use this APO CTRL to check for the main device latest status.
-            m_apoCtrl = the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
+            m_apoCtrl = the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             // The headphone label is only retitled when the top buttons are shown.
             if (m_apoCtrl != null && TopButtonHeadphones.Visibility == Visibility.Visible)
             {
@@ -291,7 +291,7 @@ namespace APO3GUI
         public ContentModeWnd.SupportedContentMode GetCurrentSelectedModeFromApo()
         {
             // use this APO CTRL to check for the main device latest status.
-            m_apoCtrl = the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
+            m_apoCtrl = the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES);
             // Entertainment is the fallback. This method only returns ENTERTAINMENT,
             // COMMUNICATIONS, GAMES or SPORTS. With no control, a previous Sports or Games choice
             // is kept and any other choice becomes Entertainment.
@@ -458,24 +458,24 @@ namespace APO3GUI
             {
                 // Only this first GetApoCtrl result is null-checked; the calls inside fetch the
                 // same endpoint again.
-                if (the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS) != null) 
+                if (the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS) != null) 
                 {
                     // Set the Speaker output route
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
+                    the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
                             .DispatchSpeakerChange((int)FenvaZa.RalmedexApoCtrl.OutType.otExternal);
                     // The route is dispatched first, then processing is turned on (1) for the
                     // endpoint. Keep this order.
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
+                    the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
                         .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, 1);
                 }
             }
             else // Going to Headphones 
             {
-                if (the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES) != null) 
+                if (the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES) != null) 
                 {
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
+                    the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
                             .DispatchSpeakerChange((int)FenvaZa.RalmedexApoCtrl.OutType.otHeadphone);
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
+                    the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
                             .ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, 1);
                 }
             }
@@ -662,18 +662,18 @@ namespace APO3GUI
                     // With the top buttons shown, APO_POWER_OFF goes to whichever of the speaker or
                     // headphone endpoints the label selects, and then to the main endpoint. An
                     // endpoint without a control is skipped.
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
+                    the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_SPEAKERS)
                         ?.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
 
                 }
                 else //Currently in Headphone output 
                 {   // Update the Headphone DD EPresult only
-                    the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
+                    the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)
                         ?.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
                 }
 
                 // Update the Main DD EPresult
-                the_app.GetApoCtrl((FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType)FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)?.
+                the_app.GetApoCtrl(FenvaZa.RalmedexApoCtrl.RalmedexDeviceEndpointType.RALMEDEX_APO_ENDPOINT_HEADPHONES)?.
                         ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutEnable, (int)FenvaZa.RalmedexApoCtrl.ApoPowerParams.APO_POWER_OFF);
             }
             else if (m_apoCtrl != null) // only update on the particular DD device.
