@@ -164,8 +164,8 @@ namespace APO3GUI
                 
                 InternalLabel.SetValue(Canvas.LeftProperty, left );
                 InternalLabel.SetValue(Canvas.TopProperty, top );
-                InternalLabel.SetValue(WidthProperty, (Double) width );
-                InternalLabel.SetValue(HeightProperty, (Double) height );
+                InternalLabel.SetValue(WidthProperty, width );
+                InternalLabel.SetValue(HeightProperty, height );
 				InternalLabel.Visibility = Visibility.Hidden;
                 BASIC_Minimal_OutputType.Children.Add( InternalLabel );
     
@@ -179,8 +179,8 @@ namespace APO3GUI
 
                 HeadphoneLabel.SetValue(Canvas.LeftProperty, left );
                 HeadphoneLabel.SetValue(Canvas.TopProperty, top );
-                HeadphoneLabel.SetValue(WidthProperty, (Double) width );
-                HeadphoneLabel.SetValue(HeightProperty, (Double) height );
+                HeadphoneLabel.SetValue(WidthProperty, width );
+                HeadphoneLabel.SetValue(HeightProperty, height );
 				HeadphoneLabel.Visibility = Visibility.Hidden;
 				BASIC_Minimal_OutputType.Children.Add( HeadphoneLabel );
 
@@ -194,8 +194,8 @@ namespace APO3GUI
 
                 ExternalLabel.SetValue(Canvas.LeftProperty, left); 
                 ExternalLabel.SetValue(Canvas.TopProperty, top); 
-                ExternalLabel.SetValue(WidthProperty, (Double) width); 
-                ExternalLabel.SetValue(HeightProperty, (Double) height); 
+                ExternalLabel.SetValue(WidthProperty, width); 
+                ExternalLabel.SetValue(HeightProperty, height); 
                 ExternalLabel.Visibility = Visibility.Hidden;
                 BASIC_Minimal_OutputType.Children.Add( ExternalLabel ); 
                               
@@ -732,7 +732,7 @@ namespace APO3GUI
                             // Value name is output plus endpoint path: "Headphones" with path P
                             // gives "Headphones.P". A missing value reads as 0, which falls back
                             // to the per-output-type defaults.
-                            String regPath = DefaultOutput + "." + ((App)Application.Current).apoEndpoint.RegistryPath;
+                            String regPath = DefaultOutput + "." + the_app.apoEndpoint.RegistryPath;
                             try
                             {
                                 regVal = key.GetValue(regPath, 0);

@@ -112,7 +112,7 @@ namespace APO3GUI
 
                 // And move the defaults a bit down.
                 double defaultTop = 65;
-                this.Defaults.SetValue(Canvas.TopProperty, (object)defaultTop);
+                this.Defaults.SetValue(Canvas.TopProperty, defaultTop);
                 this.Title = "RALMEDEX Studio Sound";
             }
             else if (this.the_app.DisplayedProductName == "RALMEDEX Sound")
@@ -168,7 +168,7 @@ namespace APO3GUI
                     double left = (double)this.Volume_max_label.GetValue(Canvas.LeftProperty);
                     this.Volume_max_label.SetValue(Canvas.LeftProperty, left - 42);
                     double width = (double)this.Volume_max_label.GetValue(FrameworkElement.WidthProperty);
-                    this.Volume_max_label.SetValue(FrameworkElement.WidthProperty, (double)width + 14);
+                    this.Volume_max_label.SetValue(FrameworkElement.WidthProperty, width + 14);
                 }
 
                 {
@@ -182,7 +182,7 @@ namespace APO3GUI
                     double left = (double)this.Bass_boost_label.GetValue(Canvas.LeftProperty);
                     this.Bass_boost_label.SetValue(Canvas.LeftProperty, left - 12);
                     double width = (double)this.Bass_boost_label.GetValue(FrameworkElement.WidthProperty);
-                    this.Bass_boost_label.SetValue(FrameworkElement.WidthProperty, (double)width + 8);
+                    this.Bass_boost_label.SetValue(FrameworkElement.WidthProperty, width + 8);
                 }
 
                 {
@@ -193,7 +193,7 @@ namespace APO3GUI
 
                 {
                     double defaultTop = 55;
-                    this.Defaults.SetValue(Canvas.TopProperty, (object)defaultTop);
+                    this.Defaults.SetValue(Canvas.TopProperty, defaultTop);
                 }
                 this.Title = "RALMEDEX Sound";
             }
@@ -222,10 +222,10 @@ namespace APO3GUI
             double buttonTop = Canvas.GetTop(this.scrolling) + 10;
             double buttonLeft = Canvas.GetLeft(this.scrolling) + 10;
 
-            this.InternalLabel.SetValue(Canvas.LeftProperty, (double)buttonLeft);
-            this.InternalLabel.SetValue(Canvas.TopProperty, (double)buttonTop);
-            this.InternalLabel.SetValue(FrameworkElement.WidthProperty, (double)buttonWidth);
-            this.InternalLabel.SetValue(FrameworkElement.HeightProperty, (double)buttonHeight);
+            this.InternalLabel.SetValue(Canvas.LeftProperty, buttonLeft);
+            this.InternalLabel.SetValue(Canvas.TopProperty, buttonTop);
+            this.InternalLabel.SetValue(FrameworkElement.WidthProperty, buttonWidth);
+            this.InternalLabel.SetValue(FrameworkElement.HeightProperty, buttonHeight);
             this.InternalLabel.Visibility = Visibility.Hidden;
             ps2_advanced.Children.Add(this.InternalLabel);
             this.InternalLabel.MouseUp += new System.Windows.Input.MouseButtonEventHandler(InternalLabel_MouseUp);
@@ -238,10 +238,10 @@ namespace APO3GUI
             buttonTop = Canvas.GetTop(this.scrolling) + 10;
             buttonLeft = Canvas.GetLeft(this.scrolling) + 90;
 
-            this.HeadphoneLabel.SetValue(Canvas.LeftProperty, (double)buttonLeft);
-            this.HeadphoneLabel.SetValue(Canvas.TopProperty, (double)buttonTop);
-            this.HeadphoneLabel.SetValue(FrameworkElement.WidthProperty, (double)buttonWidth);
-            this.HeadphoneLabel.SetValue(FrameworkElement.HeightProperty, (double)buttonHeight);
+            this.HeadphoneLabel.SetValue(Canvas.LeftProperty, buttonLeft);
+            this.HeadphoneLabel.SetValue(Canvas.TopProperty, buttonTop);
+            this.HeadphoneLabel.SetValue(FrameworkElement.WidthProperty, buttonWidth);
+            this.HeadphoneLabel.SetValue(FrameworkElement.HeightProperty, buttonHeight);
             this.HeadphoneLabel.Visibility = Visibility.Hidden;
             ps2_advanced.Children.Add(this.HeadphoneLabel);
             this.HeadphoneLabel.MouseUp += new System.Windows.Input.MouseButtonEventHandler(HeadphoneLabel_MouseUp);
@@ -254,10 +254,10 @@ namespace APO3GUI
             buttonTop = Canvas.GetTop(this.scrolling) + 10;
             buttonLeft = Canvas.GetLeft(this.scrolling) + 170;
 
-            this.ExternalLabel.SetValue(Canvas.LeftProperty, (double)buttonLeft);
-            this.ExternalLabel.SetValue(Canvas.TopProperty, (double)buttonTop);
-            this.ExternalLabel.SetValue(FrameworkElement.WidthProperty, (double)buttonWidth);
-            this.ExternalLabel.SetValue(FrameworkElement.HeightProperty, (double)buttonHeight);
+            this.ExternalLabel.SetValue(Canvas.LeftProperty, buttonLeft);
+            this.ExternalLabel.SetValue(Canvas.TopProperty, buttonTop);
+            this.ExternalLabel.SetValue(FrameworkElement.WidthProperty, buttonWidth);
+            this.ExternalLabel.SetValue(FrameworkElement.HeightProperty, buttonHeight);
             this.ExternalLabel.Visibility = Visibility.Hidden;
             ps2_advanced.Children.Add(this.ExternalLabel);
             this.ExternalLabel.MouseUp += new System.Windows.Input.MouseButtonEventHandler(ExternalLabel_MouseUp);
@@ -269,8 +269,8 @@ namespace APO3GUI
             bassSlider = new Slider();
             bassSlider.Height = sliderHeight;
             bassSlider.Width = sliderWidth;
-            bassSlider.SetValue(Canvas.LeftProperty, (object)bassSliderLeft);
-            bassSlider.SetValue(Canvas.TopProperty, (object)bassSliderTop);
+            bassSlider.SetValue(Canvas.LeftProperty, bassSliderLeft);
+            bassSlider.SetValue(Canvas.TopProperty, bassSliderTop);
             bassSlider.Orientation = Orientation.Vertical;
             bassSlider.Maximum = 100;
             bassSlider.IsMoveToPointEnabled = true;
@@ -291,8 +291,8 @@ namespace APO3GUI
             claritySlider = new Slider();
             claritySlider.Height = sliderHeight;
             claritySlider.Width = sliderWidth;
-            claritySlider.SetValue(Canvas.LeftProperty, (object)claritySliderLeft);
-            claritySlider.SetValue(Canvas.TopProperty, (object)claritySliderTop);
+            claritySlider.SetValue(Canvas.LeftProperty, claritySliderLeft);
+            claritySlider.SetValue(Canvas.TopProperty, claritySliderTop);
             claritySlider.Orientation = Orientation.Vertical;
             claritySlider.Maximum = 100;
             claritySlider.IsMoveToPointEnabled = true;
@@ -310,8 +310,8 @@ namespace APO3GUI
             definitionSlider = new Slider();
             definitionSlider.Height = sliderHeight;
             definitionSlider.Width = sliderWidth;
-            definitionSlider.SetValue(Canvas.LeftProperty, (object)definitionSliderLeft);
-            definitionSlider.SetValue(Canvas.TopProperty, (object)definitionSliderTop);
+            definitionSlider.SetValue(Canvas.LeftProperty, definitionSliderLeft);
+            definitionSlider.SetValue(Canvas.TopProperty, definitionSliderTop);
             definitionSlider.Orientation = Orientation.Vertical;
             definitionSlider.Maximum = 100;
             definitionSlider.IsMoveToPointEnabled = true;

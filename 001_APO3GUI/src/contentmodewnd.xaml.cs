@@ -15,10 +15,10 @@ namespace APO3GUI
         private App the_app;
         private FenvaZa.RalmedexApoCtrl m_apoCtrl;
         private HeadphoneXWnd parent_wnd;
-        private SolidColorBrush orangeColor = new SolidColorBrush(Color.FromRgb((byte)241, (byte)101, (byte)33));
-        private SolidColorBrush yellowColor = new SolidColorBrush(Color.FromRgb((byte)253, (byte)184, (byte)19));
-        private SolidColorBrush grayColor = new SolidColorBrush(Color.FromRgb((byte)103, (byte)103, (byte)103));
-        private SolidColorBrush whiteColor = new SolidColorBrush(Color.FromRgb((byte)255, (byte)255, (byte)255));
+        private SolidColorBrush orangeColor = new SolidColorBrush(Color.FromRgb(241, 101, 33));
+        private SolidColorBrush yellowColor = new SolidColorBrush(Color.FromRgb(253, 184, 19));
+        private SolidColorBrush grayColor = new SolidColorBrush(Color.FromRgb(103, 103, 103));
+        private SolidColorBrush whiteColor = new SolidColorBrush(Color.FromRgb(255, 255, 255));
 
         public enum SupportedContentMode
         {
