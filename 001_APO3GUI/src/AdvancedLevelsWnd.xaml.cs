@@ -54,9 +54,9 @@ namespace APO3GUI
                 m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoGetClarity, 0);
                 // Array order is bass, voice, treble (0, 1, 2), but apoParams holds bass at 4,
                 // treble at 5 and voice at 6, so indices 1 and 2 cross over.
-                Current_ToneCtrlBandGains[0] = (int)m_apoCtrl.apoParams[4];
-                Current_ToneCtrlBandGains[1] = (int)m_apoCtrl.apoParams[6];
-                Current_ToneCtrlBandGains[2] = (int)m_apoCtrl.apoParams[5];
+                Current_ToneCtrlBandGains[0] = (int)m_apoCtrl.apoParams[(int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_BASS];
+                Current_ToneCtrlBandGains[1] = (int)m_apoCtrl.apoParams[(int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_CLARITY];
+                Current_ToneCtrlBandGains[2] = (int)m_apoCtrl.apoParams[(int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_DEFINITION];
             }
         }
 

@@ -86,11 +86,11 @@ namespace APO3GUI
                 m_apoCtrl.ApoCommand(EApoCommand.apoGetGeq5, 0);
                 // apoParams 7 to 11 hold the bands in slider order, scaled by 10. Integer division
                 // truncates toward zero, so 125 gives 12 and -125 gives -12.
-                Current_GEQBandGains[0] = (int)m_apoCtrl.apoParams[7]/10;
-                Current_GEQBandGains[1] = (int)m_apoCtrl.apoParams[8]/10;
-                Current_GEQBandGains[2] = (int)m_apoCtrl.apoParams[9]/10;
-                Current_GEQBandGains[3] = (int)m_apoCtrl.apoParams[10]/10;
-                Current_GEQBandGains[4] = (int)m_apoCtrl.apoParams[11]/10; 
+                Current_GEQBandGains[0] = (int)m_apoCtrl.apoParams[(int)ParamId.RALMEDEX_APO_GEQ_0]/10;
+                Current_GEQBandGains[1] = (int)m_apoCtrl.apoParams[(int)ParamId.RALMEDEX_APO_GEQ_1]/10;
+                Current_GEQBandGains[2] = (int)m_apoCtrl.apoParams[(int)ParamId.RALMEDEX_APO_GEQ_2]/10;
+                Current_GEQBandGains[3] = (int)m_apoCtrl.apoParams[(int)ParamId.RALMEDEX_APO_GEQ_3]/10;
+                Current_GEQBandGains[4] = (int)m_apoCtrl.apoParams[(int)ParamId.RALMEDEX_APO_GEQ_4]/10; 
             }
         }
         private void SetGEQValueToApo()

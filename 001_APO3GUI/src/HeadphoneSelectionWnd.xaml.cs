@@ -276,7 +276,7 @@ namespace APO3GUI
                 // The command's reply is read back from apoParams at index 16 straight after the
                 // call.
                 m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoGetHpEq, 0);
-                headphoneEQId = (int)(m_apoCtrl.apoParams[16L]);
+                headphoneEQId = (int)m_apoCtrl.apoParams[(int)RalmedexApoCtrl.ParamId.RALMEDEX_APO_HPEQ_ID];
 
                 // Device type 2 is the external-speaker setting and 1 the headphone setting. In
                 // speaker mode the entry is found by its label, because its EQ id of -1 never

@@ -1022,7 +1022,7 @@ namespace APO3GUI
 
             // Band commands are consecutive: band 0 sends command 15 and band 4 sends command 19.
             // The order of imagePairs must therefore match that command numbering.
-            App.ApoCommand apoSpeakerToUse = (App.ApoCommand)(Array.IndexOf(this.imagePairs, bi) + 15);
+            App.ApoCommand apoSpeakerToUse = (App.ApoCommand)(Array.IndexOf(this.imagePairs, bi) + (int)App.ApoCommand.apoPutGeq1);
 
             if (this.the_app.DisplayedProductName == "RALMEDEX Studio Sound")
             {
@@ -1479,8 +1479,8 @@ namespace APO3GUI
             if (the_app.bPowerOn == true)
             {
                 // apoParams[5] is bass boost and [3] is volume max; only exactly 1 counts as on.
-                bBassBoost = (the_app.apoParams[5] == 1);
-                bTruVol = (the_app.apoParams[3] == 1);
+                bBassBoost = (the_app.apoParams[(int)App.ParamId.PS2_EFFECT_BASS_BOOST] == 1);
+                bTruVol = (the_app.apoParams[(int)App.ParamId.PS2_EFFECT_VOL] == 1);
 
                 // Look for modifications to surround sound in the registry
                 try
@@ -1707,7 +1707,7 @@ namespace APO3GUI
         private void SetGEQSliderLevels()
         {
             // The GEQ band values start at parameter 10
-            int geqBase = 10;
+            int geqBase = (int)App.ParamId.PS2_GEQ_0;
 
             // Setup the GEQ Sliders
             foreach (GEQBandInfo p in this.imagePairs)
@@ -1737,9 +1737,9 @@ namespace APO3GUI
             
             // Parameter indices: 7 is bass, 8 is definition (treble slider), 9 is clarity (voice
             // slider).
-            bassSlider.Value = the_app.apoParams[7];
-            definitionSlider.Value = the_app.apoParams[8];
-            claritySlider.Value = the_app.apoParams[9];
+            bassSlider.Value = the_app.apoParams[(int)App.ParamId.PS2_BASS];
+            definitionSlider.Value = the_app.apoParams[(int)App.ParamId.PS2_DEFINITION];
+            claritySlider.Value = the_app.apoParams[(int)App.ParamId.PS2_CLARITY];
             
             // Clipped explicitly because the ValueChanged handlers do nothing while power is off
             // and don't fire for an unchanged value. Each call also sends its value to the APO.

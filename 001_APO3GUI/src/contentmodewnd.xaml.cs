@@ -84,7 +84,7 @@ namespace APO3GUI
                 this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoGetParams, 0);
                 // The settings are fetched first so that apoParams holds the driver's current
                 // values. Entry 15 carries the content-profile code.
-                long content_mode = (long)this.m_apoCtrl.apoParams[15L];
+                long content_mode = this.m_apoCtrl.apoParams[(int)FenvaZa.RalmedexApoCtrl.ParamId.RALMEDEX_APO_OPERATION_MODE];
                 // Only codes 3 to 6 are recognised. Any other code keeps the Entertainment
                 // default, so Auto and Music are never read back from the driver. A null
                 // controller also yields Entertainment.
