@@ -230,10 +230,10 @@ namespace APO3GUI
             string epo = "";
             switch (iDeviceType)
             {
-                case 0: epo = "UAPO3-Internal Stereo"; break;
-                case 1: epo = HeadphoneString; break;
-                case 2: epo = "UAPO3-External Stereo"; break;
-                case 3: epo = "UAPO3-Docking Station"; break;
+                case (int)OutType.otInternal: epo = "UAPO3-Internal Stereo"; break;
+                case (int)OutType.otHeadpone: epo = HeadphoneString; break;
+                case (int)OutType.otExternal: epo = "UAPO3-External Stereo"; break;
+                case (int)OutType.otDockingStation: epo = "UAPO3-Docking Station"; break;
             }
             string name = "ApoOpMode:" + effect + "/" + epo;
 

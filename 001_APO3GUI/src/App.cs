@@ -155,12 +155,12 @@ namespace APO3GUI
                 if (IsDockingStationConnected())
                 {
                     speaker = "Docking Station";
-                    speakerType = 3;
+                    speakerType = (int)OutType.otDockingStation;
                 }
                 else
                 {
                     speaker = "Internal Stereo";
-                    speakerType = 0;
+                    speakerType = (int)OutType.otInternal;
                 }
 
                 // The first mode whose name contains both the speaker text and endpointName
@@ -181,7 +181,6 @@ namespace APO3GUI
                     op_mode = opModeEnumerator.Next();
                 }
 
-                // 3 and 0 follow the OutType numbering for docking station and internal.
                 apoCommand(ApoCommand.apoPutSpeakerType, speakerType);
                 apoPullValues();
                 advancedPanel.SetUI();
@@ -397,13 +396,13 @@ namespace APO3GUI
             switch (new_form_factor)
             {
                 case FormFactor.Speakers:
-                    speaker_change = 0;
+                    speaker_change = (int)OutType.otInternal;
                     break;
                 case FormFactor.Headphones:
-                    speaker_change = 2;
+                    speaker_change = (int)OutType.otExternal;
                     break;
                 case FormFactor.Headset:
-                    speaker_change = 1;
+                    speaker_change = (int)OutType.otHeadpone;
                     break;
             }
             if (speaker_change != -1)
@@ -446,13 +445,13 @@ namespace APO3GUI
             switch (out_type)
             {
                 case OutType.otInternal:
-                    iOut = 0;
+                    iOut = (int)OutType.otInternal;
                     break;
                 case OutType.otExternal:
-                    iOut = 2;
+                    iOut = (int)OutType.otExternal;
                     break;
                 case OutType.otHeadpone:
-                    iOut = 1;
+                    iOut = (int)OutType.otHeadpone;
                     break;
             }
             return iOut;
@@ -1252,10 +1251,10 @@ namespace APO3GUI
                             {
                                 // An iDeviceType outside 0..3 leaves atp empty, which falls
                                 // through to the last branch and clears all three effect flags.
-                                case 0: atp = "ApoOpMode:" + DefaultInternal + "/UAPO3-Internal Stereo"; break;
-                                case 1: atp = "ApoOpMode:" + DefaultExternal1 + "/"+ HeadphoneString; break;
-                                case 2: atp = "ApoOpMode:" + DefaultExternal2 + "/UAPO3-External"; break;
-                                case 3: atp = "ApoOpMode:UAPO3-Baseline/UAPO3-Docking Station"; break;
+                                case (int)OutType.otInternal: atp = "ApoOpMode:" + DefaultInternal + "/UAPO3-Internal Stereo"; break;
+                                case (int)OutType.otHeadpone: atp = "ApoOpMode:" + DefaultExternal1 + "/"+ HeadphoneString; break;
+                                case (int)OutType.otExternal: atp = "ApoOpMode:" + DefaultExternal2 + "/UAPO3-External"; break;
+                                case (int)OutType.otDockingStation: atp = "ApoOpMode:UAPO3-Baseline/UAPO3-Docking Station"; break;
                             }
                         }
                         else
@@ -1305,10 +1304,10 @@ namespace APO3GUI
                 // Values 0..3 follow the OutType numbering; anything else gives "".
                 switch (iDeviceType)
                 {
-                    case 0: Name = "UAPO3-Internal Stereo"; break;
-                    case 1: Name = HeadphoneString; break;
-                    case 2: Name = "UAPO3-External"; break;
-                    case 3: Name = "UAPO3-Docking Station"; break;
+                    case (int)OutType.otInternal: Name = "UAPO3-Internal Stereo"; break;
+                    case (int)OutType.otHeadpone: Name = HeadphoneString; break;
+                    case (int)OutType.otExternal: Name = "UAPO3-External"; break;
+                    case (int)OutType.otDockingStation: Name = "UAPO3-Docking Station"; break;
                 }
                 return Name;
             }
@@ -1322,10 +1321,10 @@ namespace APO3GUI
                 // "Internal" with internal stereo.
                 switch (iDeviceType)
                 {
-                    case 0: Name = "Internal"; break;
-                    case 1: Name = "Headphones"; break;
-                    case 2: Name = "External"; break;
-                    case 3: Name = "Internal"; break;
+                    case (int)OutType.otInternal: Name = "Internal"; break;
+                    case (int)OutType.otHeadpone: Name = "Headphones"; break;
+                    case (int)OutType.otExternal: Name = "External"; break;
+                    case (int)OutType.otDockingStation: Name = "Internal"; break;
                 }
                 return Name;
             }
@@ -1338,10 +1337,10 @@ namespace APO3GUI
                 string Name = "";
                 switch (iDeviceType)
                 {
-                    case 0: Name = "INTERNAL"; break;
-                    case 1: Name = "EXTERNAL 1"; break;
-                    case 2: Name = "EXTERNAL 2"; break;
-                    case 3: Name = "INTERNAL"; break;
+                    case (int)OutType.otInternal: Name = "INTERNAL"; break;
+                    case (int)OutType.otHeadpone: Name = "EXTERNAL 1"; break;
+                    case (int)OutType.otExternal: Name = "EXTERNAL 2"; break;
+                    case (int)OutType.otDockingStation: Name = "INTERNAL"; break;
                 }
                 return Name;
             }
@@ -1579,13 +1578,13 @@ namespace APO3GUI
                 switch (ff)
                 {
                     case FormFactor.Speakers:
-                        speaker_change = 0;
+                        speaker_change = (int)OutType.otInternal;
                         break;
                     case FormFactor.Headphones:
-                        speaker_change = 2;
+                        speaker_change = (int)OutType.otExternal;
                         break;
                     case FormFactor.Headset:
-                        speaker_change = 1;
+                        speaker_change = (int)OutType.otHeadpone;
                         break;
                 }
                 if (speaker_change != -1)
@@ -1688,10 +1687,10 @@ namespace APO3GUI
             string epo = "";
             switch (iDeviceType)
             {
-                case 0: epo = "UAPO3-Internal Stereo"; break;
-                case 1: epo = HeadphoneString; break;
-                case 2: epo = "UAPO3-External Stereo"; break;
-                case 3: epo = "UAPO3-Docking Station"; break;
+                case (int)OutType.otInternal: epo = "UAPO3-Internal Stereo"; break;
+                case (int)OutType.otHeadpone: epo = HeadphoneString; break;
+                case (int)OutType.otExternal: epo = "UAPO3-External Stereo"; break;
+                case (int)OutType.otDockingStation: epo = "UAPO3-Docking Station"; break;
             }
 
             baseline = "ApoOpMode:UAPO3-Baseline/" + epo;
@@ -1806,11 +1805,11 @@ namespace APO3GUI
         {
             string epo;
             // PS2_OUT_TYPE values other than 1, 2 and 3 are treated as internal stereo.
-            if ((int)apoParams[(int)ParamId.PS2_OUT_TYPE] == 1)
+            if ((int)apoParams[(int)ParamId.PS2_OUT_TYPE] == (int)OutType.otHeadpone)
                 epo = "UAPO3-Headphone";
-            else if ((int)apoParams[(int)ParamId.PS2_OUT_TYPE] == 2)
+            else if ((int)apoParams[(int)ParamId.PS2_OUT_TYPE] == (int)OutType.otExternal)
                 epo = "UAPO3-External Stereo";
-            else if ((int)apoParams[(int)ParamId.PS2_OUT_TYPE] == 3)
+            else if ((int)apoParams[(int)ParamId.PS2_OUT_TYPE] == (int)OutType.otDockingStation)
                 epo = "UAPO3-Docking Station";
             else
                 epo = "UAPO3-Internal Stereo";
@@ -2123,17 +2122,17 @@ namespace APO3GUI
                             // already been changed above.
                             switch (iValue)
                             {
-                                case 0: // internal stereo
-                                    Set(ParamId.PS2_OUT_TYPE, 0, true);
+                                case (int)OutType.otInternal: // internal stereo
+                                    Set(ParamId.PS2_OUT_TYPE, (int)OutType.otInternal, true);
                                     break;
-                                case 1: // headphone
-                                    Set(ParamId.PS2_OUT_TYPE, 1, true);
+                                case (int)OutType.otHeadpone: // headphone
+                                    Set(ParamId.PS2_OUT_TYPE, (int)OutType.otHeadpone, true);
                                     break;
-                                case 2: // external1
-                                    Set(ParamId.PS2_OUT_TYPE, 2, true);
+                                case (int)OutType.otExternal: // external1
+                                    Set(ParamId.PS2_OUT_TYPE, (int)OutType.otExternal, true);
                                     break;
-                                case 3: // Docking Station
-                                    Set(ParamId.PS2_OUT_TYPE, 3, true);
+                                case (int)OutType.otDockingStation: // Docking Station
+                                    Set(ParamId.PS2_OUT_TYPE, (int)OutType.otDockingStation, true);
                                     break;
                             }
                             break;

@@ -239,7 +239,7 @@ namespace APO3GUI
 				return;
 			}
 
-			ShutdownSpeakerSelection(2);
+			ShutdownSpeakerSelection((int)App.SpeakerType.External);
         }
 
         private void onHeadphoneItemClicked(object sender, RoutedEventArgs e)

@@ -281,7 +281,7 @@ namespace APO3GUI
                 // Device type 2 is the external-speaker setting and 1 the headphone setting. In
                 // speaker mode the entry is found by its label, because its EQ id of -1 never
                 // matches the headphoneEQId >= 0 branch below.
-                if (m_apoCtrl.IDeviceType == 2)
+                if (m_apoCtrl.IDeviceType == (int)RalmedexApoCtrl.OutType.otExternal)
                 {
                     for (int i = 0; i < OEMHeadphoneList.Count; i++)
                     {
@@ -410,16 +410,16 @@ namespace APO3GUI
                 {
                     // The speaker mode is switched only when it differs, so re-selecting the same
                     // kind does not dispatch a change.
-                    if (m_apoCtrl.IDeviceType != 2)
+                    if (m_apoCtrl.IDeviceType != (int)RalmedexApoCtrl.OutType.otExternal)
                     {
-                        m_apoCtrl.DispatchSpeakerChange(2);  // switch to external speaker setting
+                        m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.otExternal);  // switch to external speaker setting
                     }
                 }
                 else
                 {
-                    if (m_apoCtrl.IDeviceType != 1)
+                    if (m_apoCtrl.IDeviceType != (int)RalmedexApoCtrl.OutType.otHeadphone)
                     {
-                        m_apoCtrl.DispatchSpeakerChange(1);  // switch to headphone setting
+                        m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.otHeadphone);  // switch to headphone setting
                     }
                     // The EQ id is sent after the switch to headphone mode, and on every headphone
                     // selection even when the mode was already 1.
@@ -579,11 +579,11 @@ namespace APO3GUI
                     // Overwrite mode and headphone then change to mode speaker cannot change to selected headphone.
                     // It will show headphone name dispite load internal speaker. So force show External.
                     if ((CurrentSelectedHeadphone != PreviousSelectedHeadphone) &&
-                            (m_apoCtrl.IDeviceType == 1))
+                            (m_apoCtrl.IDeviceType == (int)RalmedexApoCtrl.OutType.otHeadphone))
                     {
                         PreviousSelectedHeadphone = (ApoSelectedHeadphone != CurrentSelectedHeadphone) ? ApoSelectedHeadphone : CurrentSelectedHeadphone;
                     }
-                    else if (m_apoCtrl.IDeviceType == 2)
+                    else if (m_apoCtrl.IDeviceType == (int)RalmedexApoCtrl.OutType.otExternal)
                     {
                         PreviousSelectedHeadphone = ApoSelectedHeadphone;
                     }
@@ -619,7 +619,7 @@ namespace APO3GUI
                     // With no engine the dispatch receives an empty registry path.
                     regPath = m_apoCtrl.apoEndpoint.RegistryPath;
                 }
-                the_app.DispatchSpeakerChangeFromHeadphoneSelectionPanel(2, regPath);
+                the_app.DispatchSpeakerChangeFromHeadphoneSelectionPanel((int)RalmedexApoCtrl.OutType.otExternal, regPath);
             }
             else
             {

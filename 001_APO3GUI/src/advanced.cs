@@ -695,15 +695,15 @@ namespace APO3GUI
             // leaves the name empty.
             switch (this.the_app.iDeviceType)
             {
-                case 0:
+                case (int)App.OutType.otInternal:
                     outputType = this.the_app.rm.GetString("Internal");
                     break;
 
-                case 1:
+                case (int)App.OutType.otHeadpone:
                     outputType = this.the_app.rm.GetString("External1");
                     break;
 
-                case 2:
+                case (int)App.OutType.otExternal:
                     outputType = this.the_app.rm.GetString("External2");
                     break;
             }
@@ -757,7 +757,7 @@ namespace APO3GUI
                 dispatcherTimer.Stop();
 
             // We set the speaker type.
-            the_app.apoCommand(App.ApoCommand.apoPutSpeakerType, 2);
+            the_app.apoCommand(App.ApoCommand.apoPutSpeakerType, (int)App.SpeakerType.External);
 
             // And force a refresh.
             the_app.apoCommand(App.ApoCommand.apoGetParams, 0);
@@ -817,7 +817,7 @@ namespace APO3GUI
                 dispatcherTimer.Stop();
 
             // We set the speaker type.
-            the_app.apoCommand(App.ApoCommand.apoPutSpeakerType, 1);
+            the_app.apoCommand(App.ApoCommand.apoPutSpeakerType, (int)App.SpeakerType.Headphone);
 
             // And force a refresh.
             the_app.apoCommand(App.ApoCommand.apoGetParams, 0);
@@ -848,7 +848,7 @@ namespace APO3GUI
                 dispatcherTimer.Stop();
 
             // We set the speaker type.
-            the_app.apoCommand(App.ApoCommand.apoPutSpeakerType, 0);
+            the_app.apoCommand(App.ApoCommand.apoPutSpeakerType, (int)App.SpeakerType.Internal);
 
             // And force a refresh.
             the_app.apoCommand(App.ApoCommand.apoGetParams, 0);
@@ -1206,15 +1206,15 @@ namespace APO3GUI
 
             switch (this.the_app.iDeviceType)
             {
-                case 0:
+                case (int)App.OutType.otInternal:
                     outputType = this.the_app.rm.GetString("Internal");
                     break;
 
-                case 1:
+                case (int)App.OutType.otHeadpone:
                     outputType = this.the_app.rm.GetString("External1");
                     break;
 
-                case 2:
+                case (int)App.OutType.otExternal:
                     outputType = this.the_app.rm.GetString("External2");
                     break;
             }
@@ -1393,15 +1393,15 @@ namespace APO3GUI
                 // before the help screen shows.
                 switch (this.the_app.iDeviceType)
                 {
-                    case 0:
+                    case (int)App.OutType.otInternal:
                         this.InternalLabel_MouseUp(null, null);
                         break;
 
-                    case 1:
+                    case (int)App.OutType.otHeadpone:
                         this.HeadphoneLabel_MouseUp(null, null);
                         break;
 
-                    case 2:
+                    case (int)App.OutType.otExternal:
                         this.ExternalLabel_MouseUp(null, null);
                         break;
                 }
@@ -1591,8 +1591,8 @@ namespace APO3GUI
                 // internal and volume_leveling for the external outputs.
                 switch (the_app.iDeviceType)
                 {
-                    case 0:
-                    case 3:
+                    case (int)App.OutType.otInternal:
+                    case (int)App.OutType.otDockingStation:
                         this.Internal.Opacity = 1;
                         this.External1.Opacity = 0;
                         this.External2.Opacity = 0;
@@ -1600,14 +1600,14 @@ namespace APO3GUI
                         this.Volume_max_label.Text = this.the_app.rm.GetString("Volume_max");
                         break;
 
-					case 1:
+					case (int)App.OutType.otHeadpone:
                         this.Internal.Opacity = 0;
                         this.External1.Opacity = 1;
                         this.External2.Opacity = 0;
                         this.Volume_max_label.Text = this.the_app.rm.GetString("volume_leveling");
                         break;
 
-                    case 2:
+                    case (int)App.OutType.otExternal:
                         this.Internal.Opacity = 0;
                         this.External1.Opacity = 0;
                         this.External2.Opacity = 1;
@@ -1655,22 +1655,22 @@ namespace APO3GUI
                 // The various states of the speaker type. When we start up, we are 'black'.   We should be able to click on them.
                 switch (the_app.iDeviceType)
                 {
-                    case 0:
-                    case 3:
+                    case (int)App.OutType.otInternal:
+                    case (int)App.OutType.otDockingStation:
                         Internal_off.Opacity = 1;
                         External1_off.Opacity = 0;
                         External2_off.Opacity = 0;
                         this.Volume_max_label.Text = this.the_app.rm.GetString("Volume_max");
                         break;
 
-                    case 1:
+                    case (int)App.OutType.otHeadpone:
                         Internal_off.Opacity = 0;
                         External1_off.Opacity = 1;
                         External2_off.Opacity = 0;
                         this.Volume_max_label.Text = this.the_app.rm.GetString("volume_leveling");
                         break;
 
-                    case 2:
+                    case (int)App.OutType.otExternal:
                         Internal_off.Opacity = 0;
                         External1_off.Opacity = 0;
                         External2_off.Opacity = 1;
