@@ -90,16 +90,16 @@ namespace APO3GUI
                 // controller also yields Entertainment.
                 switch (content_mode)
                 {
-                    case 3:
+                    case (long)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeEntertainment:
                         detectedMode = SupportedContentMode.CONTENT_MODE_ENTERTAINMENT;
                         break;
-                    case 6:
+                    case (long)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeCommunication:
                         detectedMode = SupportedContentMode.CONTENT_MODE_COMMUNICATIONS;
                         break;
-                    case 4:
+                    case (long)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeGames:
                         detectedMode = SupportedContentMode.CONTENT_MODE_GAMES;
                         break;
-                    case 5:
+                    case (long)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeSports:
                         detectedMode = SupportedContentMode.CONTENT_MODE_SPORTS;
                         break;
                 }
@@ -116,16 +116,16 @@ namespace APO3GUI
                 switch (TargetContentMode)
                 {
                     case SupportedContentMode.CONTENT_MODE_COMMUNICATIONS:
-                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, 6);
+                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, (int)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeCommunication);
                         break;
                     case SupportedContentMode.CONTENT_MODE_GAMES:
-                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, 4);
+                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, (int)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeGames);
                         break;
                     case SupportedContentMode.CONTENT_MODE_ENTERTAINMENT:
-                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, 3);
+                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, (int)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeEntertainment);
                         break;
                     case SupportedContentMode.CONTENT_MODE_SPORTS:
-                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, 5);
+                        this.m_apoCtrl.ApoCommand(FenvaZa.RalmedexApoCtrl.EApoCommand.apoPutOperationMode, (int)FenvaZa.RalmedexApoCtrl.OperatingMode._eContentModeSports);
                         break;
                 }
                 //Update main window content mode button

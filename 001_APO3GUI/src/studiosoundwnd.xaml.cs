@@ -879,7 +879,7 @@ namespace APO3GUI
             }
 
             // FX_MODE_COMMAND values used here: 0 is baseline, 1 is surround, 2 is 3D.
-            int state = 0; // Baseline None
+            int state = (int)RalmedexApoCtrl.OperatingMode._eBasic; // Baseline None
             if (m_apoCtrl == null || m_apoCtrl.BPowerOn == false)
             {
                 return;
@@ -891,7 +891,7 @@ namespace APO3GUI
             bSurroundSoundEnabled = !bSurroundSoundEnabled;
             if (bSurroundSoundEnabled == true)
             {
-                state = 1;  //Surround 
+                state = (int)RalmedexApoCtrl.OperatingMode._eSurround;  //Surround 
                 b3DFxEnabled = false;
             }
 
@@ -952,7 +952,7 @@ namespace APO3GUI
                 return;
             }
 
-            int state = 0; // Baseline
+            int state = (int)RalmedexApoCtrl.OperatingMode._eBasic; // Baseline
             if (m_apoCtrl == null || m_apoCtrl.BPowerOn == false)
             {
                 return;
@@ -963,7 +963,7 @@ namespace APO3GUI
             b3DFxEnabled = !b3DFxEnabled;
             if (b3DFxEnabled == true) // Setup Variables for New State
             {
-                state = 2; // 3D
+                state = (int)RalmedexApoCtrl.OperatingMode._eThreeDee; // 3D
                 bSurroundSoundEnabled = false;
             }
 
