@@ -360,9 +360,9 @@ namespace APO3GUI
                 foreach (GEQBandInfo p in imagePairs)
                 {
                     // Band slider sits 6 px left of and 3 px above the lit band image.
-                    double tleft = Canvas.GetLeft(p.i1) - 6;
-                    double ttop = Canvas.GetTop(p.i1) - 3;
-                    Slider geqSlider = p.s;
+                    double tleft = Canvas.GetLeft(p.imageOn) - 6;
+                    double ttop = Canvas.GetTop(p.imageOn) - 3;
+                    Slider geqSlider = p.slider;
                     geqSlider.Height = sliderHeight;
                     geqSlider.Width = sliderWidth;
                     geqSlider.SetValue(Canvas.LeftProperty, tleft);
@@ -421,9 +421,9 @@ namespace APO3GUI
 
                 foreach (GEQBandInfo p in imagePairs)
                 {
-                    double tleft = Canvas.GetLeft(p.i1) - 6;
-                    double ttop = Canvas.GetTop(p.i1) - 3;
-                    Slider geqSlider = p.s;
+                    double tleft = Canvas.GetLeft(p.imageOn) - 6;
+                    double ttop = Canvas.GetTop(p.imageOn) - 3;
+                    Slider geqSlider = p.slider;
                     geqSlider.Height = sliderHeight;
                     geqSlider.Width = sliderWidth;
                     geqSlider.SetValue(Canvas.LeftProperty, tleft);
@@ -470,7 +470,7 @@ namespace APO3GUI
         private GEQBandInfo GetBandInfo(Slider s)
         {
             // Array.Find returns null when s is not one of the band sliders.
-            GEQBandInfo bandInfo = Array.Find(this.imagePairs, element => element.s == s);
+            GEQBandInfo bandInfo = Array.Find(this.imagePairs, element => element.slider == s);
             return bandInfo;
         }
 
@@ -1017,8 +1017,8 @@ namespace APO3GUI
             rectGeo = new RectangleGeometry();
             rcrt = new Rect(0, machMeterTop, dbVerticalSliderWidth, dbVerticalSliderHeight);
             rectGeo.Rect = rcrt;
-            bi.i1.Clip = rectGeo;
-            bi.i2.Clip = rectGeo;
+            bi.imageOn.Clip = rectGeo;
+            bi.imageOff.Clip = rectGeo;
 
             // Band commands are consecutive: band 0 sends command 15 and band 4 sends command 19.
             // The order of imagePairs must therefore match that command numbering.
@@ -1047,23 +1047,23 @@ namespace APO3GUI
         }
 
         /// <summary>
-        /// i1 and i2 are the lit and unlit images of one band, and both share the same clip. The
+        /// imageOn and imageOff, the lit and unlit images of one band, share the same clip. The
         /// slider is created here, belongs to the band, and is placed on the canvas by the
         /// constructor.
         /// </summary>
         private class GEQBandInfo
         {
-            public Image i1 { get; private set; }
+            public Image imageOn { get; private set; }
 
-            public Image i2 { get; private set; }
+            public Image imageOff { get; private set; }
 
-            public Slider s { get; private set; }
+            public Slider slider { get; private set; }
 
-            public GEQBandInfo(Image i1_, Image i2_)
+            public GEQBandInfo(Image imageOn_, Image imageOff_)
             {
-                this.i1 = i1_;
-                this.i2 = i2_;
-                this.s = new Slider();
+                this.imageOn = imageOn_;
+                this.imageOff = imageOff_;
+                this.slider = new Slider();
             }
         }
 
@@ -1108,7 +1108,7 @@ namespace APO3GUI
 
             foreach (GEQBandInfo p in this.imagePairs)
             {
-                Slider s = p.s;
+                Slider s = p.slider;
                 s.IsMoveToPointEnabled = enabled;
                 s.IsEnabled = enabled;
             }
@@ -1717,16 +1717,16 @@ namespace APO3GUI
                     // This reverses the scaling in SliderValChanged: a stored 30 gives 60 and a
                     // stored -150 gives 0. Parameters 10 to 14 hold the five bands in imagePairs
                     // order.
-                    p.s.Value = (the_app.apoParams[geqBase++] / 3) + 50;
+                    p.slider.Value = (the_app.apoParams[geqBase++] / 3) + 50;
                     // Called directly because GeqSlider_ValueChanged skips the redraw while GEQ or
                     // power is off, and WPF raises no ValueChanged for an unchanged value. This
                     // keeps the clip in step and also sends the value to the APO.
-                    SliderValChanged(p.s);
+                    SliderValChanged(p.slider);
                 }
                 else
                 {
-                    p.s.Value = (the_app.apoParams[geqBase++] / 3) + 50;
-                    SliderValChanged(p.s);
+                    p.slider.Value = (the_app.apoParams[geqBase++] / 3) + 50;
+                    SliderValChanged(p.slider);
                 }
             }
         }
