@@ -1352,11 +1352,11 @@ namespace APO3GUI
         /// </summary>
         public void apoMicrophoneThread()
         {
-            IntPtr hEventChangeMode = IntPtr.Zero;
+            IntPtr hCaptureMutex = IntPtr.Zero;
             int err, last_error = 0;
             do
             {
-                hEventChangeMode = NativeMethods.OpenMutex(App.SYNCHRONIZE, false, @"Global\com.prilalio.captureapo3mutex");
+                hCaptureMutex = NativeMethods.OpenMutex(App.SYNCHRONIZE, false, @"Global\com.prilalio.captureapo3mutex");
                 err = Marshal.GetLastWin32Error();
                 Win32Exception win32Exception = new Win32Exception(err);
                 string message = win32Exception.Message; // formatted message
@@ -1389,8 +1389,8 @@ namespace APO3GUI
                 }
 
                 // be good and close handle, if opened
-                if (hEventChangeMode != IntPtr.Zero)
-                    NativeMethods.CloseHandle(hEventChangeMode);
+                if (hCaptureMutex != IntPtr.Zero)
+                    NativeMethods.CloseHandle(hCaptureMutex);
 
                 System.Threading.Thread.Sleep(200);
             } while (bTimeToClose == false);
@@ -1650,10 +1650,10 @@ namespace APO3GUI
 
                 // we must compare to the endpoint GUID part of the name.
                 // So first, get endpoint guid part from registry path
-                int slash_loc = ep.RegistryPath.LastIndexOf('{'); // this method is apparently more flexible
-                if (slash_loc != -1)
+                int brace_loc = ep.RegistryPath.LastIndexOf('{'); // this method is apparently more flexible
+                if (brace_loc != -1)
                 {
-                    guid_temp = ep.RegistryPath.Substring(slash_loc);
+                    guid_temp = ep.RegistryPath.Substring(brace_loc);
                 }
 
                 // IsDefaultEndpoint returns true only for the default.

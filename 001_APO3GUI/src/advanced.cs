@@ -1022,19 +1022,19 @@ namespace APO3GUI
 
             // Band commands are consecutive: band 0 sends command 15 and band 4 sends command 19.
             // The order of imagePairs must therefore match that command numbering.
-            App.ApoCommand apoSpeakerToUse = (App.ApoCommand)(Array.IndexOf(this.imagePairs, bi) + (int)App.ApoCommand.apoPutGeq1);
+            App.ApoCommand geqBandCommand = (App.ApoCommand)(Array.IndexOf(this.imagePairs, bi) + (int)App.ApoCommand.apoPutGeq1);
 
             if (this.the_app.DisplayedProductName == "RALMEDEX Studio Sound")
             {
                 // Slider 0..100, centred on 50, maps to -150..150. Value 60 sends 30 and value 50
                 // sends 0. The int cast truncates toward zero, so 50.9 sends 2.
                 double normVal = ((s.Value - (50)) * (3));
-                this.the_app.apoCommand(apoSpeakerToUse, (int)normVal);
+                this.the_app.apoCommand(geqBandCommand, (int)normVal);
             }
             else
             {
                 double normVal = ((s.Value - (50)) * (3));
-                this.the_app.apoCommand(apoSpeakerToUse, (int)normVal);
+                this.the_app.apoCommand(geqBandCommand, (int)normVal);
             }
         }
 
@@ -1471,7 +1471,7 @@ namespace APO3GUI
             string regRes;
             object rawRes = null;
 
-            App.OutType csw;
+            App.OutType outType;
 
             // Get the output...
             apoModeKey = the_app.SpeakerString;
@@ -1510,10 +1510,10 @@ namespace APO3GUI
                             if (rawRes.Equals(0))
                             {
                                 // Get the button that is associated with the CurrentOutputType.
-                                csw = the_app.CurrentOutputType;
+                                outType = the_app.CurrentOutputType;
 
-                                b3D = the_app.Is3DDefaultOn(csw);
-                                bSurround = the_app.IsSurroundDefaultOn(csw);
+                                b3D = the_app.Is3DDefaultOn(outType);
+                                bSurround = the_app.IsSurroundDefaultOn(outType);
                             }
                             else
                             {
