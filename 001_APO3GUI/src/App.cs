@@ -1232,7 +1232,7 @@ namespace APO3GUI
         {
             // Read the last mode stored for the current speaker type
             // and set the effect parameters from it
-            string atp = "";
+            string opModeName = "";
             string psKey = SpeakerString;
             try
             {
@@ -1249,17 +1249,17 @@ namespace APO3GUI
                             // registry value not found...build a default name for mode requested
                             switch (iDeviceType)
                             {
-                                // An iDeviceType outside 0..3 leaves atp empty, which falls
+                                // An iDeviceType outside 0..3 leaves opModeName empty, which falls
                                 // through to the last branch and clears all three effect flags.
-                                case (int)OutType.otInternal: atp = "ApoOpMode:" + DefaultInternal + "/UAPO3-Internal Stereo"; break;
-                                case (int)OutType.otHeadpone: atp = "ApoOpMode:" + DefaultExternal1 + "/"+ HeadphoneString; break;
-                                case (int)OutType.otExternal: atp = "ApoOpMode:" + DefaultExternal2 + "/UAPO3-External"; break;
-                                case (int)OutType.otDockingStation: atp = "ApoOpMode:UAPO3-Baseline/UAPO3-Docking Station"; break;
+                                case (int)OutType.otInternal: opModeName = "ApoOpMode:" + DefaultInternal + "/UAPO3-Internal Stereo"; break;
+                                case (int)OutType.otHeadpone: opModeName = "ApoOpMode:" + DefaultExternal1 + "/"+ HeadphoneString; break;
+                                case (int)OutType.otExternal: opModeName = "ApoOpMode:" + DefaultExternal2 + "/UAPO3-External"; break;
+                                case (int)OutType.otDockingStation: opModeName = "ApoOpMode:UAPO3-Baseline/UAPO3-Docking Station"; break;
                             }
                         }
                         else
                         {
-                            atp = v.ToString();
+                            opModeName = v.ToString();
                         }
                     }
                 }
@@ -1271,19 +1271,19 @@ namespace APO3GUI
             // index 0 and a test of > 0 finds it. 3D is tested before Surround and Off, so the
             // first keyword found wins. For example, "ApoOpMode:UAPO3-Surround/UAPO3-Internal
             // Stereo" sets only the surround flag, and a Baseline name sets none of the three.
-            if (atp.IndexOf("3D") > 0)
+            if (opModeName.IndexOf("3D") > 0)
             {
                 apoParams[(int)ParamId.PS2_EFFECT_3D] = 1;
                 apoParams[(int)ParamId.PS2_EFFECT_SURR] = 0;
                 apoParams[(int)ParamId.PS2_EFFECT_OFF] = 0;
             }
-            else if (atp.IndexOf("Surround") > 0)
+            else if (opModeName.IndexOf("Surround") > 0)
             {
                 apoParams[(int)ParamId.PS2_EFFECT_3D] = 0;
                 apoParams[(int)ParamId.PS2_EFFECT_SURR] = 1;
                 apoParams[(int)ParamId.PS2_EFFECT_OFF] = 0;
             }
-            else if (atp.IndexOf("Off") > 0)
+            else if (opModeName.IndexOf("Off") > 0)
             {
                 apoParams[(int)ParamId.PS2_EFFECT_3D] = 0;
                 apoParams[(int)ParamId.PS2_EFFECT_SURR] = 0;
