@@ -496,9 +496,9 @@ namespace APO3GUI
             LabelHeadphoneOEM_6.Visibility = Visibility.Collapsed;
             if (start_index < OEMHeadphoneList.Count)
             {
-                object o = OEMHeadphoneList[start_index];
-                ImageHeadphoneOEM_1.Source = ((HeadphoneInfo)o).ImageHeadphoneSmall;
-                LabelHeadphoneOEM_1.Text = ((HeadphoneInfo)o).LabelHeadphone;
+                HeadphoneInfo hpInfo = (HeadphoneInfo)OEMHeadphoneList[start_index];
+                ImageHeadphoneOEM_1.Source = hpInfo.ImageHeadphoneSmall;
+                LabelHeadphoneOEM_1.Text = hpInfo.LabelHeadphone;
                 ImageHeadphoneOEM_1.Visibility = Visibility.Visible;
                 LabelHeadphoneOEM_1.Visibility = Visibility.Visible;
                 start_index++;
@@ -506,9 +506,9 @@ namespace APO3GUI
 
             if (start_index < OEMHeadphoneList.Count)
             {
-                object o = OEMHeadphoneList[start_index];
-                ImageHeadphoneOEM_2.Source = ((HeadphoneInfo)o).ImageHeadphoneSmall;
-                LabelHeadphoneOEM_2.Text = ((HeadphoneInfo)o).LabelHeadphone;
+                HeadphoneInfo hpInfo = (HeadphoneInfo)OEMHeadphoneList[start_index];
+                ImageHeadphoneOEM_2.Source = hpInfo.ImageHeadphoneSmall;
+                LabelHeadphoneOEM_2.Text = hpInfo.LabelHeadphone;
                 ImageHeadphoneOEM_2.Visibility = Visibility.Visible;
                 LabelHeadphoneOEM_2.Visibility = Visibility.Visible;
                 start_index++;
@@ -516,9 +516,9 @@ namespace APO3GUI
 
             if (start_index < OEMHeadphoneList.Count)
             {
-                object o = OEMHeadphoneList[start_index];
-                ImageHeadphoneOEM_3.Source = ((HeadphoneInfo)o).ImageHeadphoneSmall;
-                LabelHeadphoneOEM_3.Text = ((HeadphoneInfo)o).LabelHeadphone;
+                HeadphoneInfo hpInfo = (HeadphoneInfo)OEMHeadphoneList[start_index];
+                ImageHeadphoneOEM_3.Source = hpInfo.ImageHeadphoneSmall;
+                LabelHeadphoneOEM_3.Text = hpInfo.LabelHeadphone;
                 ImageHeadphoneOEM_3.Visibility = Visibility.Visible;
                 LabelHeadphoneOEM_3.Visibility = Visibility.Visible;
                 start_index++;
@@ -526,9 +526,9 @@ namespace APO3GUI
 
             if (start_index < OEMHeadphoneList.Count)
             {
-                object o = OEMHeadphoneList[start_index];
-                ImageHeadphoneOEM_4.Source = ((HeadphoneInfo)o).ImageHeadphoneSmall;
-                LabelHeadphoneOEM_4.Text = ((HeadphoneInfo)o).LabelHeadphone;
+                HeadphoneInfo hpInfo = (HeadphoneInfo)OEMHeadphoneList[start_index];
+                ImageHeadphoneOEM_4.Source = hpInfo.ImageHeadphoneSmall;
+                LabelHeadphoneOEM_4.Text = hpInfo.LabelHeadphone;
                 ImageHeadphoneOEM_4.Visibility = Visibility.Visible;
                 LabelHeadphoneOEM_4.Visibility = Visibility.Visible;
                 start_index++;
@@ -536,9 +536,9 @@ namespace APO3GUI
 
             if (start_index < OEMHeadphoneList.Count)
             {
-                object o = OEMHeadphoneList[start_index];
-                ImageHeadphoneOEM_5.Source = ((HeadphoneInfo)o).ImageHeadphoneSmall;
-                LabelHeadphoneOEM_5.Text = ((HeadphoneInfo)o).LabelHeadphone;
+                HeadphoneInfo hpInfo = (HeadphoneInfo)OEMHeadphoneList[start_index];
+                ImageHeadphoneOEM_5.Source = hpInfo.ImageHeadphoneSmall;
+                LabelHeadphoneOEM_5.Text = hpInfo.LabelHeadphone;
                 ImageHeadphoneOEM_5.Visibility = Visibility.Visible;
                 LabelHeadphoneOEM_5.Visibility = Visibility.Visible;
                 start_index++;
@@ -546,9 +546,9 @@ namespace APO3GUI
 
             if (start_index < OEMHeadphoneList.Count)
             {
-                object o = OEMHeadphoneList[start_index];
-                ImageHeadphoneOEM_6.Source = ((HeadphoneInfo)o).ImageHeadphoneSmall;
-                LabelHeadphoneOEM_6.Text = ((HeadphoneInfo)o).LabelHeadphone;
+                HeadphoneInfo hpInfo = (HeadphoneInfo)OEMHeadphoneList[start_index];
+                ImageHeadphoneOEM_6.Source = hpInfo.ImageHeadphoneSmall;
+                LabelHeadphoneOEM_6.Text = hpInfo.LabelHeadphone;
                 ImageHeadphoneOEM_6.Visibility = Visibility.Visible;
                 LabelHeadphoneOEM_6.Visibility = Visibility.Visible;
             }
