@@ -260,8 +260,7 @@ namespace APO3GUI
                     object val = key.GetValue("EnableEQ", 0);
                     if (val != null)
                     {
-                        int enableEq = (int)val;
-                        bEnable = enableEq == 1;
+                        bEnable = (int)val == 1;
                     }
                 }
             }

@@ -470,8 +470,7 @@ namespace APO3GUI
         private GEQBandInfo GetBandInfo(Slider s)
         {
             // Array.Find returns null when s is not one of the band sliders.
-            GEQBandInfo bandInfo = Array.Find(this.imagePairs, element => element.slider == s);
-            return bandInfo;
+            return Array.Find(this.imagePairs, element => element.slider == s);
         }
 
         private void SetupLocalizations()
