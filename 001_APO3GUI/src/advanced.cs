@@ -1005,7 +1005,7 @@ namespace APO3GUI
             GEQBandInfo bi = GetBandInfo(s);
 
             // Deal with Image1 offset.
-            System.Windows.Rect rcrt;
+            System.Windows.Rect clipRect;
             RectangleGeometry rectGeo;
             // Clip top in pixels, measured down from the image top. Value 100 gives 0, so the
             // whole bar shows. Value 50 gives 54.5 * 0.92 = 50.14. Value 0 gives 100.28, leaving
@@ -1014,8 +1014,8 @@ namespace APO3GUI
             machMeterTop *= 0.92;
 
             rectGeo = new RectangleGeometry();
-            rcrt = new Rect(0, machMeterTop, dbVerticalSliderWidth, dbVerticalSliderHeight);
-            rectGeo.Rect = rcrt;
+            clipRect = new Rect(0, machMeterTop, dbVerticalSliderWidth, dbVerticalSliderHeight);
+            rectGeo.Rect = clipRect;
             bi.imageOn.Clip = rectGeo;
             bi.imageOff.Clip = rectGeo;
 
@@ -1137,13 +1137,13 @@ namespace APO3GUI
 
         private void ClipDefinitionSlider()
         {
-            System.Windows.Rect rcrt;
+            System.Windows.Rect clipRect;
             RectangleGeometry rectGeo;
             double MachMeterTop = dbVerticalSliderHeight - ((definitionSlider.Value / 100f) * dbVerticalSliderHeight);
             MachMeterTop *= 0.92;
             rectGeo = new RectangleGeometry();
-            rcrt = new Rect(0, MachMeterTop, dbVerticalSliderWidth, dbVerticalSliderHeight);
-            rectGeo.Rect = rcrt;
+            clipRect = new Rect(0, MachMeterTop, dbVerticalSliderWidth, dbVerticalSliderHeight);
+            rectGeo.Rect = clipRect;
             TREBLE_slider_on.Clip = rectGeo;
             TREBLE_slider_off.Clip = rectGeo;
             // Sends the raw slider value 0..100, truncated to int.
@@ -1158,13 +1158,13 @@ namespace APO3GUI
 
         private void ClipClaritySlider()
         {
-            System.Windows.Rect rcrt;
+            System.Windows.Rect clipRect;
             RectangleGeometry rectGeo;
             double MachMeterTop = dbVerticalSliderHeight - ((claritySlider.Value / 100f) * dbVerticalSliderHeight);
             MachMeterTop *= 0.92;
             rectGeo = new RectangleGeometry();
-            rcrt = new Rect(0, MachMeterTop, dbVerticalSliderWidth, dbVerticalSliderHeight);
-            rectGeo.Rect = rcrt;
+            clipRect = new Rect(0, MachMeterTop, dbVerticalSliderWidth, dbVerticalSliderHeight);
+            rectGeo.Rect = clipRect;
             VOICE_slider_on.Clip = rectGeo;
             VOICE_slider_off.Clip = rectGeo;
             the_app.apoCommand(App.ApoCommand.apoPutClarity, (int)(claritySlider.Value));
@@ -1178,13 +1178,13 @@ namespace APO3GUI
 
         private void ClipBassSlider()
         {
-            System.Windows.Rect rcrt;
+            System.Windows.Rect clipRect;
             RectangleGeometry rectGeo;
             double MachMeterTop = dbVerticalSliderHeight - ((bassSlider.Value / 100f) * dbVerticalSliderHeight);
             MachMeterTop *= 0.92;
             rectGeo = new RectangleGeometry();
-            rcrt = new Rect(0, MachMeterTop, dbVerticalSliderWidth, dbVerticalSliderHeight);
-            rectGeo.Rect = rcrt;
+            clipRect = new Rect(0, MachMeterTop, dbVerticalSliderWidth, dbVerticalSliderHeight);
+            rectGeo.Rect = clipRect;
             BASS_slider_on.Clip = rectGeo;
             BASS_slider_off.Clip = rectGeo;
             the_app.apoCommand(App.ApoCommand.apoPutBass, (int)(bassSlider.Value));
