@@ -896,21 +896,21 @@ namespace APO3GUI
                 nIcon.ContextMenu.MenuItems.AddRange(ar_mi);
 
                 System.Windows.Forms.MenuItem mi = this.GetContextMenuItem(MenuItems.kCM_Enable);
-                mi.Index = 0;
+                mi.Index = (int)MenuItems.kCM_Enable;
                 mi.Click += new System.EventHandler(this.onEnableMenu_Click);
 
                 mi = this.GetContextMenuItem(MenuItems.kCM_Restore);
-                mi.Index = 1;
+                mi.Index = (int)MenuItems.kCM_Restore;
                 mi.Text = rm.GetString("restore_panel");
                 mi.Click += new System.EventHandler(this.onRestoreMenu_Click);
 
                 mi = this.GetContextMenuItem(MenuItems.kCM_Sep);
                 mi.Enabled = false;
-                mi.Index = 2;
+                mi.Index = (int)MenuItems.kCM_Sep;
                 mi.Text = "-";
 
                 mi = this.GetContextMenuItem(MenuItems.kCM_Exit);
-                mi.Index = 3;
+                mi.Index = (int)MenuItems.kCM_Exit;
                 mi.Text = rm.GetString("exit");
                 mi.Click += new System.EventHandler(this.onExitMenu_Click);
 
@@ -1107,7 +1107,7 @@ namespace APO3GUI
         private void onEnableMenu_Click(object sender, EventArgs e)
         {
             // toggle the icons
-            if (nIcon.ContextMenu.MenuItems[0].Text == rm.GetString("enable_process")) // "Enable Process"
+            if (nIcon.ContextMenu.MenuItems[(int)MenuItems.kCM_Enable].Text == rm.GetString("enable_process")) // "Enable Process"
                 nIcon.Icon = iconEnabled;
             else
                 nIcon.Icon = iconDisabled;
