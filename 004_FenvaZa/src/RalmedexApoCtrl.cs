@@ -318,7 +318,7 @@ namespace FenvaZa
 
             while (true)
             {
-                Endpoint = (RALMEDEX_APO_ControllerLib.SRSCOMEndpointInfo)it.Next();
+                Endpoint = it.Next();
                 if (Endpoint == null)
                     break;
 
@@ -397,7 +397,7 @@ namespace FenvaZa
                         {
                             // The Intel interface is optional. Any failure while probing it just
                             // leaves BIntelGui false.
-                            RALMEDEX_APO_ControllerLib.IDTSAPOIntelDSP InteldspApoTemp = (RALMEDEX_APO_ControllerLib.IDTSAPOIntelDSP)info5.GetIntelInterface();
+                            RALMEDEX_APO_ControllerLib.IDTSAPOIntelDSP InteldspApoTemp = info5.GetIntelInterface();
                             if (InteldspApoTemp != null)
                             {
                                 inteldspapo = (RALMEDEX_APO_ControllerLib.IDTSAPOIntelDSP2)InteldspApoTemp;
@@ -684,7 +684,7 @@ namespace FenvaZa
             }
             while (true)
             {
-                Endpoint = (RALMEDEX_APO_ControllerLib.SRSCOMEndpointInfo)it.Next();
+                Endpoint = it.Next();
                 // End of enumeration. Only the first endpoint is reconsidered, and only if it is
                 // the default device. The bare registry path is passed here, whereas inside the
                 // loop the trailing "{...}" segment is used.
