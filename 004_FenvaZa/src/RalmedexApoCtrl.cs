@@ -2097,25 +2097,25 @@ namespace FenvaZa
             // "UAPO3-HPX Off" is tested before "UAPO3-Off" because the names differ; a stored name
             // with neither known mode falls back to 0 (Baseline).
             if (storedoutput.IndexOf("UAPO3-3D") > 0)
-                apoParams[15] = 2;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eThreeDee;
             else if (storedoutput.IndexOf("UAPO3-Surround") > 0)
-                apoParams[15] = 1;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eSurround;
             else if (storedoutput.IndexOf("UAPO3-Baseline") > 0)
-                apoParams[15] = 0;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eBasic;
             else if (storedoutput.IndexOf("UAPO3-HPX Off") > 0)
-                apoParams[15] = 8;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eHPXOff;
             else if (storedoutput.IndexOf("UAPO3-Off") > 0)
-                apoParams[15] = 7;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eOff;
             else if (storedoutput.IndexOf("UAPO3-Entertainment") > 0)
-                apoParams[15] = 3;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eContentModeEntertainment;
             else if (storedoutput.IndexOf("UAPO3-Game") > 0)
-                apoParams[15] = 4;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eContentModeGames;
             else if (storedoutput.IndexOf("UAPO3-Sports") > 0)
-                apoParams[15] = 5;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eContentModeSports;
             else if (storedoutput.IndexOf("UAPO3-Communication") > 0)
-                apoParams[15] = 6;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eContentModeCommunication;
             else //Default Set
-                apoParams[15] = 0;
+                apoParams[(int)ParamId.RALMEDEX_APO_OPERATION_MODE] = (int)OperatingMode._eBasic;
 
         }
 
@@ -2778,7 +2778,7 @@ namespace FenvaZa
                                 ret = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)OutType.otExternal, true);
                                 break;
                             case 3: // docking station
-                                ret = Set(ParamId.RALMEDEX_APO_OUT_TYPE, 3, true);
+                                ret = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)OutType.otDockingStation, true);
                                 break;
                         }
                         break;

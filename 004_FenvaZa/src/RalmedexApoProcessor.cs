@@ -1703,8 +1703,8 @@ namespace FenvaZa
 
                 // Index 2 holds bass boost and index 1 holds volume leveling. The two Get commands
                 // above fill these slots, so these reads must stay after those calls.
-                long bassboost = m_apoCtrl.apoParams[2];
-                long tvolume = m_apoCtrl.apoParams[1];
+                long bassboost = m_apoCtrl.apoParams[(int)RalmedexApoCtrl.ParamId.RALMEDEX_APO_EFFECT_BASS_BOOST];
+                long tvolume = m_apoCtrl.apoParams[(int)RalmedexApoCtrl.ParamId.RALMEDEX_APO_EFFECT_VOL];
 
                 if (bassboost == 1)
                     _effect |= RALMEDEX_APO_ENDPOINT_EFFECT.RALMEDEX_APO_ENDPOINT_EFFECT_BassBoost;
