@@ -587,20 +587,20 @@ namespace FenvaZa
             // mode and switches the output type.
             if (opModeName.IndexOf("Internal") > 0)
             {
-                IDeviceType = 0;
+                IDeviceType = (int)OutType.otInternal;
                 if (formFactor == FormFactor.Headphones)
                 {
-                    IDeviceType = storedMode.Contains("UAPO3-External Stereo") ? 2 : 1;
+                    IDeviceType = storedMode.Contains("UAPO3-External Stereo") ? (int)OutType.otExternal : (int)OutType.otHeadphone;
                     ApoCommand(EApoCommand.apoPutSpeakerType, IDeviceType);
                 }
                 else if (formFactor == FormFactor.Speakers)
                 {
-                    IDeviceType = 2;
+                    IDeviceType = (int)OutType.otExternal;
                     ApoCommand(EApoCommand.apoPutSpeakerType, IDeviceType);
                 }
                 else if (formFactor == FormFactor.Remote_Network_Device)
                 {
-                    IDeviceType = BIsStudioSoundInstalled ? 0 : 2;
+                    IDeviceType = BIsStudioSoundInstalled ? (int)OutType.otInternal : (int)OutType.otExternal;
                     ApoCommand(EApoCommand.apoPutSpeakerType, IDeviceType);
                 }
             }
@@ -608,7 +608,7 @@ namespace FenvaZa
             {
                 if (formFactor == FormFactor.Remote_Network_Device)
                 {
-                    IDeviceType = BIsStudioSoundInstalled ? 0 : 2;
+                    IDeviceType = BIsStudioSoundInstalled ? (int)OutType.otInternal : (int)OutType.otExternal;
                     ApoCommand(EApoCommand.apoPutSpeakerType, IDeviceType);
                 }
                 else if (formFactor == FormFactor.Headphones)
@@ -620,43 +620,43 @@ namespace FenvaZa
                     if (IsTechInstalledOnEndPoint((RALMEDEX_APO_ControllerLib.SRSCOMEndpointInfo)apoEndpoint, "SS3D", "UAPO3-External Stereo") &&
                         noContentMode && !isRealtekCodec)
                     {
-                        IDeviceType = 2;
+                        IDeviceType = (int)OutType.otExternal;
                     }
                     else if (opModeName.IndexOf("UAPO3-Headphone") == -1 && !isRealtekCodec &&
                              IsTechInstalledOnEndPoint((RALMEDEX_APO_ControllerLib.SRSCOMEndpointInfo)apoEndpoint, "HPX", "UAPO3-External Stereo") &&
                              inContentMode)
                     {
-                        IDeviceType = 2;
+                        IDeviceType = (int)OutType.otExternal;
                     }
                     else if (storedMode.Contains("UAPO3-External Stereo") && isRealtekCodec)
                     {
-                        IDeviceType = 2;
+                        IDeviceType = (int)OutType.otExternal;
                     }
                     else
                     {
-                        IDeviceType = 1;
+                        IDeviceType = (int)OutType.otHeadphone;
                     }
                     ApoCommand(EApoCommand.apoPutSpeakerType, IDeviceType);
                 }
                 else
                 {
-                    IDeviceType = 2;
+                    IDeviceType = (int)OutType.otExternal;
                     ApoCommand(EApoCommand.apoPutSpeakerType, IDeviceType);
                 }
             }
             else if (formFactor == FormFactor.Remote_Network_Device)
             {
-                IDeviceType = BIsStudioSoundInstalled ? 0 : 2;
+                IDeviceType = BIsStudioSoundInstalled ? (int)OutType.otInternal : (int)OutType.otExternal;
                 ApoCommand(EApoCommand.apoPutSpeakerType, IDeviceType);
             }
             else if (formFactor == FormFactor.Speakers)
             {
-                IDeviceType = 2;
+                IDeviceType = (int)OutType.otExternal;
                 ApoCommand(EApoCommand.apoPutSpeakerType, IDeviceType);
             }
             else
             {
-                IDeviceType = storedMode.Contains("UAPO3-External Stereo") ? 2 : 1;
+                IDeviceType = storedMode.Contains("UAPO3-External Stereo") ? (int)OutType.otExternal : (int)OutType.otHeadphone;
                 ApoCommand(EApoCommand.apoPutSpeakerType, IDeviceType);
             }
 
@@ -956,13 +956,13 @@ namespace FenvaZa
         public void SetOperatingModeReferences()
         {
             string speakertype = "";
-            if (IDeviceType == 0)
+            if (IDeviceType == (int)OutType.otInternal)
                 speakertype = "UAPO3-Internal Stereo";
-            if (IDeviceType == 1)
+            if (IDeviceType == (int)OutType.otHeadphone)
                 speakertype = HeadphoneString;
-            if (IDeviceType == 2)
+            if (IDeviceType == (int)OutType.otExternal)
                 speakertype = "UAPO3-External Stereo";
-            if (IDeviceType == 3)
+            if (IDeviceType == (int)OutType.otDockingStation)
                 speakertype = "UAPO3-Docking Station";
 
             string opmode_bas = "ApoOpMode:UAPO3-Baseline/" + speakertype;
@@ -1076,17 +1076,17 @@ namespace FenvaZa
         /// </summary>
         static public int CurrentAPOOutputType(OutType out_type)
         {
-            int n = 0;
+            int n = (int)OutType.otInternal;
             switch (out_type)
             {
                 case OutType.otInternal:
-                    n = 0;
+                    n = (int)OutType.otInternal;
                     break;
                 case OutType.otExternal:
-                    n = 2;
+                    n = (int)OutType.otExternal;
                     break;
                 case OutType.otHeadphone:
-                    n = 1;
+                    n = (int)OutType.otHeadphone;
                     break;
             }
             return n;
@@ -1104,13 +1104,13 @@ namespace FenvaZa
                 long n = apoParams[(int)ParamId.RALMEDEX_APO_OUT_TYPE];
                 switch (n)
                 {
-                    case 0:
+                    case (int)OutType.otInternal:
                         out_type = OutType.otInternal;
                         break;
-                    case 2:
+                    case (int)OutType.otExternal:
                         out_type = OutType.otExternal;
                         break;
-                    case 1:
+                    case (int)OutType.otHeadphone:
                         out_type = OutType.otHeadphone;
                         break;
                 }
@@ -1226,13 +1226,13 @@ namespace FenvaZa
 
             switch (IDeviceType)
             {
-                case 0: // internal speakers
+                case (int)OutType.otInternal:
                     opMode = "ApoOpMode:" + DefaultInternal + "/UAPO3-Internal Stereo";
                     break;
-                case 1: // headphones
+                case (int)OutType.otHeadphone:
                     opMode = "ApoOpMode:" + DefaultExternal1 + "/" + HeadphoneString;
                     break;
-                case 2: // external speaker
+                case (int)OutType.otExternal:
                     opMode = "ApoOpMode:" + DefaultExternal2 + "/UAPO3-External Stereo";
                     break;
             }
@@ -1303,7 +1303,7 @@ namespace FenvaZa
                                     // SS3D-only headphones take their power state from the
                                     // persisted SS3DHeadphonePowerStatus, which defaults to 1 when
                                     // nothing is stored.
-                                    if (IDeviceType == 1 && apoCurrentOperatingMode != null)
+                                    if (IDeviceType == (int)OutType.otHeadphone && apoCurrentOperatingMode != null)
                                     {
                                         int val = 0;
                                         GetSS3DHeadphonePowerStatus(ref val);
@@ -1325,7 +1325,7 @@ namespace FenvaZa
                                 apoParams[(int) eParam] = 0;
                                 // For SS3D-only setups on non-headphone outputs, an Off mode is
                                 // reported as power 0 while APOEnable stays 1 on the mode object.
-                                if (BIsStudioSoundInstalled && !BIsHeadphoneXInstalled && this.IDeviceType != 1)
+                                if (BIsStudioSoundInstalled && !BIsHeadphoneXInstalled && this.IDeviceType != (int)OutType.otHeadphone)
                                 {
                                     apoCurrentOperatingMode.APOEnable = 1;
                                 }
@@ -1526,8 +1526,8 @@ namespace FenvaZa
                         // their Off mode, as SavePreviousOperationModes sorts them; power on goes
                         // back to the mode saved before. SS3D-only headphones keep their power in
                         // SS3DHeadphonePowerStatus and APOEnable instead, as Get reads it.
-                        bool headphoneClass = IDeviceType == 1 || (IDeviceType != 0 && !BIsStudioSoundInstalled);
-                        if (BIsStudioSoundInstalled && !BIsHeadphoneXInstalled && IDeviceType == 1)
+                        bool headphoneClass = IDeviceType == (int)OutType.otHeadphone || (IDeviceType != (int)OutType.otInternal && !BIsStudioSoundInstalled);
+                        if (BIsStudioSoundInstalled && !BIsHeadphoneXInstalled && IDeviceType == (int)OutType.otHeadphone)
                         {
                             SetSS3DHeadphonePowerStatus(nVal == 0 ? 0 : 1);
                             ToggleApoOnOff(nVal != 0);
@@ -1648,7 +1648,7 @@ namespace FenvaZa
         public void SetDefaults()
         {
             SetToDefaultOperationMode();
-            if (IDeviceType == 0 || IDeviceType == 2) // internal or external speakers
+            if (IDeviceType == (int)OutType.otInternal || IDeviceType == (int)OutType.otExternal)
             {
                 Set(ParamId.RALMEDEX_APO_BASS, GetAdvanceLevelsFactoryValuebyControlName("Bass"), true);
                 Set(ParamId.RALMEDEX_APO_DEFINITION, GetAdvanceLevelsFactoryValuebyControlName("Treble"), true);
@@ -1847,16 +1847,16 @@ namespace FenvaZa
             {
                 switch (IDeviceType)
                 {
-                    case 0: // internal speaker
+                    case (int)OutType.otInternal:
                         storedoutput = "ApoOpMode:" + this.DefaultInternal + "/UAPO3-Internal Stereo";
                         break;
-                    case 1: // headphones
+                    case (int)OutType.otHeadphone:
                         storedoutput = "ApoOpMode:" + this.DefaultExternal1 + "/" + HeadphoneString;
                         break;
-                    case 2: // external speaker
+                    case (int)OutType.otExternal:
                         storedoutput = "ApoOpMode:" + this.DefaultExternal2 + "/UAPO3-External Stereo";
                         break;
-                    case 3: // docking station
+                    case (int)OutType.otDockingStation:
                         storedoutput = "ApoOpMode:UAPO3-Baseline/UAPO3-Docking Station";
                         break;
                 }
@@ -2027,7 +2027,7 @@ namespace FenvaZa
 
                 // For speaker outputs, the first save records current Bass, Treble and Voice as
                 // factory values; existing entries are never overwritten.
-                if (IDeviceType == 0 || IDeviceType == 2) // internal or external speakers
+                if (IDeviceType == (int)OutType.otInternal || IDeviceType == (int)OutType.otExternal)
                 {
                     var bass = apoEndpoint.RegistryPath + SpeakerString + "Bass";
                     var Treb = apoEndpoint.RegistryPath + SpeakerString + "Treble";
@@ -2073,16 +2073,16 @@ namespace FenvaZa
                 {
                     switch (IDeviceType)
                     {
-                        case 0: // internal speaker
+                        case (int)OutType.otInternal:
                             storedoutput = "ApoOpMode:" + this.DefaultInternal + "/UAPO3-Internal Stereo";
                             break;
-                        case 1: // headphones
+                        case (int)OutType.otHeadphone:
                             storedoutput = "ApoOpMode:" + this.DefaultExternal1 + "/" + HeadphoneString;
                             break;
-                        case 2: // external speaker
+                        case (int)OutType.otExternal:
                             storedoutput = "ApoOpMode:" + this.DefaultExternal2 + "/UAPO3-External Stereo";
                             break;
-                        case 3: // docking station
+                        case (int)OutType.otDockingStation:
                             storedoutput = "ApoOpMode:UAPO3-Baseline/UAPO3-Docking Station";
                             break;
                     }
@@ -2125,13 +2125,13 @@ namespace FenvaZa
             {
                 switch (IDeviceType)
                 {
-                    case 0:
+                    case (int)OutType.otInternal:
                         return "UAPO3-Internal Stereo";
-                    case 1:
+                    case (int)OutType.otHeadphone:
                         return HeadphoneString;
-                    case 2:
+                    case (int)OutType.otExternal:
                         return "UAPO3-External Stereo";
-                    case 3:
+                    case (int)OutType.otDockingStation:
                         return "UAPO3-Docking Station";
                     default:
                         return "";
@@ -2148,13 +2148,13 @@ namespace FenvaZa
             {
                 switch (IDeviceType)
                 {
-                    case 0:
+                    case (int)OutType.otInternal:
                         return "Internal";
-                    case 1:
+                    case (int)OutType.otHeadphone:
                         return "Headphones";
-                    case 2:
+                    case (int)OutType.otExternal:
                         return "External";
-                    case 3:
+                    case (int)OutType.otDockingStation:
                         return "Internal";
                     default:
                         return "";
@@ -2168,13 +2168,13 @@ namespace FenvaZa
             {
                 switch (IDeviceType)
                 {
-                    case 0:
+                    case (int)OutType.otInternal:
                         return "INTERNAL";
-                    case 1:
+                    case (int)OutType.otHeadphone:
                         return "EXTERNAL 1";
-                    case 2:
+                    case (int)OutType.otExternal:
                         return "EXTERNAL 2";
-                    case 3:
+                    case (int)OutType.otDockingStation:
                         return "INTERNAL";
                     default:
                         return "";
@@ -2326,13 +2326,13 @@ namespace FenvaZa
             switch (new_form_factor)
             {
                 case FormFactor.Remote_Network_Device:
-                    speaker_change = 0; // internal
+                    speaker_change = (int)OutType.otInternal;
                     break;
                 case FormFactor.Speakers:
-                    speaker_change = 2; // external
+                    speaker_change = (int)OutType.otExternal;
                     break;
                 case FormFactor.Headphones:
-                    speaker_change = 1; // headphone
+                    speaker_change = (int)OutType.otHeadphone;
                     break;
                 default:
                     speaker_change = -1;
@@ -2456,11 +2456,11 @@ namespace FenvaZa
             bool ret = false;
             string speakerType;
 
-            if (IDeviceType == 1)
+            if (IDeviceType == (int)OutType.otHeadphone)
                 speakerType = "UAPO3-Headphone";
-            else if (IDeviceType == 2)
+            else if (IDeviceType == (int)OutType.otExternal)
                 speakerType = "UAPO3-External Stereo";
-            else if (IDeviceType == 3)
+            else if (IDeviceType == (int)OutType.otDockingStation)
                 speakerType = "UAPO3-Docking Station";
             else
                 speakerType = "UAPO3-Internal Stereo";
@@ -2513,11 +2513,11 @@ namespace FenvaZa
         {
             string speakerType;
 
-            if (IDeviceType == 1)
+            if (IDeviceType == (int)OutType.otHeadphone)
                 speakerType = "UAPO3-Headphone";
-            else if (IDeviceType == 2)
+            else if (IDeviceType == (int)OutType.otExternal)
                 speakerType = "UAPO3-External Stereo";
-            else if (IDeviceType == 3)
+            else if (IDeviceType == (int)OutType.otDockingStation)
                 speakerType = "UAPO3-Docking Station";
             else
                 speakerType = "UAPO3-Internal Stereo";
@@ -2768,16 +2768,16 @@ namespace FenvaZa
                         SetApoModeFromRegistryKey();
                         switch (iValue)
                         {
-                            case 0: // internal
+                            case (int)OutType.otInternal:
                                 ret = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)OutType.otInternal, true);
                                 break;
-                            case 1: // headphone
+                            case (int)OutType.otHeadphone:
                                 ret = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)OutType.otHeadphone, true);
                                 break;
-                            case 2: // external
+                            case (int)OutType.otExternal:
                                 ret = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)OutType.otExternal, true);
                                 break;
-                            case 3: // docking station
+                            case (int)OutType.otDockingStation:
                                 ret = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)OutType.otDockingStation, true);
                                 break;
                         }

@@ -279,7 +279,7 @@ namespace FenvaZa
                     {
                         // Device type 1 on the headphone endpoint selects the headphone panel, and
                         // anything else falls back to speakers.
-                        if (m_apoCtrlHeadphone.IDeviceType == 1)
+                        if (m_apoCtrlHeadphone.IDeviceType == (int)RalmedexApoCtrl.OutType.otHeadphone)
                         {
                             m_targetPanel = Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_HEADPHONES;
                         }
@@ -296,7 +296,7 @@ namespace FenvaZa
                     {
                         // Device type 0 on the internal endpoint selects the internal speaker
                         // panel, and anything else shows speakers.
-                        if (m_apoCtrlIntSpk.IDeviceType == 0)
+                        if (m_apoCtrlIntSpk.IDeviceType == (int)RalmedexApoCtrl.OutType.otInternal)
                         {
                             m_targetPanel = Constants.PanelId.RALMEDEX_APO3_GUI_PANL_INT_SPK;
                         }
@@ -1868,7 +1868,7 @@ namespace FenvaZa
             {
                 // Output type 1 is sent before enabling, so the headphone panel opens on the
                 // headphone path.
-                m_apoCtrl.DispatchSpeakerChange(1);
+                m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.otHeadphone);
                 m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 1);
                 m_targetPanel = Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_HEADPHONES;
                 SetUI();
@@ -1889,7 +1889,7 @@ namespace FenvaZa
             {
                 regPath = m_apoCtrl.apoEndpoint.RegistryPath;
                 // Output type 2 goes to every controller on this endpoint's path.
-                DispatchSpeakerChangeFromHeadphoneSelectionPanel(2, regPath);
+                DispatchSpeakerChangeFromHeadphoneSelectionPanel((int)RalmedexApoCtrl.OutType.otExternal, regPath);
             }
         }
 
@@ -1900,7 +1900,7 @@ namespace FenvaZa
             {
                 // Output type 2 is set and the effects are enabled. The panel then depends on
                 // which technology is installed for external stereo.
-                m_apoCtrl.DispatchSpeakerChange(2);
+                m_apoCtrl.DispatchSpeakerChange((int)RalmedexApoCtrl.OutType.otExternal);
                 m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutEnable, 1);
                 if (m_apoCtrl.IsTechInstalledOnEndPoint(m_apoCtrl.apoEndpoint, "SS3D", "UAPO3-External Stereo"))
                 {
