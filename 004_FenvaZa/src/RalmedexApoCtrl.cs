@@ -432,8 +432,7 @@ namespace FenvaZa
             apoParams = new Int64[(int)ParamId.RALMEDEX_APO_COUNT];
 
             RALMEDEX_APO_ControllerLib.SRSAPOConfigEnumerator ce = apoEndpoint.config_enum;
-            RALMEDEX_APO_ControllerLib.SRSAPOConfigProperty prop = ce["Product Name"];
-            this.ProductName = prop.Value;
+            this.ProductName = ce["Product Name"].Value;
 
             Version os = System.Environment.OSVersion.Version;
             // A product name of "RALMEDEX Audio (Win 7/8)" or OS version 6.1 turns off the 8.1
@@ -1836,13 +1835,11 @@ namespace FenvaZa
         public string GetApoModeFromRegystryKey()
         {
             string storedoutput = "";
-            string key = "";
-            Object Values = null;
-            key = SpeakerString;
+            string key = SpeakerString;
             ApplicationStorage ApplicationSettings = new ApplicationStorage();
             ApplicationStorage.Settings Settings = ApplicationSettings.GetSettings();
             string val = key + "." + apoEndpoint.RegistryPath;
-            Values = Settings.GetValue(val, 0);
+            Object Values = Settings.GetValue(val, 0);
             if (Values.Equals(0))
             {
                 switch (IDeviceType)
@@ -2005,10 +2002,7 @@ namespace FenvaZa
             {
             }
 
-            var val = "";
-            val = key + "." + apoEndpoint.RegistryPath;
-            var epType = "";
-            epType = apoEndpoint.RegistryPath;
+            var val = key + "." + apoEndpoint.RegistryPath;
             try
             {
                 ApplicationStorage ApplicationSettings = new ApplicationStorage();
@@ -2021,7 +2015,7 @@ namespace FenvaZa
                     if (audio_support.GetEndpointFormFactorFromApoEpRegPath(apoEndpoint.RegistryPath) == FormFactor.Headphones &&
                         (opMode.Contains("UAPO3-Headphone") || opMode.Contains("UAPO3-External Stereo")))
                     {
-                        Settings.SetValue(epType, opMode);
+                        Settings.SetValue(apoEndpoint.RegistryPath, opMode);
                     }
                 }
 
@@ -2033,8 +2027,7 @@ namespace FenvaZa
                     var Treb = apoEndpoint.RegistryPath + SpeakerString + "Treble";
                     var voice = apoEndpoint.RegistryPath + SpeakerString + "Voice";
                     
-                    Int64 regval = -1;
-                    regval = (int)Settings.GetValue(bass, -1);
+                    Int64 regval = (int)Settings.GetValue(bass, -1);
                     if (regval < 0)
                     {
                         GetUTSControl("SS3D-TBHD Level", out regval);
@@ -2353,7 +2346,6 @@ namespace FenvaZa
         //This function is for HPX since it can install SS3D at rest
        public bool IsTechInstalledOnEndPoint(RALMEDEX_APO_ControllerLib.ISRSEndpointInfo Endpoint, string sTechName, string speakerType)
         {
-            bool mrsYes = true;
             bool mrsIsInstalled = false;
             try
             {
@@ -2369,12 +2361,12 @@ namespace FenvaZa
                 if (!sTechName.Equals("SS3D"))
                 {
                     if (!sProductName.Contains("RALMEDEX Audio") && !sProductName.Contains("RALMEDEX Headphone-X"))
-                        return mrsIsInstalled = mrsIsInstalled;   // Not headphone
+                        return mrsIsInstalled;   // Not headphone
                 }
                 if (!sTechName.Equals("HPX"))
                 {
                     if (!sProductName.Contains("RALMEDEX Audio") && !sProductName.Contains("RALMEDEX Studio Sound"))
-                        return mrsIsInstalled = mrsIsInstalled;
+                        return mrsIsInstalled;
                 }
 
                 // For SS3D Detection the bass settings must exist in the SS3D Modes only
@@ -2392,7 +2384,7 @@ namespace FenvaZa
                         {
                             if (sModeName.Contains(speakerType))
                             {
-                                mrsIsInstalled |= mrsYes;
+                                mrsIsInstalled = true;
                                 break;
                             }
                         }   
@@ -2403,7 +2395,7 @@ namespace FenvaZa
                         {
                             if (sModeName.Contains(speakerType))
                             {
-                                mrsIsInstalled |= mrsYes;
+                                mrsIsInstalled = true;
                                 break; 
                             }
                         }
@@ -2669,8 +2661,7 @@ namespace FenvaZa
                 value = "";
                 return false;
             }
-            RALMEDEX_APO_ControllerLib.SRSAPOConfigProperty cfg_a = apoEndpoint.config_enum["Product Name"];
-            value = cfg_a.Value;
+            value = apoEndpoint.config_enum["Product Name"].Value;
 
 
             return true;

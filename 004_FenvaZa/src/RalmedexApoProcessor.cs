@@ -1628,11 +1628,10 @@ namespace FenvaZa
                     {
                         if (key != null)
                         {
-                            int regValue = 0;
                             // The cast expects a DWORD value. Any positive value disables the
                             // external speaker icon, and a missing key or a read error gives
                             // false.
-                            regValue = (int)key.GetValue("RALMEDEXExtSpkDisable", regValue);
+                            int regValue = (int)key.GetValue("RALMEDEXExtSpkDisable", 0);
                             if (regValue > 0)
                             {
                                 retVal = true;
@@ -1883,13 +1882,10 @@ namespace FenvaZa
 
         public void DispatchSpeakerChangeFromHeadphoneSelectionPanel()
         {
-            string regPath = "";
-
             if (m_apoCtrl != null)
             {
-                regPath = m_apoCtrl.apoEndpoint.RegistryPath;
                 // Output type 2 goes to every controller on this endpoint's path.
-                DispatchSpeakerChangeFromHeadphoneSelectionPanel((int)RalmedexApoCtrl.OutType.otExternal, regPath);
+                DispatchSpeakerChangeFromHeadphoneSelectionPanel((int)RalmedexApoCtrl.OutType.otExternal, m_apoCtrl.apoEndpoint.RegistryPath);
             }
         }
 
