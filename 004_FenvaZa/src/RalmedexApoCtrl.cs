@@ -486,18 +486,18 @@ namespace FenvaZa
 
             // These indexer lookups assume the properties exist. A missing property is not caught
             // here, unlike in GetDefaultFromConfigFile.
-            RALMEDEX_APO_ControllerLib.SRSAPOConfigProperty cfg_a =
+            RALMEDEX_APO_ControllerLib.SRSAPOConfigProperty geqAlveoRange =
                 ce["GEQ Alveo Graphic EQ Range Internal Speaker"];
-            RALMEDEX_APO_ControllerLib.SRSAPOConfigProperty cfg_b =
+            RALMEDEX_APO_ControllerLib.SRSAPOConfigProperty geqLoudness =
                 ce["GEQ Loudness Internal Speaker"];
-            RALMEDEX_APO_ControllerLib.SRSAPOConfigProperty cfg_c =
+            RALMEDEX_APO_ControllerLib.SRSAPOConfigProperty geqTNRange =
                 ce["GEQ TN Graphic EQ Range Internal Speaker"];
             // Any one of the three internal-speaker GEQ options set to "ON" (case-insensitive)
             // turns this on.
             BNoiseReductionOn =
-                string.Compare(cfg_a.Value, "ON", StringComparison.OrdinalIgnoreCase) == 0 ||
-                string.Compare(cfg_b.Value, "ON", StringComparison.OrdinalIgnoreCase) == 0 ||
-                string.Compare(cfg_c.Value, "ON", StringComparison.OrdinalIgnoreCase) == 0;
+                string.Compare(geqAlveoRange.Value, "ON", StringComparison.OrdinalIgnoreCase) == 0 ||
+                string.Compare(geqLoudness.Value, "ON", StringComparison.OrdinalIgnoreCase) == 0 ||
+                string.Compare(geqTNRange.Value, "ON", StringComparison.OrdinalIgnoreCase) == 0;
 
             // get endpoint settings
             try
@@ -1270,8 +1270,8 @@ namespace FenvaZa
         public bool Get(ParamId eParam, long nVal)
         {
             bool ret = false;
-            string str1 = "";
-            string str2 = "";
+            string modeName = "";
+            string product = "";
 
             //If pointer returned is not null, we populate the value
             nVal = apoParams[(int)eParam];
@@ -1290,10 +1290,10 @@ namespace FenvaZa
                         // APOEnable.
                         if ( apoParams[(int)eParam] > 0 || (BIsHeadphoneXInstalled == false &&  BIsStudioSoundInstalled == true))
                         {
-                            str1 = GetOpModeStr(apoCurrentOperatingMode);
+                            modeName = GetOpModeStr(apoCurrentOperatingMode);
                             // OpMode set to HPX Off or Off
-                            if (str1.IndexOf("UAPO3-HPX Off", StringComparison.OrdinalIgnoreCase) == -1 &&
-                                str1.IndexOf("UAPO3-Off", StringComparison.OrdinalIgnoreCase) == -1)
+                            if (modeName.IndexOf("UAPO3-HPX Off", StringComparison.OrdinalIgnoreCase) == -1 &&
+                                modeName.IndexOf("UAPO3-Off", StringComparison.OrdinalIgnoreCase) == -1)
                             {
                                 // Mode is not set to off
                                 apoParams[(int) eParam] = 1;
@@ -1358,15 +1358,15 @@ namespace FenvaZa
                         break;
 
                     case ParamId.RALMEDEX_APO_OUT_TYPE:
-                        str1 = GetOpModeStr(apoCurrentOperatingMode);
+                        modeName = GetOpModeStr(apoCurrentOperatingMode);
                         ret = true;
-                        if (str1.IndexOf("UAPO3-Internal Stereo", StringComparison.OrdinalIgnoreCase) != -1)
+                        if (modeName.IndexOf("UAPO3-Internal Stereo", StringComparison.OrdinalIgnoreCase) != -1)
                             nVal = 0;
-                        else if (str1.IndexOf("UAPO3-Headphone", StringComparison.OrdinalIgnoreCase) != -1)
+                        else if (modeName.IndexOf("UAPO3-Headphone", StringComparison.OrdinalIgnoreCase) != -1)
                             nVal = 1;
-                        else if (str1.IndexOf("UAPO3-External Stereo", StringComparison.OrdinalIgnoreCase) != -1)
+                        else if (modeName.IndexOf("UAPO3-External Stereo", StringComparison.OrdinalIgnoreCase) != -1)
                             nVal = 2;
-                        else if (str1.IndexOf("UAPO3-Docking Station", StringComparison.OrdinalIgnoreCase) != -1)
+                        else if (modeName.IndexOf("UAPO3-Docking Station", StringComparison.OrdinalIgnoreCase) != -1)
                             nVal = 3;
                         else ret = false;
                         if (ret) apoParams[(int)eParam] = nVal;
@@ -1379,27 +1379,27 @@ namespace FenvaZa
                         break;
 
                     case ParamId.RALMEDEX_APO_PRODUCT:
-                        ret = GetUTSProperty(out str2);
+                        ret = GetUTSProperty(out product);
                         // Both Studio Sound variants map to StudioSound3D and both RALMEDEX Audio
                         // variants map to RalmedexAudio. An unknown product name leaves the cached
                         // value as it was.
-                        if (str2 == "SRS Premium Sound")
+                        if (product == "SRS Premium Sound")
                             nVal = (int)ProductType.PremiumSound;
-                        else if (str2 == "SRS Premium Sound 2")
+                        else if (product == "SRS Premium Sound 2")
                             nVal = (int)ProductType.PremiumSound2;
-                        else if (str2 == "SRS TruBass+")
+                        else if (product == "SRS TruBass+")
                             nVal = (int)ProductType.TruBassPlus;
-                        else if (str2 == "SRS Premium Voice Pro 2")
+                        else if (product == "SRS Premium Voice Pro 2")
                             nVal = (int)ProductType.PremiumVoicePro2;
-                        else if (str2 == "RALMEDEX Headphone-X")
+                        else if (product == "RALMEDEX Headphone-X")
                             nVal = (int)ProductType.HeadphoneX;
-                        else if (str2 == "RALMEDEX Studio Sound (Win 7/8)")
+                        else if (product == "RALMEDEX Studio Sound (Win 7/8)")
                             nVal = (int)ProductType.StudioSound3D;
-                        else if (str2 == "RALMEDEX Studio Sound (Win 8.1)")
+                        else if (product == "RALMEDEX Studio Sound (Win 8.1)")
                             nVal = (int)ProductType.StudioSound3D;
-						else if (str2 == "RALMEDEX Audio (Win 8.1)")
+						else if (product == "RALMEDEX Audio (Win 8.1)")
 						    nVal = (int)ProductType.RalmedexAudio;
-						else if (str2 == "RALMEDEX Audio (Win 7/8)")
+						else if (product == "RALMEDEX Audio (Win 7/8)")
 						    nVal = (int)ProductType.RalmedexAudio;
                         else ret = false;
                         if (ret) apoParams[(int)eParam] = nVal;
@@ -1838,8 +1838,8 @@ namespace FenvaZa
             string key = SpeakerString;
             ApplicationStorage ApplicationSettings = new ApplicationStorage();
             ApplicationStorage.Settings Settings = ApplicationSettings.GetSettings();
-            string val = key + "." + apoEndpoint.RegistryPath;
-            Object Values = Settings.GetValue(val, 0);
+            string endpointKey = key + "." + apoEndpoint.RegistryPath;
+            Object Values = Settings.GetValue(endpointKey, 0);
             if (Values.Equals(0))
             {
                 switch (IDeviceType)
@@ -2002,12 +2002,12 @@ namespace FenvaZa
             {
             }
 
-            var val = key + "." + apoEndpoint.RegistryPath;
+            var endpointKey = key + "." + apoEndpoint.RegistryPath;
             try
             {
                 ApplicationStorage ApplicationSettings = new ApplicationStorage();
                 ApplicationStorage.Settings Settings = ApplicationSettings.GetSettings();
-                Settings.SetValue(val, opMode);
+                Settings.SetValue(endpointKey, opMode);
                 using (AudioSupport audio_support = new AudioSupport())
                 {
                     // On a headphone-jack endpoint, headphone and external-stereo selections also
@@ -2242,11 +2242,11 @@ namespace FenvaZa
         /// </summary>
         public Nullable<bool> IsHeadsetConnected()
         {
-            Nullable<bool> nullVal;
+            Nullable<bool> headsetConnected;
             try
             {
                 RALMEDEX_APO_ControllerLib.ISRSEndpointInfo4 info4 = (RALMEDEX_APO_ControllerLib.ISRSEndpointInfo4)apoEndpoint;
-                nullVal = new Nullable<bool>(info4.HeadsetConnected != 0);
+                headsetConnected = new Nullable<bool>(info4.HeadsetConnected != 0);
 
                 // Detect if we have a IDT Codec
                 if (audioSupport.IsVendorID(info4.RegistryPath, "VEN_111D") == true)
@@ -2261,7 +2261,7 @@ namespace FenvaZa
                             if (idtregval != null)          //incase there are no values inside the key
                             {
                                 String HpString = idtregval.ToString();
-                                nullVal = new Nullable<bool>(HpString.CompareTo("1") == 0);
+                                headsetConnected = new Nullable<bool>(HpString.CompareTo("1") == 0);
                             }
                         }
                     }
@@ -2280,7 +2280,7 @@ namespace FenvaZa
                                 int HpDetected = (int)realtekval;
                                 // A value of 2 means connected, the same value
                                 // SetRegistryHeadsetValue writes.
-                                nullVal = new Nullable<bool>(HpDetected == 2);
+                                headsetConnected = new Nullable<bool>(HpDetected == 2);
                             }
                         }
                     }
@@ -2288,9 +2288,9 @@ namespace FenvaZa
             }
             catch (System.InvalidCastException)
             {
-                nullVal = null;
+                headsetConnected = null;
             }
-            return nullVal;
+            return headsetConnected;
         }
 
         /// <summary>
@@ -2346,7 +2346,7 @@ namespace FenvaZa
         //This function is for HPX since it can install SS3D at rest
        public bool IsTechInstalledOnEndPoint(RALMEDEX_APO_ControllerLib.ISRSEndpointInfo Endpoint, string sTechName, string speakerType)
         {
-            bool mrsIsInstalled = false;
+            bool isInstalled = false;
             try
             {
                 //**********************
@@ -2361,12 +2361,12 @@ namespace FenvaZa
                 if (!sTechName.Equals("SS3D"))
                 {
                     if (!sProductName.Contains("RALMEDEX Audio") && !sProductName.Contains("RALMEDEX Headphone-X"))
-                        return mrsIsInstalled;   // Not headphone
+                        return isInstalled;   // Not headphone
                 }
                 if (!sTechName.Equals("HPX"))
                 {
                     if (!sProductName.Contains("RALMEDEX Audio") && !sProductName.Contains("RALMEDEX Studio Sound"))
-                        return mrsIsInstalled;
+                        return isInstalled;
                 }
 
                 // For SS3D Detection the bass settings must exist in the SS3D Modes only
@@ -2384,7 +2384,7 @@ namespace FenvaZa
                         {
                             if (sModeName.Contains(speakerType))
                             {
-                                mrsIsInstalled = true;
+                                isInstalled = true;
                                 break;
                             }
                         }   
@@ -2395,7 +2395,7 @@ namespace FenvaZa
                         {
                             if (sModeName.Contains(speakerType))
                             {
-                                mrsIsInstalled = true;
+                                isInstalled = true;
                                 break; 
                             }
                         }
@@ -2405,7 +2405,7 @@ namespace FenvaZa
             }
             catch (System.Exception)
             {}
-            return mrsIsInstalled;
+            return isInstalled;
         }
 
         private static bool SetOperatingModeValue(RALMEDEX_APO_ControllerLib.SRSOperatingMode op_mode, string uts, Int64 n)

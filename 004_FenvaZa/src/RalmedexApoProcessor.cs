@@ -674,7 +674,7 @@ namespace FenvaZa
                 }
 
                 Thread.Sleep(400); //wait before updating the UI again
-                string endpointRegistryPath = "";
+                string endpointGuid = "";
                 bool processed = false;
                 bool IsRTK = false;
 
@@ -682,10 +682,10 @@ namespace FenvaZa
                 {
                     if (m_apoCtrlSpeaker != null)
                     {
-                        endpointRegistryPath = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlSpeaker.apoEndpoint.RegistryPath);
+                        endpointGuid = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlSpeaker.apoEndpoint.RegistryPath);
                         // A registry change matches an endpoint either by a case-insensitive
                         // substring of its registry path or by an exact endpoint GUID.
-                        if (m_apoCtrlSpeaker.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointRegistryPath.Equals(reg_path))
+                        if (m_apoCtrlSpeaker.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointGuid.Equals(reg_path))
                         {
                             // Nothing is sent when the endpoint already has the requested type, so
                             // the repeated registry writes that follow a change are absorbed.
@@ -739,8 +739,8 @@ namespace FenvaZa
                     // The first one that dispatches sets processed and stops the later checks.
                     if (m_apoCtrlIntSpk != null && processed == false)
                     {
-                        endpointRegistryPath = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlIntSpk.apoEndpoint.RegistryPath);
-                        if (m_apoCtrlIntSpk.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointRegistryPath.Equals(reg_path))
+                        endpointGuid = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlIntSpk.apoEndpoint.RegistryPath);
+                        if (m_apoCtrlIntSpk.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointGuid.Equals(reg_path))
                         {
                             if (m_apoCtrlIntSpk.IDeviceType != speaker_change)
                             {
@@ -783,8 +783,8 @@ namespace FenvaZa
 
                     if (m_apoCtrlHeadphone != null && processed == false)
                     {
-                        endpointRegistryPath = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlHeadphone.apoEndpoint.RegistryPath);
-                        if (m_apoCtrlHeadphone.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointRegistryPath.Equals(reg_path))
+                        endpointGuid = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlHeadphone.apoEndpoint.RegistryPath);
+                        if (m_apoCtrlHeadphone.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointGuid.Equals(reg_path))
                         {
                             if (m_apoCtrlHeadphone.IDeviceType != speaker_change)
                             {
@@ -1220,7 +1220,7 @@ namespace FenvaZa
                             {
                                 if (strMMDevEpIdLocal != null)
                                 {
-                                    EndpointDeviceState isHdphnDisabled = audioSupport.GetDeviceStatus(strMMDevEpIdLocal);
+                                    EndpointDeviceState localDeviceState = audioSupport.GetDeviceStatus(strMMDevEpIdLocal);
                                     if (apoMode.Contains("UAPO3-Headphone"))
                                     {
                                         if (apoMode.Contains("Surround") || strMode.Contains("Baseline") || strMode.Contains("3D"))
@@ -1238,7 +1238,7 @@ namespace FenvaZa
                                         * if hdmi/DP/Headphone are is connected and if APO unplugged at the time when it playing stereo or surround then
                                         * based on the selected UI output type headphone/speaker needs to be displayed
                                         */
-                                        if (isHdphnDisabled == EndpointDeviceState.Disabled && IsRTK)
+                                        if (localDeviceState == EndpointDeviceState.Disabled && IsRTK)
                                         {
                                             // For a disabled RTK device, the headphone panel wins
                                             // unless the mode saved at unplug was external stereo.
@@ -1566,30 +1566,30 @@ namespace FenvaZa
                 previous_speaker_change_value = speaker_change;
             }
 
-            string endpointRegistryPath = "";
+            string endpointGuid = "";
             using (AudioSupport audioSupport = new AudioSupport())
             {
 
                 if (m_apoCtrlSpeaker != null)
                 {
-                    endpointRegistryPath = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlSpeaker.apoEndpoint.RegistryPath);
-                    if (m_apoCtrlSpeaker.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointRegistryPath.Equals(reg_path))
+                    endpointGuid = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlSpeaker.apoEndpoint.RegistryPath);
+                    if (m_apoCtrlSpeaker.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointGuid.Equals(reg_path))
                     {
                         m_apoCtrlSpeaker.DispatchSpeakerChange(speaker_change);
                     }
                 }
                 if (m_apoCtrlIntSpk != null)
                 {
-                    endpointRegistryPath = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlIntSpk.apoEndpoint.RegistryPath);
-                    if (m_apoCtrlIntSpk.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointRegistryPath.Equals(reg_path))
+                    endpointGuid = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlIntSpk.apoEndpoint.RegistryPath);
+                    if (m_apoCtrlIntSpk.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointGuid.Equals(reg_path))
                     {
                         m_apoCtrlIntSpk.DispatchSpeakerChange(speaker_change);
                     }
                 }
                 if (m_apoCtrlHeadphone != null)
                 {
-                    endpointRegistryPath = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlHeadphone.apoEndpoint.RegistryPath);
-                    if (m_apoCtrlHeadphone.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointRegistryPath.Equals(reg_path))
+                    endpointGuid = audioSupport.GetEndpointGuidFromAPOEndpoint(m_apoCtrlHeadphone.apoEndpoint.RegistryPath);
+                    if (m_apoCtrlHeadphone.apoEndpoint.RegistryPath.ToUpper().Contains(reg_path.ToUpper()) || endpointGuid.Equals(reg_path))
                     {
                         m_apoCtrlHeadphone.DispatchSpeakerChange(speaker_change);
                     }
@@ -1680,7 +1680,7 @@ namespace FenvaZa
             // 1 | 8 = 41, and callers must mask out None rather than compare for equality.
             RALMEDEX_APO_ENDPOINT_EFFECT _effect = RALMEDEX_APO_ENDPOINT_EFFECT.RALMEDEX_APO_ENDPOINT_EFFECT_None;
 
-            string speakerregpath = "";
+            string speakerString = "";
             string strMode = null;
             object apo_storedvalue = null;
 
@@ -1690,7 +1690,7 @@ namespace FenvaZa
                 return (int)_effect;
 
             /* Speaker or Headphone speaker end point - GEQ */
-            speakerregpath = m_apoCtrl.SpeakerString;
+            speakerString = m_apoCtrl.SpeakerString;
             // The graphic EQ is enabled before reading any state, even when power is off. A caller
             // that only queries effects still sends this command to the endpoint.
             m_apoCtrl.ApoCommand(RalmedexApoCtrl.EApoCommand.apoPutGeqEnable, 1);
@@ -1722,7 +1722,7 @@ namespace FenvaZa
                 // The storage key is the speaker string and the endpoint registry path joined by a
                 // dot. Any code that writes this per-endpoint mode must build the key the same
                 // way, or this read falls back to the device defaults.
-                string combined_reg_path = speakerregpath + "." + m_apoCtrl.apoEndpoint.RegistryPath;
+                string combined_reg_path = speakerString + "." + m_apoCtrl.apoEndpoint.RegistryPath;
                 apo_storedvalue = storeSettingsObj.GetValue(combined_reg_path, 0);
 
                 // An entry still at the default of 0 means the user never saved a mode for this
