@@ -1942,10 +1942,10 @@ namespace FenvaZa
             {
                 ApplicationStorage ApplicationSettings = new ApplicationStorage();
                 ApplicationStorage.Settings Settings = ApplicationSettings.GetSettings();
-                Object OutputMode = Settings.GetValue(keyName, -1);
-                if (OutputMode != null)
+                Object storedStatus = Settings.GetValue(keyName, -1);
+                if (storedStatus != null)
                 {
-                    int val = (int) OutputMode;
+                    int val = (int) storedStatus;
                     if (val >= 0)
                         value = val;
                 }
@@ -2204,8 +2204,8 @@ namespace FenvaZa
             {
                 using (AudioSupport audio_support = new AudioSupport())
                 {
-                    string RegPath = audio_support.GetEndpointGuidFromAPOEndpoint(apoEndpoint.RegistryPath);
-                    bRet = audio_notify_temp.IsDefaultEndpoint(RegPath);
+                    string endpointGuid = audio_support.GetEndpointGuidFromAPOEndpoint(apoEndpoint.RegistryPath);
+                    bRet = audio_notify_temp.IsDefaultEndpoint(endpointGuid);
                 }
             }
 

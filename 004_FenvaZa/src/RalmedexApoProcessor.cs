@@ -405,8 +405,8 @@ namespace FenvaZa
                                 {
                                     ApplicationStorage settingStoreObj = new ApplicationStorage();
                                     ApplicationStorage.Settings storeSettingsObj = settingStoreObj.GetSettings();
-                                    string apoInstanceID = apoCtrl_Speaker_Internal.apoEndpoint.RegistryPath + "Unplug";
-                                    storeSettingsObj.SetValue(apoInstanceID, apoCtrl_Speaker_Internal.apoEndpoint.OpMode.Name);
+                                    string unplugKey = apoCtrl_Speaker_Internal.apoEndpoint.RegistryPath + "Unplug";
+                                    storeSettingsObj.SetValue(unplugKey, apoCtrl_Speaker_Internal.apoEndpoint.OpMode.Name);
                                     settingStoreObj.SaveSettings(storeSettingsObj);
                                 }
                                 if (apoCtrl_Speaker != null)
@@ -445,8 +445,8 @@ namespace FenvaZa
                                 {
                                     ApplicationStorage settingStoreObj = new ApplicationStorage();
                                     ApplicationStorage.Settings storeSettingsObj = settingStoreObj.GetSettings();
-                                    string apoInstanceID = apoCtrl_Speaker.apoEndpoint.RegistryPath + "Unplug";
-                                    storeSettingsObj.SetValue(apoInstanceID, apoCtrl_Speaker.apoEndpoint.OpMode.Name);
+                                    string unplugKey = apoCtrl_Speaker.apoEndpoint.RegistryPath + "Unplug";
+                                    storeSettingsObj.SetValue(unplugKey, apoCtrl_Speaker.apoEndpoint.OpMode.Name);
                                     settingStoreObj.SaveSettings(storeSettingsObj);
                                 }
                                 if (apoCtrl_Speaker_Internal != null)
@@ -484,8 +484,8 @@ namespace FenvaZa
                                 {
                                     ApplicationStorage settingStoreObj = new ApplicationStorage();
                                     ApplicationStorage.Settings storeSettingsObj = settingStoreObj.GetSettings();
-                                    string apoInstanceID = apoCtrl_Headphone.apoEndpoint.RegistryPath + "Unplug";
-                                    storeSettingsObj.SetValue(apoInstanceID, apoCtrl_Headphone.apoEndpoint.OpMode.Name);
+                                    string unplugKey = apoCtrl_Headphone.apoEndpoint.RegistryPath + "Unplug";
+                                    storeSettingsObj.SetValue(unplugKey, apoCtrl_Headphone.apoEndpoint.OpMode.Name);
                                     settingStoreObj.SaveSettings(storeSettingsObj);
                                 }
                                 if (apoCtrl_Speaker_Internal != null)
@@ -1180,11 +1180,11 @@ namespace FenvaZa
 
                         ApplicationStorage settingStoreObj = new ApplicationStorage();
                         ApplicationStorage.Settings storeSettingsObj = settingStoreObj.GetSettings();
-                        string apoInstanceID = endpoint_registry_path + "Unplug";
+                        string unplugKey = endpoint_registry_path + "Unplug";
                         // Both lookups default to 0. Any non-zero value is taken as a mode name
                         // string.
                         object apo_storedvalue = storeSettingsObj.GetValue(endpoint_registry_path, 0);
-                        object apo_unplug_storedvalue = storeSettingsObj.GetValue(apoInstanceID, 0);
+                        object apo_unplug_storedvalue = storeSettingsObj.GetValue(unplugKey, 0);
                         if (!apo_storedvalue.Equals(0))
                         {
                             strMode = apo_storedvalue.ToString();
@@ -1248,9 +1248,9 @@ namespace FenvaZa
                                             {
                                                 if (IPanel == Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_HEADPHONES)
                                                 {
-                                                    apoInstanceID = endpoint_registry_path + "Unplug";
+                                                    unplugKey = endpoint_registry_path + "Unplug";
                                                     storeSettingsObj = settingStoreObj.GetSettings();
-                                                    storeSettingsObj.SetValue(apoInstanceID, "UAPO3-Headphone");
+                                                    storeSettingsObj.SetValue(unplugKey, "UAPO3-Headphone");
                                                     settingStoreObj.SaveSettings(storeSettingsObj);
                                                 }
                                                 SObj.Param_PanelId = Constants.PanelId.RALMEDEX_APO3_GUI_PANEL_HEADPHONES;
@@ -1960,10 +1960,10 @@ namespace FenvaZa
             {
                 ApplicationStorage settingStoreObj = new ApplicationStorage();
                 ApplicationStorage.Settings storeSettingsObj = settingStoreObj.GetSettings();
-                string registryEntryDeviceType = "ApoOpMode";
+                string opModeTag = "ApoOpMode";
                 // Removes every stored entry whose value contains "ApoOpMode" before defaults are
                 // restored.
-                storeSettingsObj.AllEntries.RemoveAll(item => item.Value.ToString().Contains(registryEntryDeviceType));
+                storeSettingsObj.AllEntries.RemoveAll(item => item.Value.ToString().Contains(opModeTag));
                 settingStoreObj.SaveSettings(storeSettingsObj);
             }
             catch (Exception)
